@@ -1,0 +1,531 @@
+using System;
+using System.Net;
+using Windows.Phone.ApplicationModel;
+using Microsoft.Phone.BackgroundAudio;
+using RalroZa;
+using RalroZa.Exceptions;
+using RalroZa.Helpers;
+using Ixmezo.Models;
+using Windows.Phone.System.Analytics;
+using Microsoft.Phone.Controls;
+using System.Windows;
+using System.Diagnostics;
+using Ixmezo.Helpers;
+using Ixmezo.Resources;
+using Ixmezo.Views;
+
+namespace Ixmezo.ViewModels {
+    /// <summary>
+    /// Base for screen view models: counts running operations to drive IsLoading, turns service
+    /// errors and network failures into messages, checks licensing by network address, and signs
+    /// users in again or out.
+    /// </summary>
+    public class ViewModelBase: CanNotifyPropertyChanged {
+
+        /// <summary>
+        /// Static, so one successful licensing check covers every view model for the rest of the
+        /// process; it is never reset here.
+        /// </summary>
+        static bool networkAddressOk = false;
+
+        public ViewModelBase(IUiOperations uiOperations, ISessionManager session, IIxmezoModel model) {
+            this.UiOperations = uiOperations;
+            // The session argument is ignored; Session always holds the shared
+            // SessionManager.Instance.
+            this.Session = RalroZa.Helpers.SessionManager.Instance;
+
+            this.Model = model;
+
+            TestHookAsyncManualResetEvent = new Helpers.AsyncManualResetEvent();
+        }
+    
+        int runningOperationCount = 0;
+
+        public int RunningOperationCount {
+            get { return runningOperationCount; }
+            set {
+                // Clamped at zero so an extra decrement cannot make the count negative and leave
+                // IsLoading stuck at false. For example, 1 then two decrements gives 0, not -1.
+                runningOperationCount = Math.Max(0, value);
+                // Notification is marshalled to the UI thread. When there is no root frame yet,
+                // the count still changes but no IsLoading change is raised.
+                if (App.RootFrame != null) {
+                    App.RootFrame.Dispatcher.BeginInvoke(() => {
+                        this.OnPropertyChanged("IsLoading");
+                        // Reads the field when the dispatched action runs, not when the value was
+                        // set, so the message is cleared only if the count is still zero then.
+                        if (runningOperationCount == 0) { ProgressMessage = null; }
+                    });
+                }
+            }
+        }
+
+        public Helpers.AsyncManualResetEvent TestHookAsyncManualResetEvent { get; set; }
+
+        string progressMessage;
+
+        public string ProgressMessage {
+            get { return progressMessage; }
+            set {
+                progressMessage = value;
+                this.OnPropertyChanged("ProgressMessage");
+            }
+        }
+
+        /// <summary>
+        /// Derived from the counter. It is raised only through the RunningOperationCount setter,
+        /// never directly.
+        /// </summary>
+        public bool IsLoading { get { return RunningOperationCount > 0; } }
+
+        public IUiOperations UiOperations { get; set; }
+        public ISessionManager Session { get; private set; }
+        public IIxmezoModel Model { get; set; }
+
+        public virtual void OnNavigateFrom() { }
+        public virtual void OnNavigateTo() { }
+
+        internal void NowNavigateTo(Uri pageUri) {
+            Deployment.Current.Dispatcher.BeginInvoke(() => { UiOperations.NavigateTo(pageUri); });
+        }
+
+        /// <summary>
+        /// Focusing the root transition frame takes focus off the text box, which dismisses the
+        /// keyboard. Nothing happens if the root visual is not a TransitionFrame.
+        /// </summary>
+        internal void HideSip() // For some reason a regular Focus does not hide the on screen keyboard, so handle focusing in a special way
+        {
+        	var frame = Application.Current.RootVisual as TransitionFrame;
+        	if (frame != null) frame.Focus();
+        }
+        
+        /// <summary>
+        /// Null is ignored. A service error response is mapped by its code; anything else goes
+        /// through HandleGenericError.
+        /// </summary>
+        internal void PerformCommonErrorHandling(Exception exception) {
+            if (exception == null) return;
+
+            if (exception is ServerResponseException) {
+                HandleGenericErrorResponses((exception as ServerResponseException).Response);
+                return;
+            }
+
+            HandleGenericError(exception);
+        }
+
+        /// <summary>
+        /// Every branch shows its message on the dispatcher, because callbacks can arrive off the
+        /// UI thread. Codes without their own case show the server's message with its code as the
+        /// title.
+        /// </summary>
+        internal void HandleGenericErrorResponses(RalroZa.Models.ServerErrorResponse response) {
+            switch (response.Code) {
+                case 0: // Api version is not supported
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_0);
+                    });
+                    break;
+                case 1: // Cannot parse request
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1);
+                    });
+                    break;
+                // All of these codes share the generic message.
+                case 2: // Invalid auth token. Any account related API (addFeedback, updateProfile, etc) will return this error if the request has an invalid API token (users have auth token after login without which 'Invalid auth token'.will be returned for any account calls). So this situation can never occur to an api user.
+                case 3: // Listening time limit exceeded. 
+                case 4: // Cannot parse response from some internal component.
+                case 5: // Invocation timeout from some internal component.
+                case 6: // API daily request limit exceeded. Daily limits can be set per-partner.
+                case 8: // Transient error. Probably indicates some other component failed. Try again.
+                case 9: // Read only mode. 
+                case 10: // API version deprecated. 
+                case 11: // No station specified. Stations must exist and must be specified with a stationToken to populate the playlist. 
+                case 14: // Authentication failed. 
+                case 15: // Insufficient connectivity to API. 
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_Generic);
+                    });
+                    break;
+
+                case 12: // Invalid USAGE Access
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_12);
+                        // Closing the app is queued after the message, in the same dispatched
+                        // action.
+                        UiOperations.CloseApp();
+                    });
+                    break;
+
+                case 13: // Can't access content from your location.
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_13);
+                    });
+                    break;
+
+                case 1000: // Internal Error
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1000);
+                    });
+                    break;
+
+                case 1001: // Authentication Failure
+                    // A fresh sign-in is tried first. The message shows only if the callback
+                    // fires, which happens only on success. On failure the sign-in page opens
+                    // instead.
+                    SignInUser((success) => {
+                        Deployment.Current.Dispatcher.BeginInvoke(() => { UiOperations.ShowMessage(AppResources.Error_1001); });
+                    });
+                    break;
+
+                case 1002: // Invalid Phone Number
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1002);
+                    });
+                    break;
+
+                case 1003: // Listener or Sponsor not Authenticated
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1003);
+                        // Sign-out ignores its own errors here, so a failing disassociate call
+                        // cannot raise a second error loop.
+                        SignOutUser(true);
+                    });
+                    break;
+
+                case 1004: // Invalid Station ID
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1004);
+                        UiOperations.NavigateTo(MainPage.Path());
+                    });
+                    break;
+
+                case 1005: // Call Not Permitted
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1005);
+                    });
+                    break;
+
+                case 1006: // Invalid Password
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1006);
+                        UiOperations.NavigateTo(MainPage.Path());
+                    });
+                    break;
+
+                case 1007: // No Seeds Remaining // This error code has been retired.
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1007);
+                    });
+                    break;
+
+                case 1008: // No Seeds Maximum Number Exceeded
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1008);
+                    });
+                    break;
+
+                case 1009: // Device not Associated with User. This code will be returned to any account action request (excluding getDeviceListener) for a device that is not associated with the user, generally speaking this means user.partnerAuthToken is missing.
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        // Cached view models are dropped before leaving, so the next screens build
+                        // fresh state instead of reusing stale station data.
+                        UiOperations.ShowMessage(AppResources.Error_1009);
+                        App.MainVm = null;
+                        App.AllStationsVm = null;
+                        Session.DeleteStationSession();
+                        Session.SetDeviceNotAssociated();
+                        // Unlike ClearSessionAfterSignOut, this call is not guarded against
+                        // InvalidOperationException.
+                        BackgroundAudioPlayer.Instance.Track = null;
+                        NowNavigateTo(SignIn.Path(""));
+                    });
+                    break;
+
+                case 1010: // Cannot Delete Seed. The user does not have permission to delete the requested seed.
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1010);
+                    });
+                    break;
+
+                case 1011: // Caching time expired.
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1011);
+                    });
+                    break;
+
+                case 1014: // Data Too Large. Returned when too many seeds or feedbacks are provided to AddMultipleStations.
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1014);
+                    });
+                    break;
+
+                case 1015: // Invalid Feedback ID.
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1015);
+                    });
+                    break;
+
+                case 1016: // Station Does Not Exist.
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1016);
+                    });
+                    break;
+
+                case 1017: // Parameter Not Provided.
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1017);
+                    });
+                    break;
+
+                case 1018: //  Maintenance Mode.
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1018);
+                    });
+                    break;
+
+                case 1019: // Explicit PIN Incorrect.
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1019);
+                    });
+                    break;
+
+                case 1020: // Explicit PIN Malformed.
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1020);
+                    });
+                    break;
+
+                case 1021: // Device Disabled. The device has been disabled for API access, all subsequent requests from this device may be silently ignored.
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1021);
+                    });
+                    break;
+
+                case 1022: // Daily Control Limit Exceeded.
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1022);
+                    });
+                    break;
+
+                case 1023: // Invalid Sponsor.
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1023);
+                    });
+                    break;
+
+                case 1029:
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1029);
+                    });
+                    break;
+
+                case 1030: // User Is Not Explicit PIN Locked.
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1030);
+                    });
+                    break;
+
+                case 1031: // Explicit PIN Not Set.
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1031);
+                    });
+                    break;
+
+                case 1032: // User Has No Explicit Content Filter.
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1032);
+                    });
+                    break;
+
+                case 1033: // Explicit Content Filter Not Changeable.
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1033);
+                    });
+                    break;
+
+                case 1034: // Ixmezo One Content Requested.
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(AppResources.Error_1034);
+                    });
+                    break;
+
+                default:
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        UiOperations.ShowMessage(response.Message, "Error " + response.Code);
+                    });
+                    break;
+            }
+        }
+
+
+        /// <summary>
+        /// Assumes exception is not null; PerformCommonErrorHandling checks for that before calling
+        /// here.
+        /// </summary>
+        internal void HandleGenericError(Exception exception) {
+            if (exception is WebException) {
+                HandleWebExceptionError(exception as WebException);
+                return;
+            }
+
+            var messageToDisplay = exception.Message;
+            // The raw exception text is shown only while a debugger is attached; users see the
+            // generic message.
+            if (Debugger.IsAttached) {
+                Deployment.Current.Dispatcher.BeginInvoke(() =>  { UiOperations.ShowMessage(messageToDisplay, "Error"); });
+            } else {
+                Deployment.Current.Dispatcher.BeginInvoke(() => { UiOperations.ShowMessage(AppResources.Error_Generic); });
+            }
+
+        }
+
+        internal bool IsNotRunningInKidsCorner()
+        {
+            // False when the app runs in the alternate profile mode, which is the Kids Corner
+            // mode.
+            return ApplicationProfile.Modes != ApplicationProfileModes.Alternate;
+        }
+
+        /// <summary>
+        /// Runs successCallback on the UI thread once the address is licensed, and at once on later
+        /// calls. A definite "not allowed" shows the usage error and closes the app. An unclear
+        /// result is retried up to retries more times; with the default 2 that makes up to three
+        /// calls. A WebException stops the retries early.
+        /// </summary>
+        internal void CheckIPAddress(string networkAddress, Action successCallback, Action failedCallback = null, int retries = 2) {
+           
+            if (!networkAddressOk) {
+                Model.TestCheckLicensing(networkAddress,
+                (ex, isAllowed) => {
+                    Deployment.Current.Dispatcher.BeginInvoke(() => {
+                        // Success needs a definite true and no error. A true value alongside an
+                        // exception falls through to the retry branch.
+                        if (isAllowed.HasValue && isAllowed.Value && ex == null)
+                        {
+                            networkAddressOk = true;
+                            successCallback.Invoke();
+                        }
+                        else if (isAllowed.HasValue && isAllowed.Value == false)
+                        {
+                            UiOperations.ShowMessage(AppResources.Error_12);
+                            if (failedCallback != null) { failedCallback.Invoke(); }
+                            // failedCallback runs before CloseApp, so callers still get to clean
+                            // up.
+                            UiOperations.CloseApp();
+                        } else
+                        {
+                            if (retries > 0)
+                            {
+                                if (ex is WebException)
+                                {
+                                    PerformCommonErrorHandling(ex);
+                                    if (failedCallback != null) { failedCallback.Invoke(); };
+                                }
+                                else
+                                {
+                                    // The recursive call runs on the dispatcher thread, but the
+                                    // new result is dispatched again before it is handled.
+                                    CheckIPAddress(networkAddress, successCallback, failedCallback, retries - 1);
+                                }
+                            } else
+                            {
+                                // Once the retries are used up, the authentication-failure message
+                                // is shown and the app closes.
+                                UiOperations.ShowMessage(AppResources.Error_1001);
+                                if (failedCallback != null) { failedCallback.Invoke(); }
+                                UiOperations.CloseApp();
+                            }
+                        }
+                    });
+                });
+            } else
+            {
+                // Runs synchronously on the caller's thread, unlike the first-check path, which
+                // runs on the dispatcher.
+                successCallback.Invoke();
+                return;
+            }
+        }
+        
+        /// <summary>
+        /// async void: exceptions are caught here because none can reach the caller. The callback
+        /// is only ever invoked with true; a failed sign-in goes to the sign-in page instead.
+        /// </summary>
+        internal async void SignInUser(Action<bool> callback, string deeplink = null) {
+            try {
+
+                if (await SessionHelper.SignInUserAsync(Model)) {
+                    callback.Invoke(true);
+                } else
+                {
+                    NowNavigateTo(SignIn.Path(deeplink));
+                }
+            } catch (Exception ex) {
+                PerformCommonErrorHandling(ex);
+            }
+        }
+
+        /// <summary>
+        /// Raises the busy count before the remote call. Each path below lowers it once: directly
+        /// on error, or inside ClearSessionAfterSignOut.
+        /// </summary>
+        internal void SignOutUser(bool ignoreExceptions = false) {
+            RunningOperationCount++;
+            Model.DisassociateDevice(HostInformation.PublisherHostId, (exc, resp) => {
+                if (exc == null) {
+                    ClearSessionAfterSignOut();
+                } else {
+                    // On the ignoreExceptions path the count is lowered here and again in
+                    // ClearSessionAfterSignOut. The clamp at zero keeps it from going negative.
+                    RunningOperationCount--;
+                    if (!ignoreExceptions) {
+                        PerformCommonErrorHandling(exc);
+                    } else {
+                        ClearSessionAfterSignOut();
+                    }
+                }
+                // Set on every path so tests waiting on the sign-out completion are released, even
+                // on error.
+                this.TestHookAsyncManualResetEvent.Set();
+            });
+        }
+
+        void ClearSessionAfterSignOut() {
+            // All local session state is cleared on the UI thread before going to sign-in, so no
+            // screen sees a half-cleared session.
+            Deployment.Current.Dispatcher.BeginInvoke(() => {
+                App.MainVm = null;
+                App.AllStationsVm = null;
+                SessionHelper.ClearAuthenticationInfo();
+                Session.DeleteStationSession();
+                Session.DeleteLockscreenSession();
+                Session.SetDeviceNotAssociated();
+
+                try {
+                    BackgroundAudioPlayer.Instance.Track = null;
+                } catch (InvalidOperationException) {
+                    // This is thrown when running on the emulator
+                }
+
+                // Lowered before navigating, so the busy indicator stops before the sign-in page
+                // loads.
+                RunningOperationCount--;
+
+                UiOperations.NavigateTo(SignIn.Path(""));
+            });
+        }
+
+        void HandleWebExceptionError(WebException ex) {
+            if (ex.Status == WebExceptionStatus.RequestCanceled) {
+                Deployment.Current.Dispatcher.BeginInvoke(() => { UiOperations.ShowMessage(AppResources.OperationCancelledError); });
+            } else if (ex.Status == WebExceptionStatus.UnknownError && ex.Message.Contains("NotFound")) {
+                Deployment.Current.Dispatcher.BeginInvoke(() => { 
+                    UiOperations.ShowMessage(AppResources.Error_WebError);
+                    NowNavigateTo(Views.NoConnection.Path);
+                });
+            } else {
+                Deployment.Current.Dispatcher.BeginInvoke(() => { UiOperations.ShowMessage(AppResources.Error_WebError); });
+            }
+        }
+    }
+}

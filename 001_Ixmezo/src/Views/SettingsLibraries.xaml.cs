@@ -1,0 +1,62 @@
+using Ixmezo.ViewModels;
+using Ixmezo.Utilities;
+using Windows.Phone.Speech.Recognition;
+using Windows.Phone.Speech.Synthesis;
+using Microsoft.AppStudio.Phone.Controls.Settings;
+using Microsoft.Phone.Controls;
+using Microsoft.Phone.Shell;
+using RalroZa.Helpers;
+using RalroZa.Models;
+using System;
+using System.IO;
+using System.IO.IsolatedStorage;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Ink;
+using System.Windows.Media.Animation;
+using System.Windows.Navigation;
+using System.Windows.Resources;
+using System.Windows.Shapes;
+using System.Windows.Threading;
+using Microsoft.Phone.Shell;
+using Microsoft.Phone.Tasks;
+using PlayerBackground;
+using RalroZa.Models;
+using RalroZa.Services;
+using System.Windows.Resources;
+
+namespace Ixmezo.Views
+{
+    public partial class SettingsLibraries : IxmezoApplicationPage
+    {
+        /// <summary>
+        /// Relative page address used to navigate to this page.
+        /// </summary>
+        public static Uri Path
+        {
+            get { return new Uri("/Views/SettingsLibraries.xaml", UriKind.Relative); }
+        }
+
+        public SettingsLibraries() : base(true)
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// This page only enforces sign-in and sets no view model here. When the check passes,
+        /// nothing else happens in this method.
+        /// </summary>
+        protected override async void OnNavigatedTo(NavigationEventArgs e)
+        {
+            base.OnNavigatedTo(e);
+
+            bool isLoggedIn = await SessionHelper.EnsureUserLoggedIn(App.Model);
+            if (!isLoggedIn)
+            {
+                // Not signed in: send the user back to the start page.
+                NavigateTo(MainPage.Path());
+            }
+
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace Ixmezo.LockScreenAgent
+{
+    public enum Resolutions 
+    {
+        WVGA,
+        WXGA,
+        HD720p
+    }
+}

@@ -1,0 +1,17 @@
+using System.Threading.Tasks;
+
+namespace Ixmezo.PlaybackAgent
+{
+    public abstract class BaseAction
+    {
+        /// <summary>
+        /// Returns an already-finished task for actions that have nothing to await.
+        /// </summary>
+        protected Task GetCompletedTask()
+        {
+            var task = new TaskCompletionSource<bool>();
+            task.SetResult(true);
+            return task.Task;
+        }
+    }
+}

@@ -1,0 +1,24 @@
+using System;
+using Microsoft.AppStudio.Phone;
+
+namespace Ixmezo.PlaybackAgent
+{
+    public class LittleWatson
+    {
+        const string BackgroundFilename = "LittleWatsonBackground.txt";
+
+        /// <summary>
+        /// Keeps only the latest exception, with the extra text on the first line, then the
+        /// message, then the stack trace.
+        /// </summary>
+        public static void ReportBackgroundException(IStorageService service, Exception exception, string extra)
+        {
+
+            // Neither task is awaited, so the delete and the write may overlap or still be running
+            // when this returns.
+            service.DeleteFileAsync(BackgroundFilename);
+            service.WriteAsync(extra + "\r\n" + exception.Message + "\r\n" + exception.StackTrace,
+                    BackgroundFilename);
+        }
+    }
+}

@@ -1,0 +1,1 @@
+using Newtonsoft.Json;using RalroZa.Helpers;namespace RalroZa.Models{ public class DeviceCreateDeviceResponse : BaseResponse, INullEquivalentAware {  [JsonProperty(PropertyName = "result")]  public DeviceCreateDeviceResult Result {   get;   set;  }  public bool IsNullEquivalent() {   return string.IsNullOrWhiteSpace(Status) && Result == null;  } }}

@@ -1,0 +1,1 @@
+using Newtonsoft.Json;namespace RalroZa.Models{ public class DeviceCreateDeviceResult {  public DeviceCreateDeviceResult() { } }}

@@ -1,0 +1,1 @@
+using Newtonsoft.Json;namespace RalroZa.Models{ public class FocusTrait {  [JsonProperty(PropertyName = "focusTraitId")]  public string Id {   get;   set;  }  [JsonProperty(PropertyName = "focusTraitName")]  public string Name {   get;   set;  } }}

@@ -1,0 +1,1 @@
+using Newtonsoft.Json;using RalroZa.Helpers;namespace RalroZa.Models{ public class MusicSearchResponse : BaseResponse, INullEquivalentAware {  [JsonProperty(PropertyName = "result")]  public MusicSearchResult Result {   get;   set;  }  public bool IsNullEquivalent() {   return string.IsNullOrWhiteSpace(Status);  } }}

@@ -1,0 +1,1 @@
+using Newtonsoft.Json;namespace RalroZa.Models{ public class PartnerAdminLoginRequest {  [JsonProperty(PropertyName = "username")]  public string Username {   get;   set;  }  [JsonProperty(PropertyName = "password")]  public string Password {   get;   set;  }  [JsonProperty(PropertyName = "version")]  public string Version {   get;   set;  } }}

@@ -1,0 +1,1 @@
+using Newtonsoft.Json;using RalroZa.Helpers;namespace RalroZa.Models{ public class PartnerAdminLoginResponse : BaseResponse, INullEquivalentAware {  [JsonProperty(PropertyName = "result")]  public PartnerAdminLoginResult Result {   get;   set;  }  public bool IsNullEquivalent() {   return Status == null && Result == null;  } }}

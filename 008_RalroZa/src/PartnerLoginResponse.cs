@@ -1,0 +1,1 @@
+using Newtonsoft.Json;using RalroZa.Helpers;namespace RalroZa.Models{ public class PartnerLoginResponse : BaseResponse, INullEquivalentAware {  [JsonProperty(PropertyName = "result")]  public PartnerLoginResult Result {   get;   set;  }  public bool IsNullEquivalent() {   return Status == null && Result == null;  } }}

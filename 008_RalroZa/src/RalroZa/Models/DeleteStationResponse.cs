@@ -1,0 +1,13 @@
+namespace RalroZa.Models {
+    using System;
+    using Helpers;
+
+    public class DeleteStationResponse : BaseResponse, INullEquivalentAware {
+        /// <summary>
+        /// A blank Status counts as no response.
+        /// </summary>
+        public bool IsNullEquivalent() {
+            return String.IsNullOrWhiteSpace(Status);
+        }
+    }
+}

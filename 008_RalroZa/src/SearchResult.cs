@@ -1,0 +1,1 @@
+using System;namespace RalroZa.Models{ public class SearchResult {  public string Name {   get;   set;  }  public string MusicToken {   get;   set;  }  public string Type {   get;   set;  }  public string ArtUrl {   get;   set;  }  public int Score {   get;   set;  } }}

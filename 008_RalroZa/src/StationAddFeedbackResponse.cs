@@ -1,0 +1,1 @@
+using Newtonsoft.Json;using RalroZa.Helpers;namespace RalroZa.Models{ public class StationAddFeedbackResponse : BaseResponse, INullEquivalentAware {  public bool IsNullEquivalent() {   return string.IsNullOrWhiteSpace(Status);  } }}

@@ -1,0 +1,1 @@
+using Newtonsoft.Json;using RalroZa.Helpers;namespace RalroZa.Models{ public class StationCreateStationResponse : BaseResponse, INullEquivalentAware {  [JsonProperty(PropertyName = "result")]  public StationCreateStationResult Result {   get;   set;  }  public bool IsNullEquivalent() {   return string.IsNullOrWhiteSpace(Status) && Result == null;  } }}

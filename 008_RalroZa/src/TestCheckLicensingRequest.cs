@@ -1,0 +1,1 @@
+using Newtonsoft.Json;namespace RalroZa.Models{ public class TestCheckLicensingRequest {  public TestCheckLicensingRequest() {  }  [JsonProperty(PropertyName = "clientIp")]  public string ClientIP {   get;   set;  } }}

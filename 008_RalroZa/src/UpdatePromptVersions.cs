@@ -1,0 +1,1 @@
+using Newtonsoft.Json;namespace RalroZa.Models{ public class UpdatePromptVersions {  [JsonProperty(PropertyName = "windowsAppStore")]  public string WindowsAppStore {   get;   set;  } }}

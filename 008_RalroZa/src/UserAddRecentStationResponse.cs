@@ -1,0 +1,1 @@
+using Newtonsoft.Json;using RalroZa.Helpers;namespace RalroZa.Models{ public class UserAddRecentStationResponse : BaseResponse, INullEquivalentAware {  public bool IsNullEquivalent() {   return string.IsNullOrWhiteSpace(Status);  } }}
