@@ -65,7 +65,7 @@ namespace Ixmezo.ImageCaching
             {
                 if (storage.DirectoryExists(@"/Shared/ShellContent/"))
                 {
-                    var files = storage.GetFileNames(@"/Shared/ShellContent/");
+                    var files = storage.GetFileNames(@"Shared/ShellContent/");
                     foreach (var file in files)
                     {
                         // Files whose names start with "Pin" are kept whatever their age, so

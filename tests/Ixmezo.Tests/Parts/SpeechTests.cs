@@ -1,0 +1,61 @@
+using System;
+using System.Collections.Generic;
+using Ixmezo.Speech;
+using Ixmezo.Speech.Enumerations;
+using Ixmezo.Speech.Extensions;
+using Xunit;
+
+namespace Ixmezo.Tests.Parts
+{
+    public class SpeechTests
+    {
+        private readonly IxmezoVoiceCommandService service = new IxmezoVoiceCommandService(new Uri("/VoiceCommandDefinition.xml", UriKind.Relative));
+
+        [Fact]
+        public void LaunchQueryWithTermsGivesCommandWithTerms()
+        {
+            IxmezoVoiceCommand command = this.service.ProcessCommandQueryString(new Dictionary<string, string>
+            {
+                { "commandMode", "voice" }, { "voiceCommandName", "IxmezoFindStation" }, { "searchTerms", "jazz" }
+            });
+
+            Assert.Equal(IxmezoCommandName.FindStation, command.CommandName);
+            Assert.Equal(CommandMode.Voice, command.CommandMode);
+            Assert.Equal("jazz", command.Terms);
+        }
+
+        [Fact]
+        public void LaunchQueryWithoutTermsLeavesTermsNull()
+        {
+            IxmezoVoiceCommand command = this.service.ProcessCommandQueryString(new Dictionary<string, string>
+            {
+                { "commandMode", "text" }, { "voiceCommandName", "IxmezoSkipTrack" }
+            });
+
+            Assert.Equal(IxmezoCommandName.SkipTrack, command.CommandName);
+            Assert.Equal(CommandMode.Text, command.CommandMode);
+            Assert.Null(command.Terms);
+        }
+
+        [Fact]
+        public void UnknownCommandNameOrModeIsRefused()
+        {
+            Assert.Throws<ArgumentException>(() => this.service.ProcessCommandQueryString(new Dictionary<string, string>
+            {
+                { "commandMode", "voice" }, { "voiceCommandName", "IxmezoDance" }
+            }));
+            Assert.Throws<ArgumentException>(() => this.service.ProcessCommandQueryString(new Dictionary<string, string>
+            {
+                { "commandMode", "Voice" }, { "voiceCommandName", "IxmezoSkipTrack" }
+            }));
+        }
+
+        [Fact]
+        public void ToTitleCaseCapitalisesEachWord()
+        {
+            Assert.Equal("Hello World", "hELLO wORLD".ToTitleCase());
+            Assert.Equal(string.Empty, string.Empty.ToTitleCase());
+            Assert.Null(((string)null).ToTitleCase());
+        }
+    }
+}
