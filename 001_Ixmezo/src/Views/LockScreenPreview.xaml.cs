@@ -5,6 +5,7 @@ using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Ixmezo.ViewModels;
 using Ixmezo.Helpers;
+using Ixmezo.PlaybackAgent;
 using Ixmezo.Kochava;
 
 namespace Ixmezo.Views

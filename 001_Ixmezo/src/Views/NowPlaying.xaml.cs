@@ -1,5 +1,6 @@
 using Microsoft.Phone.Shell;
 using Ixmezo.Helpers;
+using Ixmezo.PlaybackAgent;
 using Ixmezo.Resources;
 using Ixmezo.ViewModels;
 using RalroZa.Helpers;
