@@ -15,7 +15,7 @@ namespace Ixmezo.ViewModels
 
         MessageBoxResult ShowMessage(string message);
 
-        MessageBoxResult ShowMessage(string message, string caption, MessageBoxButton buttons);
+        MessageBoxResult ShowMessage(string message, string caption, MessageBoxButton buttons = MessageBoxButton.OK);
 
         void CloseApp();
 

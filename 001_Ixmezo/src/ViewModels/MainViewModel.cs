@@ -21,7 +21,6 @@ using RalroZa;
 using RalroZa.Exceptions;
 using RalroZa.Helpers;
 using RalroZa.Models;
-using RalroZa.ErrorHandler;
 
 namespace Ixmezo.ViewModels
 {
@@ -689,7 +688,7 @@ namespace Ixmezo.ViewModels
 
         public void ViewSettings()
         {
-            UiOperations.NavigateTo(Settings.Path);
+            UiOperations.NavigateTo(Views.Settings.Path);
         }
 
         public void LoadGenres(Action<Exception, IEnumerable<Category>> callback, int retries = 3)
@@ -923,7 +922,7 @@ namespace Ixmezo.ViewModels
                 DisplayedStation tmpDisplayedStation;
                 foreach(Station station in stationList)
                 {
-                    tmpDisplayedStation = new DisplayedStation(this, station, this.BackgroundAudioPlayer);
+                    tmpDisplayedStation = new DisplayedStation(this, station, this.BackgroundAudioPlayer, station.StationToken == NowPlayingStationToken);
                     // Contains checks the six-item copy from RecentStations, not the full backing
                     // list, so stations past the first six can be added again. Equality comes from
                     // DisplayedStation.

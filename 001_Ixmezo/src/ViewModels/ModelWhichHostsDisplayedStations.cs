@@ -1,5 +1,4 @@
 using RalroZa;
-using Ixmezo.Models;
 
 namespace Ixmezo.ViewModels {
     /// <summary>

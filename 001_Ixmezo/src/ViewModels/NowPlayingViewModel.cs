@@ -1144,7 +1144,7 @@ namespace Ixmezo.ViewModels
                     {
                         // Track can throw while the agent is resuming, so the instance is closed
                         // and the null track leads to loading state.
-                        BackgroundAudioPlayer.Instance.Close();
+                        Microsoft.Phone.BackgroundAudio.BackgroundAudioPlayer.Instance.Close();
                     }
                     catch {}
                 }
@@ -1241,7 +1241,7 @@ namespace Ixmezo.ViewModels
                 {
                     try
                     {
-                        BackgroundAudioPlayer.Instance.Close();
+                        Microsoft.Phone.BackgroundAudio.BackgroundAudioPlayer.Instance.Close();
                     }
                     catch{}
                 }

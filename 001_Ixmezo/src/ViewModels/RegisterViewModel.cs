@@ -307,7 +307,7 @@ namespace Ixmezo.ViewModels
                     CanRegister = true;
                     cancelled = true;
                 },
-                AgeRestrictionPhase.Register);
+                2);
         }
 
         /// <summary>

@@ -89,7 +89,7 @@ namespace Ixmezo.ViewModels
         public IEnumerable<AudioQualitySetting> AvailableAudioQualities 
         {
             // Returns a new array on each read, listed from highest to lowest quality.
-            get { return new AudioQualitySetting[] { AudioQualitySetting.HighQuality, AudioQualitySetting.MediumQuality, AudioQualitySetting.LowQuality }; }
+            get { return new AudioQualitySetting[] { AudioQualitySetting.High, AudioQualitySetting.Medium, AudioQualitySetting.Low }; }
          }
 
         public Visibility ReadOnlyVisibility { get; set; }

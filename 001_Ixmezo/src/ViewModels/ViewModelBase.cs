@@ -5,7 +5,6 @@ using Microsoft.Phone.BackgroundAudio;
 using RalroZa;
 using RalroZa.Exceptions;
 using RalroZa.Helpers;
-using Ixmezo.Models;
 using Windows.Phone.System.Analytics;
 using Microsoft.Phone.Controls;
 using System.Windows;
@@ -236,7 +235,7 @@ namespace Ixmezo.ViewModels {
                         Session.SetDeviceNotAssociated();
                         // Unlike ClearSessionAfterSignOut, this call is not guarded against
                         // InvalidOperationException.
-                        BackgroundAudioPlayer.Instance.Track = null;
+                        Microsoft.Phone.BackgroundAudio.BackgroundAudioPlayer.Instance.Track = null;
                         NowNavigateTo(SignIn.Path(""));
                     });
                     break;
@@ -502,7 +501,7 @@ namespace Ixmezo.ViewModels {
                 Session.SetDeviceNotAssociated();
 
                 try {
-                    BackgroundAudioPlayer.Instance.Track = null;
+                    Microsoft.Phone.BackgroundAudio.BackgroundAudioPlayer.Instance.Track = null;
                 } catch (InvalidOperationException) {
                     // This is thrown when running on the emulator
                 }

@@ -138,7 +138,7 @@ namespace Ixmezo.ViewModels
                                                 {
                                                     // the user has multiple stations, so indicate what's happening, and play the
                                                     // quick mix
-                                                    NowNavigateTo(NowPlaying.Path(stationToken: quickMix.Id, stationName: quickMix.Name, stationArtUrl: quickMix.ArtUrl, isTextToSpeech: true));
+                                                    NowNavigateTo(NowPlaying.Path(stationToken: quickMix.Id, stationName: quickMix.Name, stationArtUri: quickMix.ArtUrl, clearBackStack: true));
                                                     return;
                                                 }
                                             }
@@ -178,7 +178,7 @@ namespace Ixmezo.ViewModels
                                             UiOperations.ShowMessage(AppResources.IxmezoShuffleCommandFailMessage);
                                             NowNavigateTo(MainPage.Path());
                                         }
-                                    }), sortBy:"dateCreated", order:"desc");
+                                    }), sortField:"dateCreated", sortOrder:"desc");
         }
         
         /// <summary>
@@ -431,7 +431,7 @@ namespace Ixmezo.ViewModels
                         {
                             App.AllStationsVm.Load(station.StationToken);
                         }
-                        this.UiOperations.NavigateTo(NowPlaying.Path(stationToken: station.StationToken, stationName: station.Name, stationArtUrl: station.ArtUrl, isTextToSpeech: true));
+                        this.UiOperations.NavigateTo(NowPlaying.Path(stationToken: station.StationToken, stationName: station.Name, stationArtUri: station.ArtUrl, clearBackStack: true));
                     }
                     else
                     {

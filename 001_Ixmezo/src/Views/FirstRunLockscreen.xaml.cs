@@ -4,7 +4,6 @@ using System;
 using System.Windows;
 using System.Windows.Navigation;
 using Ixmezo.ViewModels;
-using Ixmezo.Kochava;
 
 namespace Ixmezo.Views
 {

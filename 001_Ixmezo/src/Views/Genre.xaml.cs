@@ -3,7 +3,6 @@ using System;
 using System.Windows.Navigation;
 
 using Ixmezo.ViewModels;
-using Ixmezo.Kochava;
 
 namespace Ixmezo.Views
 {

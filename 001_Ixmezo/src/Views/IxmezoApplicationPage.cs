@@ -27,7 +27,7 @@ namespace Ixmezo.Views
 
         #region Constructor
 
-        protected IxmezoApplicationPage(bool loadTransitions = true)
+        protected IxmezoApplicationPage(bool loadTransitions = true, bool authRequired = false)
         {
             // pages may choose not to load transitions
             if (loadTransitions)
@@ -140,7 +140,7 @@ namespace Ixmezo.Views
             return MessageBoxResult.None;
         }
 
-        public MessageBoxResult ShowMessage(string message, string caption, MessageBoxButton buttons)
+        public MessageBoxResult ShowMessage(string message, string caption, MessageBoxButton buttons = MessageBoxButton.OK)
         {
             try
             {
@@ -312,9 +312,9 @@ namespace Ixmezo.Views
                 }
 
                 // check if there are any music players running
-                if (!navigatingToDifferentStation && BackgroundAudioPlayer.Instance.SafeTryGetAudioTrack() != null)
+                if (!navigatingToDifferentStation && Microsoft.Phone.BackgroundAudio.BackgroundAudioPlayer.Instance.SafeTryGetAudioTrack() != null)
                 {
-                    var tag = BackgroundAudioPlayer.Instance.Track.Tag;
+                    var tag = Microsoft.Phone.BackgroundAudio.BackgroundAudioPlayer.Instance.Track.Tag;
                     if (!String.IsNullOrWhiteSpace(tag) && SessionHelper.ShouldShowIdleMessage())
                         App.ShowIdleMessage();
                     else

@@ -6,7 +6,6 @@ using Microsoft.Phone.Controls;
 using Ixmezo.ViewModels;
 using Ixmezo.Helpers;
 using Ixmezo.PlaybackAgent;
-using Ixmezo.Kochava;
 
 namespace Ixmezo.Views
 {

@@ -8,7 +8,6 @@ using System.Windows.Controls;
 using System.Windows.Media.Imaging;
 using Ixmezo.Helpers;
 using System.Linq;
-using Ixmezo.Kochava;
 
 namespace Ixmezo.Views
 {

@@ -1,5 +1,4 @@
 using Ixmezo.ViewModels;
-using Ixmezo.Utilities;
 using Windows.Phone.Speech.Recognition;
 using Windows.Phone.Speech.Synthesis;
 using Microsoft.Phone.Controls;
@@ -19,9 +18,7 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using Microsoft.Phone.Shell;
 using Microsoft.Phone.Tasks;
-using PlayerBackground;
 using RalroZa.Models;
-using RalroZa.Services;
 using System.Windows.Resources;
 
 namespace Ixmezo.Views

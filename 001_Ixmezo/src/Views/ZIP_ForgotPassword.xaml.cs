@@ -1,14 +1,10 @@
-using RalroZa.API;
 using RalroZa.Helpers;
-using RalroZa.Models.Request;
 using System;
 using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Phone.Controls;
-using RalroZa.Models.Response;
 using System.Windows.Navigation;
 using Ixmezo.ViewModels;
-using Ixmezo.Kochava;
 
 namespace Ixmezo.Views
 {
