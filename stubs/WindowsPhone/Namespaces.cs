@@ -13,3 +13,10 @@ namespace Windows.Phone.Speech.Recognition
     {
     }
 }
+
+namespace Microsoft.Phone.Shell
+{
+    internal static class NamespaceHolder
+    {
+    }
+}

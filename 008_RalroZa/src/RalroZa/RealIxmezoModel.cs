@@ -139,13 +139,9 @@ namespace RalroZa
             worker.Enqueue();
         }
 
-        /// <summary>
-        /// This uses the same music-token factory as StationCreateStationUsingMusicToken, so the
-        /// station token is passed wherever a music token is expected.
-        /// </summary>
         public void StationCreateStationWithStationToken(string stationToken, Action<Exception, Station> callback)
         {
-            var worker = StationCreateStationQueueItem.CreateUsingMusicToken(stationToken, callback);
+            var worker = StationCreateStationQueueItem.CreateUsingStationToken(stationToken, callback);
             worker.Enqueue();
         }
 

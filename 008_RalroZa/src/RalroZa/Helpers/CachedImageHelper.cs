@@ -68,9 +68,9 @@ namespace RalroZa.Helpers
                             store.CreateDirectory("Shared");
                         }
 
-                        if (!store.DirectoryExists("Shared\\ShellContent"))
+                        if (!store.DirectoryExists("Shared/ShellContent"))
                         {
-                            store.CreateDirectory("Shared\\ShellContent");
+                            store.CreateDirectory("Shared/ShellContent");
                         }
 
                         try
@@ -129,9 +129,9 @@ namespace RalroZa.Helpers
                             store.CreateDirectory("Shared");
                         }
 
-                        if (!store.DirectoryExists("Shared\\ShellContent"))
+                        if (!store.DirectoryExists("Shared/ShellContent"))
                         {
-                            store.CreateDirectory("Shared\\ShellContent");
+                            store.CreateDirectory("Shared/ShellContent");
                         }
 
                         try

@@ -22,7 +22,7 @@ namespace RalroZa.Helpers
   internal class RequestHelper
   {
     public static void ExecuteRequest<T1, T2>(T1 request, string method, Action<Exception, T2> callback, 
-      bool useSsl, bool encryptRequest) where T1 : class where T2 : class, INullEquivalentAware
+      bool useSsl = false, bool encryptRequest = true) where T1 : class where T2 : class, INullEquivalentAware
     {
       if (request == null)
       {

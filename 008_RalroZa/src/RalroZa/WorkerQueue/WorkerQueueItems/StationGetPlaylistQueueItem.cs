@@ -10,14 +10,14 @@ namespace RalroZa.WorkerQueue.WorkerQueueItems
 	/// </summary>
 	public class StationGetPlaylistQueueItem : WorkerQueueItem
 	{
-		public StationGetPlaylistQueueItem(string stationToken, bool? forceExplicitSetting, Action<Exception, IEnumerable<TrackOrAd>> callback)
+		public StationGetPlaylistQueueItem(string stationToken, bool? forceExplicitSetting, Action<Exception, IEnumerable<BaseTrackOrAd>> callback)
 		{
 			this.stationToken = stationToken;
 			this.forceExplicit = forceExplicitSetting;
 			this.Callback = callback;
 		}
 
-		public Action<Exception, IEnumerable<TrackOrAd>> Callback { get; set; }
+		public Action<Exception, IEnumerable<BaseTrackOrAd>> Callback { get; set; }
 		private readonly string stationToken;
 		private readonly bool? forceExplicit;
 

@@ -1,0 +1,7 @@
+namespace RalroZa.Models {
+    public class AdGetAdMetadataResult : AdMetadata {
+        public AdMetadata AsAdMetadata() {
+            return this;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace RalroZa.Models {
+    public class StationGetStationResult : Station {
+        public Station AsStation() {
+            return this;
+        }
+    }
+}

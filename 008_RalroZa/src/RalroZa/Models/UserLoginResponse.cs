@@ -1,0 +1,14 @@
+namespace RalroZa.Models {
+    using System;
+    using Helpers;
+    using Newtonsoft.Json;
+
+    public class UserLoginResponse : BaseResponse, INullEquivalentAware {
+        [JsonProperty(PropertyName = "result")]
+        public UserLoginResult Result { get; set; }
+
+        public bool IsNullEquivalent() {
+            return String.IsNullOrWhiteSpace(Status);
+        }
+    }
+}
