@@ -8,6 +8,9 @@ namespace Microsoft.AppStudio.Phone
 {
     public interface IIsolatedStorageService
     {
+        T Read<T>(string file);
+
+        void Write<T>(T value, string file);
     }
 
     public class IsolatedStorageService : IIsolatedStorageService
