@@ -13,3 +13,10 @@ namespace Windows.Phone.Speech.Recognition
     {
     }
 }
+
+namespace Windows.Storage
+{
+    internal static class NamespaceHolder
+    {
+    }
+}
