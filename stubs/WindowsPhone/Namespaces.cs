@@ -20,3 +20,10 @@ namespace Microsoft.Phone.Shell
     {
     }
 }
+
+namespace Windows.Storage
+{
+    internal static class NamespaceHolder
+    {
+    }
+}
