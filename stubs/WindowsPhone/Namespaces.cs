@@ -13,3 +13,17 @@ namespace Windows.Phone.Speech.Recognition
     {
     }
 }
+
+namespace Microsoft.Phone.Shell
+{
+    internal static class NamespaceHolder
+    {
+    }
+}
+
+namespace Windows.Storage
+{
+    internal static class NamespaceHolder
+    {
+    }
+}
