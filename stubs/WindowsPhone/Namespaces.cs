@@ -1,12 +1,5 @@
 // Stand-in for the Windows Phone 8 SDK: namespaces that the code imports and uses no type of.
 // Each holds an internal placeholder so that its using compiles.
-namespace System.Windows.Controls
-{
-    internal static class NamespaceHolder
-    {
-    }
-}
-
 namespace Windows.Phone.Speech.Recognition
 {
     internal static class NamespaceHolder

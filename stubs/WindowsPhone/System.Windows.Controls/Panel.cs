@@ -1,0 +1,7 @@
+// Stand-in for the phone's System.Windows.Controls.Panel.
+namespace System.Windows.Controls
+{
+    public class Panel : FrameworkElement
+    {
+    }
+}
