@@ -1,10 +1,10 @@
-// Stand-in for the Windows Phone 8 SDK's imaging types (System.Windows.Media.Imaging).
-// Nothing is drawn: a bitmap keeps the bytes it was given.
+// Stand-in for the phone's System.Windows.Media.Imaging.BitmapSource. Nothing is drawn: a bitmap keeps the
+// bytes it was given.
 using System.IO;
 
 namespace System.Windows.Media.Imaging
 {
-    public class BitmapImage
+    public abstract class BitmapSource : ImageSource
     {
         public byte[] Data { get; private set; }
 
