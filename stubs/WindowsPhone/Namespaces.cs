@@ -20,3 +20,45 @@ namespace Windows.Storage
     {
     }
 }
+
+namespace System.Windows.Ink
+{
+    internal static class NamespaceHolder
+    {
+    }
+}
+
+namespace System.Windows.Shapes
+{
+    internal static class NamespaceHolder
+    {
+    }
+}
+
+namespace System.Device.Location
+{
+    internal static class NamespaceHolder
+    {
+    }
+}
+
+namespace Windows.Phone.Speech.Synthesis
+{
+    internal static class NamespaceHolder
+    {
+    }
+}
+
+namespace Windows.Foundation
+{
+    internal static class NamespaceHolder
+    {
+    }
+}
+
+namespace Windows.Networking.Connectivity
+{
+    internal static class NamespaceHolder
+    {
+    }
+}

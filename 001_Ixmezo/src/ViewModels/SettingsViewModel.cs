@@ -1,6 +1,7 @@
 using System;
 using Ixmezo.Resources;
 using Ixmezo.Views;
+using Ixmezo.CommandBinding;
 using RalroZa;
 using System.Collections.Generic;
 using RalroZa.Models;

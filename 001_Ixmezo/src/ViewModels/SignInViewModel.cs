@@ -3,17 +3,13 @@
 using System;
 using System.Windows.Input;
 using RalroZa;
-using RalroZa.DataTransferObjects;
 using RalroZa.Helpers;
 using RalroZa.Models;
 using Ixmezo.Views;
-using RalroZa.Enums;
-using RalroZa.DataTransferObjects.Responses;
 using Ixmezo.CommandBinding;
 using RalroZa.Exceptions;
 using Microsoft.Phone.Net.NetworkInformation;
 using Windows.Phone.System.Analytics;
-using RalroZa.Helpers.EventLogger;
 
 #endregion
 

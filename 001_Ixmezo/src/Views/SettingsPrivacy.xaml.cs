@@ -1,7 +1,6 @@
 using Ixmezo.ViewModels;
 using Windows.Phone.Speech.Recognition;
 using Windows.Phone.Speech.Synthesis;
-using Microsoft.AppStudio.Phone.Controls.Settings;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using RalroZa.Helpers;

@@ -1,6 +1,7 @@
 // Stand-in for the phone's Microsoft.Devices.MediaHistory: what the phone's music hub shows as now playing,
 // written to the console and kept for a test to read.
 using System;
+using System.Collections.Generic;
 
 namespace Microsoft.Devices
 {
@@ -27,6 +28,15 @@ namespace Microsoft.Devices
                 this.nowPlaying = value;
                 Console.WriteLine("Now playing: " + value.Title + (value.ImageStream.Length > 0 ? " (with art)" : string.Empty));
             }
+        }
+
+        /// <summary>The music hub's history, the latest last.</summary>
+        public List<MediaHistoryItem> RecentPlays { get; } = new List<MediaHistoryItem>();
+
+        public void WriteRecentPlay(MediaHistoryItem item)
+        {
+            this.RecentPlays.Add(item);
+            Console.WriteLine("Recently played: " + item.Title);
         }
     }
 }

@@ -4,5 +4,7 @@ namespace System.Windows.Controls
     public class TextBlock : FrameworkElement
     {
         public string Text { get; set; }
+
+        public TextWrapping TextWrapping { get; set; }
     }
 }

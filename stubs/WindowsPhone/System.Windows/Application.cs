@@ -27,6 +27,19 @@ namespace System.Windows
             get { return this.host; }
         }
 
+        /// <summary>What the app shows: its root frame.</summary>
+        public UIElement RootVisual { get; set; }
+
+        /// <summary>True once the app has closed itself.</summary>
+        public bool IsTerminated { get; private set; }
+
+        /// <summary>Closes the app: the phone host stops when it sees IsTerminated.</summary>
+        public void Terminate()
+        {
+            this.IsTerminated = true;
+            Console.WriteLine("[app] terminated");
+        }
+
         /// <summary>A file of the app's package (beside the program), or null when the package has none.</summary>
         public static StreamResourceInfo GetResourceStream(Uri uriResource)
         {

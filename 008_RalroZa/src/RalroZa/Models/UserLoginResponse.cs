@@ -3,7 +3,7 @@ namespace RalroZa.Models {
     using Helpers;
     using Newtonsoft.Json;
 
-    public class UserLoginResponse : BaseResponse, INullEquivalentAware {
+    public class UserLoginResponse : ServerErrorResponse, INullEquivalentAware {
         [JsonProperty(PropertyName = "result")]
         public UserLoginResult Result { get; set; }
 

@@ -1,0 +1,12 @@
+// Stand-in for the phone toolkit's Microsoft.Phone.Controls.Primitives.LoopingSelector.
+using System.Windows.Controls;
+
+namespace Microsoft.Phone.Controls.Primitives
+{
+    public class LoopingSelector : Control
+    {
+        public ILoopingSelectorDataSource DataSource { get; set; }
+
+        public bool IsExpanded { get; set; }
+    }
+}

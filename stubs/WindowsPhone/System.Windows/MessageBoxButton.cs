@@ -1,0 +1,9 @@
+// Stand-in for the phone's System.Windows.MessageBoxButton.
+namespace System.Windows
+{
+    public enum MessageBoxButton
+    {
+        OK,
+        OKCancel,
+    }
+}

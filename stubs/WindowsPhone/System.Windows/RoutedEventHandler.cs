@@ -1,0 +1,5 @@
+// Stand-in for the phone's System.Windows.RoutedEventHandler.
+namespace System.Windows
+{
+    public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
+}

@@ -1,0 +1,7 @@
+// Stand-in for the phone's System.Windows.Style: styles are not applied (nothing is drawn).
+namespace System.Windows
+{
+    public class Style
+    {
+    }
+}
