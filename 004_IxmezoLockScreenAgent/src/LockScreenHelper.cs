@@ -75,7 +75,7 @@ namespace Ixmezo.LockScreenAgent
                     {
                         if (isf.DirectoryExists(LockscreenFolder))
                         {
-                            var files = isf.GetFileNames("/Lockscreen/");
+                            var files = isf.GetFileNames("Lockscreen/");
                             foreach (string s in files)
                             {
                                 isf.DeleteFile("/Lockscreen/" + s);
