@@ -140,7 +140,7 @@ namespace Ixmezo.Tiles
                         // returned.
                         if (s != null)
                         {
-                            var wb = new WriteableBitmap(NowPlayingLargeLayoutRoot);
+                            var wb = new WriteableBitmap(NowPlayingLargeLayoutRoot, null);
 
                             // Write out to the jpeg image file
                             wb.SaveJpeg(s, 432, 210, 0, 90);

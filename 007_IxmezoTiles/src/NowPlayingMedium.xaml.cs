@@ -146,7 +146,7 @@ namespace Ixmezo.Tiles
                         // returned.
                         if (s != null)
                         {
-                            var wb = new WriteableBitmap(NowPlayingMediumLayoutRoot);
+                            var wb = new WriteableBitmap(NowPlayingMediumLayoutRoot, null);
 
                             // Write out to the jpeg image file
                             wb.SaveJpeg(s, 210, 210, 0, 90);

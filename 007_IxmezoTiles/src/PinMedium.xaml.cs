@@ -72,7 +72,7 @@ namespace Ixmezo.Tiles
                     {
                         if (s != null)
                         {
-                            var wb = new WriteableBitmap(PinMediumLayoutRoot);
+                            var wb = new WriteableBitmap(PinMediumLayoutRoot, null);
 
                             // Write out to the jpeg image file
                             wb.SaveJpeg(s, 210, 210, 0, 90);

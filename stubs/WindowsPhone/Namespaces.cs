@@ -6,10 +6,3 @@ namespace Windows.Phone.Speech.Recognition
     {
     }
 }
-
-namespace Microsoft.Phone.Shell
-{
-    internal static class NamespaceHolder
-    {
-    }
-}
