@@ -1,8 +1,8 @@
 // Stand-in for the phone build's XAML markup compiler: for each .xaml with x:Class (an AdditionalFiles item)
 // it generates the partial class: an internal field per x:Name with its element's full type name, and
 // InitializeComponent() that creates the named elements, sets those that a property element holds on their
-// owner (a page's ApplicationBar), and wires each event attribute of the root and the named elements to its
-// handler. Unnamed elements, templates, resources, styles and bindings are not built.
+// owner (a page's ApplicationBar), and wires each event attribute to its handler (an unnamed element with
+// events is built for that alone). Other unnamed elements, templates, resources, styles and bindings are not built.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -105,7 +105,9 @@ namespace XamlCompiler
 
             public readonly StringBuilder Body = new StringBuilder();
 
-            /// <summary>Reads an element below the root; owner is the nearest built element (null when unnamed).</summary>
+            private int locals;
+
+            /// <summary>Reads an element below the root; owner is the element that holds it, when that is built.</summary>
             public void Visit(XElement element, string owner, INamedTypeSymbol ownerType)
             {
                 string local = element.Name.LocalName;
@@ -120,43 +122,57 @@ namespace XamlCompiler
                     return;
                 }
 
-                // A property element: the named elements directly in it are set on (or added to) its owner.
+                // A property element: the built elements directly in it are set on (or added to) its owner.
                 string property = local.Substring(local.LastIndexOf('.') + 1);
                 foreach (XElement child in element.Elements())
                 {
-                    string name = this.Build(child);
-                    if (name != null && owner != null)
+                    string built = this.Build(child);
+                    if (built != null && owner != null)
                     {
-                        this.Body.AppendLine("            " + owner + "." + property + (IsCollection(ownerType, property) ? ".Add(this." + name + ");" : " = this." + name + ";"));
+                        this.Body.AppendLine("            " + owner + "." + property + (IsCollection(ownerType, property) ? ".Add(" + built + ");" : " = " + built + ";"));
                     }
                 }
             }
 
-            /// <summary>Creates a named element and wires its events; returns its name, or null when it is not built.</summary>
+            /// <summary>
+            /// Creates a named element (a field), or an unnamed one that has events (a local), and wires its events;
+            /// returns the expression that holds it, or null when it is not built.
+            /// </summary>
             private string Build(XElement element)
             {
                 string typeName = this.TypeName(element.Name);
-                string name = (string)element.Attribute(XName.Get("Name", XamlNamespace)) ?? (string)element.Attribute("Name");
                 if (typeName == null)
                 {
                     return null;
                 }
 
                 INamedTypeSymbol type = this.Compilation.GetTypeByMetadataName(typeName);
+                string name = (string)element.Attribute(XName.Get("Name", XamlNamespace)) ?? (string)element.Attribute("Name");
+                string target = null;
                 if (name != null)
                 {
                     this.Fields.AppendLine("        internal global::" + typeName + " " + name + ";");
                     this.Fields.AppendLine();
-                    this.Body.AppendLine("            this." + name + " = new global::" + typeName + "();");
-                    this.WireEvents(element, "this." + name, type);
+                    target = "this." + name;
+                    this.Body.AppendLine("            " + target + " = new global::" + typeName + "();");
+                }
+                else if (element.Attributes().Any(a => a.Name.Namespace == XNamespace.None && HasEvent(type, a.Name.LocalName)))
+                {
+                    target = "element" + this.locals++;
+                    this.Body.AppendLine("            var " + target + " = new global::" + typeName + "();");
+                }
+
+                if (target != null)
+                {
+                    this.WireEvents(element, target, type);
                 }
 
                 foreach (XElement child in element.Elements())
                 {
-                    this.Visit(child, name == null ? null : "this." + name, type);
+                    this.Visit(child, target, type);
                 }
 
-                return name;
+                return target;
             }
 
             /// <summary>Wires each attribute that names an event of the element's type to the handler it names.</summary>
