@@ -4,7 +4,7 @@
 // constructed; NavigationContext.QueryString holds the decoded query; the old page gets OnNavigatingFrom
 // (which may cancel) and OnNavigatedFrom, the new one OnNavigatedTo and then Loaded. Pages left forward stay
 // alive in the back stack, and going back shows the same page again. The back key goes to the page first,
-// and with an empty back stack it closes the app.
+// and with an empty back stack it closes the app. Navigated tells of each page shown.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -27,6 +27,9 @@ namespace Microsoft.Phone.Controls
         {
             this.navigationService = new NavigationService(this);
         }
+
+        /// <summary>Raised when a page has become the content, before its OnNavigatedTo.</summary>
+        public event NavigatedEventHandler Navigated;
 
         public UriMapperBase UriMapper { get; set; }
 
@@ -130,7 +133,7 @@ namespace Microsoft.Phone.Controls
 
             if (oldPage != null)
             {
-                oldPage.OnNavigatedFrom(new NavigationEventArgs(target, mode, true));
+                oldPage.OnNavigatedFrom(new NavigationEventArgs(page, target, mode, true));
                 if (mode == NavigationMode.New)
                 {
                     this.backStack.Add(new JournalEntry(this.currentSource, oldPage));
@@ -139,7 +142,13 @@ namespace Microsoft.Phone.Controls
 
             this.currentSource = target;
             this.Content = page;
-            page.OnNavigatedTo(new NavigationEventArgs(target, mode, true));
+            var arrived = new NavigationEventArgs(page, target, mode, true);
+            if (this.Navigated != null)
+            {
+                this.Navigated(this, arrived);
+            }
+
+            // Loaded comes first after the navigation, before what OnNavigatedTo hands to the dispatcher.
             this.Dispatcher.BeginInvoke(() =>
             {
                 if (this.Content == page)
@@ -147,6 +156,7 @@ namespace Microsoft.Phone.Controls
                     page.RaiseLoaded();
                 }
             });
+            page.OnNavigatedTo(arrived);
         }
 
         private static Type FindPageType(Uri uri)

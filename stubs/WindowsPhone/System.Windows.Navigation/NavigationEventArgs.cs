@@ -3,12 +3,16 @@ namespace System.Windows.Navigation
 {
     public class NavigationEventArgs : EventArgs
     {
-        public NavigationEventArgs(Uri uri, NavigationMode navigationMode, bool isNavigationInitiator)
+        public NavigationEventArgs(object content, Uri uri, NavigationMode navigationMode, bool isNavigationInitiator)
         {
+            this.Content = content;
             this.Uri = uri;
             this.NavigationMode = navigationMode;
             this.IsNavigationInitiator = isNavigationInitiator;
         }
+
+        /// <summary>The page navigated to.</summary>
+        public object Content { get; private set; }
 
         public Uri Uri { get; private set; }
 
