@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices.WindowsRuntime;
 using System.Windows;
 using System.Windows.Resources;
 using System.Threading.Tasks;
@@ -132,7 +131,7 @@ namespace Ixmezo.PlaybackAgent.PlayStateActions
             {
                 if (track != null && track.AlbumArt != null)
                 {
-                    using (Stream st = CachedImageHelper.GetCachedImageStream(track.AlbumArt.AbsoluteUri))
+                    using (Stream st = RalroZa.Helpers.CachedImageHelper.GetCachedImageStream(track.AlbumArt.AbsoluteUri))
                     {
                         // This seems to fail a lot on the emulator with "insufficient disk space" exceptions,
                         // no idea if its related but it shouldn't stop playback. GetHistoryItem can
@@ -308,7 +307,7 @@ namespace Ixmezo.PlaybackAgent.PlayStateActions
             var t = listHolder.Playlist.AudioTracks.FirstOrDefault();
             // The art is cached first because UpdateNowPlayingArtwork reads it only from the
             // cache.
-            await CachedImageHelper.CacheImageAsync(tt);
+            await RalroZa.Helpers.CachedImageHelper.CacheImageAsync(tt);
 
             UpdateNowPlayingArtwork(track);
 

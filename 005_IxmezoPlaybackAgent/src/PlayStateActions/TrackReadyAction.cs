@@ -72,7 +72,7 @@ namespace Ixmezo.PlaybackAgent.PlayStateActions
                 // Cache lookup is keyed by OriginalString while caching uses AbsoluteUri.
                 if (track != null && track.AlbumArt != null && !CachedImageWorker.IsCached(track.AlbumArt.OriginalString))
                 {
-                    await CachedImageHelper.CacheImageAsync(track.AlbumArt.AbsoluteUri);
+                    await RalroZa.Helpers.CachedImageHelper.CacheImageAsync(track.AlbumArt.AbsoluteUri);
                 }
                 this.CheckShouldContinue(player);
                 // Set only on the normal path, after caching, so artwork loading can use the

@@ -49,9 +49,7 @@ namespace Ixmezo.PlaybackAgent.UserActions
 
         protected override Task InnerExecute(BackgroundAudioPlayer player, AudioTrack track, object param)
         {
-            // Returns a null Task rather than a completed one; Execute passes it through, so
-            // callers awaiting it receive null.
-            return null;
+            return this.GetCompletedTask();
         }
 
         #endregion Methods

@@ -33,7 +33,7 @@ namespace Ixmezo.PlaybackAgent.UserActions
 
         protected override Task InnerExecute(BackgroundAudioPlayer player, AudioTrack track, Object param)
         {
-            return null;
+            return this.GetCompletedTask();
         }
     }
 }

@@ -42,7 +42,7 @@ namespace Ixmezo.PlaybackAgent.UserActions
         {
             string stationId = SessionHelper.ReadNowPlayingStationId();
             // When no track is loaded, the ad check is skipped and only the skip limit decides.
-            if (SessionHelper.CanUserSkip(stationId) && (player.Track == null || !player.Track.Tag.GetIsAd()))
+            if (SessionHelper.CanUserSkip(stationId) && (player.Track == null || !TrackTagHelper.GetIsAd(player.Track.Tag)))
             {
                 // A skip cancels a sleep timer that is already due.
                 if (SleepTimer.ShouldSleep()) SleepTimer.ClearSleepTimer();
