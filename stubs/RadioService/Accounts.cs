@@ -109,7 +109,6 @@ namespace RadioService
             return new JObject
             {
                 ["userId"] = user.UserId,
-                ["username"] = user.Username,
                 ["userAuthToken"] = token,
                 ["hasAudioAds"] = true,
                 ["listeningTimeoutMinutes"] = 480,

@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -35,6 +36,7 @@ namespace RadioService
             InvalidGender = 1027, UserNotFound = 1029, InvalidAdToken = 1030, ErrorDeviceModelAlreadyExists = 1033;
 
         private const int SyncTimeTolerance = 3600;
+        private const int PortWaitSeconds = 300;
 
         private static readonly object StartLock = new object();
         private static WebApplication app;
@@ -88,17 +90,30 @@ namespace RadioService
                 }
 
                 var certificate = X509Certificate2.CreateFromPemFile(Path.Combine(CertificateFolder, "localhost.crt"), Path.Combine(CertificateFolder, "localhost.key"));
-                var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
-                builder.Logging.SetMinimumLevel(LogLevel.Warning);
-                builder.WebHost.ConfigureKestrel(kestrel =>
+                for (var attempt = 1; app == null; attempt++)
                 {
-                    kestrel.ListenLocalhost(80);
-                    kestrel.ListenLocalhost(443, listen => listen.UseHttps(certificate));
-                });
-                var web = builder.Build();
-                web.Run(Handle);
-                web.StartAsync().GetAwaiter().GetResult();
-                app = web;
+                    var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
+                    builder.Logging.SetMinimumLevel(LogLevel.Warning).AddFilter("Microsoft.Extensions.Hosting", LogLevel.None);
+                    builder.WebHost.ConfigureKestrel(kestrel =>
+                    {
+                        kestrel.ListenLocalhost(80);
+                        kestrel.ListenLocalhost(443, listen => listen.UseHttps(certificate));
+                    });
+                    var web = builder.Build();
+                    web.Run(Handle);
+                    try
+                    {
+                        web.StartAsync().GetAwaiter().GetResult();
+                        app = web;
+                    }
+                    catch (IOException) when (attempt < PortWaitSeconds)
+                    {
+                        // another process on this machine (a second test run) holds the ports: wait for them
+                        Console.Error.WriteLine("RadioService: ports 80/443 in use, waiting");
+                        ((IDisposable)web).Dispose();
+                        Thread.Sleep(1000);
+                    }
+                }
             }
         }
 
@@ -178,6 +193,11 @@ namespace RadioService
             catch (ApiException e)
             {
                 return Json(new JObject { ["stat"] = "fail", ["message"] = e.Message, ["code"] = e.Code });
+            }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine("RadioService: " + method + ": " + e);
+                return Json(new JObject { ["stat"] = "fail", ["message"] = e.Message, ["code"] = InternalError });
             }
         }
 

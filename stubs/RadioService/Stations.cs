@@ -82,7 +82,6 @@ namespace RadioService
                 ["allowAddMusic"] = !station.IsQuickMix,
                 ["allowRename"] = !station.IsQuickMix,
                 ["allowDelete"] = !station.IsQuickMix,
-                ["dateCreated"] = new JObject { ["time"] = new DateTimeOffset(station.Created).ToUnixTimeMilliseconds() },
             };
             if (art)
             {
@@ -198,8 +197,7 @@ namespace RadioService
                     ["allowFeedback"] = true,
                     ["songRating"] = liked ? 1 : 0,
                     ["trackLength"] = song.Seconds,
-                    ["stationId"] = source.Token,
-                    ["songDetailUrl"] = "http://localhost/music/" + song.Token,
+                    ["shareUrl"] = "http://localhost/share/" + play.Token,
                 };
                 AddAudio(track, play.Token);
                 items.Add(track);
@@ -221,15 +219,9 @@ namespace RadioService
             var map = new JObject();
             foreach (var quality in AudioQualities)
             {
-                map[quality.Key] = new JObject
-                {
-                    ["audioUrl"] = "http://localhost/audio/" + token + "/" + quality.Key + ".wav",
-                    ["bitrate"] = (quality.Value * 8 / 1000).ToString(),
-                    ["encoding"] = "wav",
-                };
+                map[quality.Key] = new JObject { ["audioUrl"] = "http://localhost/audio/" + token + "/" + quality.Key + ".wav" };
             }
 
-            json["audioUrl"] = map["mediumQuality"]["audioUrl"];
             json["audioUrlMap"] = map;
         }
 
