@@ -7,13 +7,6 @@ namespace Windows.Phone.Speech.Recognition
     }
 }
 
-namespace Microsoft.Phone.Shell
-{
-    internal static class NamespaceHolder
-    {
-    }
-}
-
 namespace Windows.Storage
 {
     internal static class NamespaceHolder
