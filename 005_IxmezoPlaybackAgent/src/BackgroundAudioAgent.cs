@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Microsoft.AppStudio.Phone;
 using Microsoft.AppStudio.Phone.Audio.BackgroundAgent;
 using Microsoft.AppStudio.Phone.Audio.BackgroundAgent.Events;
+using Microsoft.AppStudio.Phone.Audio.BackgroundAgent.PlayStateActions;
 using Microsoft.AppStudio.Phone.Audio.Data;
 using Microsoft.AppStudio.Phone.BackgroundErrors;
 using Microsoft.AppStudio.Phone.Extensions;
