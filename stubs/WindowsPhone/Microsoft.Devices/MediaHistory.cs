@@ -1,6 +1,7 @@
-// Stand-in for the phone's Microsoft.Devices.MediaHistory: what the phone's music hub shows as now playing,
-// written to the console and kept for a test to read.
+// Stand-in for the phone's Microsoft.Devices.MediaHistory: what the phone's music hub shows as now playing
+// (its image read when it is set), written to the console and kept for a test to read.
 using System;
+using System.IO;
 
 namespace Microsoft.Devices
 {
@@ -24,8 +25,10 @@ namespace Microsoft.Devices
 
             set
             {
-                this.nowPlaying = value;
-                Console.WriteLine("Now playing: " + value.Title + (value.ImageStream.Length > 0 ? " (with art)" : string.Empty));
+                var image = new MemoryStream();
+                value.ImageStream.CopyTo(image);
+                this.nowPlaying = new MediaHistoryItem { Title = value.Title, Source = value.Source, ImageStream = image };
+                Console.WriteLine("Now playing: " + value.Title + (image.Length > 0 ? " (with art)" : string.Empty));
             }
         }
     }

@@ -185,7 +185,7 @@ namespace Microsoft.Phone.BackgroundAudio
             lock (this.gate)
             {
                 this.playWhenReady = false;
-                if (this.track != null && this.state != PlayState.Paused && this.state != PlayState.BufferingStarted)
+                if (this.track != null && this.state != PlayState.Paused)
                 {
                     this.Halt();
                     this.ChangeState(PlayState.Paused);
@@ -204,7 +204,7 @@ namespace Microsoft.Phone.BackgroundAudio
             lock (this.gate)
             {
                 this.Halt();
-                this.loads++;
+                this.playWhenReady = false;
                 this.position = TimeSpan.Zero;
                 if (this.state != PlayState.Stopped)
                 {
@@ -287,8 +287,11 @@ namespace Microsoft.Phone.BackgroundAudio
                 }
 
                 loading.Duration = length;
-                this.ChangeState(PlayState.TrackReady);
-                this.calls.Add(() => this.StartWhenAsked(load));
+                if (this.state == PlayState.BufferingStarted)
+                {
+                    this.ChangeState(PlayState.TrackReady);
+                    this.calls.Add(() => this.StartWhenAsked(load));
+                }
             }
         }
 
