@@ -20,3 +20,10 @@ namespace Windows.Storage
     {
     }
 }
+
+namespace Microsoft.Phone.Shell
+{
+    internal static class NamespaceHolder
+    {
+    }
+}
