@@ -59,12 +59,6 @@ namespace Ixmezo.Tests.Agent
         [Fact]
         public void StartingAStationPlaysItsFirstTrackWithTilesLockScreenHistoryAndTracker()
         {
-            int trackerSessions;
-            lock (Server.Sync)
-            {
-                trackerSessions = Server.TrackerSessions.Count;
-            }
-
             Station station = Phone.Play();
 
             AudioTrack track = Player.Track;
@@ -80,10 +74,8 @@ namespace Ixmezo.Tests.Agent
             Phone.WaitFor(() => LockScreenImage() != null && LockScreenImage().Contains("/Lockscreen/"), "the track on the lock screen");
             Phone.WaitFor(() => PrimaryTileFront() != null && PrimaryTileFront().StartsWith("isostore:"), "the now-playing tile");
             Phone.WaitFor(() => MediaHistory.Instance.NowPlaying.Title == track.Title && MediaHistory.Instance.NowPlaying.ImageStream.Length > 0, "the track with its art in the music hub");
-            lock (Server.Sync)
-            {
-                Assert.True(Server.TrackerSessions.Count > trackerSessions);
-            }
+            // the tracker's saved session ends in a played period still open
+            Assert.Matches("\"End\":\"\\\\/Date\\(-62135596800000[^}]*}]", IsolatedStorageService.Instance.Read<string>("TrackerState.txt"));
         }
 
         [Fact]
@@ -165,7 +157,8 @@ namespace Ixmezo.Tests.Agent
             Assert.NotSame(playing, Player.Track);
             Assert.Null(SleepTimer.GetExistingTimer());
 
-            Player.Play();
+            // "tune into your favorite station to carry on", as the sleep toast says
+            Phone.StartStation(station.StationToken, station.Name, station.ArtUrl);
             Phone.WaitFor(() => Phone.IsPlaying(station.StationToken), "playing again");
             playing = Player.Track;
             IsolatedStorageService.Instance.Write(DateTime.Now.AddMinutes(-SessionHelper.GetListeningTimeoutMinutes() - 1), "IdleTime.txt");

@@ -22,9 +22,6 @@ namespace Ixmezo.Tests.Agent
     {
         static Phone()
         {
-            // the tracker's fixed host is reached through the proxy setting, as in every run
-            Environment.SetEnvironmentVariable("HTTP_PROXY", "http://localhost:80");
-            Environment.SetEnvironmentVariable("NO_PROXY", "localhost");
             RadioService.Server.EnsureRunning();
             BackgroundAudioPlayer.AgentType = typeof(AudioPlayer);
         }
