@@ -62,9 +62,7 @@ namespace Ixmezo.PlaybackAgent.PlayStateActions
             {
                 SessionHelper.ClearShouldClearPlaylist();
                 this.listHolder.Playlist.Clear();
-                // The fetched track is not assigned to the player here; PlayTrack resumes whatever
-                // track the player already holds.
-                await this.listHolder.Playlist.GetNextTrack(this.currentStation, this.model, false);
+                player.Track = await this.listHolder.Playlist.GetNextTrack(this.currentStation, this.model, false);
                 player.PlayTrack();
             }
             else

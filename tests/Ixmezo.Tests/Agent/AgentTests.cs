@@ -195,6 +195,23 @@ namespace Ixmezo.Tests.Agent
         }
 
         [Fact]
+        public void KidsCornerStartPlaysTheHeadOfThePlaylistRefilledAtTrackReady()
+        {
+            Phone.SignIn();
+            Station station = Phone.CreateStation("G101");
+
+            Phone.StartStation(station.StationToken, station.Name, station.ArtUrl, true);
+
+            Phone.WaitFor(() => Phone.IsPlaying(station.StationToken), "a track playing");
+            string next = TrackTagHelper.GetTrackId(SessionHelper.ReadPlaylistFromIsolatedStorage(station.StationToken).AudioTracks[0].Tag);
+            lock (Server.Sync)
+            {
+                List<string> handedOut = Server.Plays.Values.Where(p => p.StationToken == station.StationToken).Select(p => p.Token).ToList();
+                Assert.Equal(handedOut[handedOut.IndexOf(next) - 1], TrackTagHelper.GetTrackId(Player.Track.Tag));
+            }
+        }
+
+        [Fact]
         public void SeekIsHandledWithoutAnError()
         {
             Phone.Play();

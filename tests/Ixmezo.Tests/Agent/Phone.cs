@@ -54,12 +54,17 @@ namespace Ixmezo.Tests.Agent
         }
 
         /// <summary>What NowPlayingViewModel does to start a station: a new session, no track, Play.</summary>
-        public static void StartStation(string stationToken, string name, string artUrl)
+        public static void StartStation(string stationToken, string name, string artUrl, bool kidsCorner = false)
         {
             SessionHelper.DeleteStationSession();
+            if (kidsCorner)
+            {
+                SessionHelper.SetShouldClearPlaylist();
+            }
+
             Player.Track = null;
             SessionHelper.ResetAudioPlayerError();
-            SessionHelper.WriteStationSessionToIsolatedStorage(stationToken, name, CachedImageWorker.GetCachedFilePath(artUrl), false);
+            SessionHelper.WriteStationSessionToIsolatedStorage(stationToken, name, CachedImageWorker.GetCachedFilePath(artUrl), kidsCorner);
             Player.Play();
         }
 
