@@ -54,6 +54,11 @@ namespace Ixmezo.Tests.Radio
             return Ok<Station>(cb => Model.StationCreateStationUsingMusicToken(genre, cb));
         }
 
+        internal static List<BaseTrackOrAd> Playlist(Station station)
+        {
+            return Ok<IEnumerable<BaseTrackOrAd>>(cb => Model.StationGetPlaylist(station.StationToken, null, cb)).ToList();
+        }
+
         internal static string NewEmail()
         {
             return "u" + Guid.NewGuid().ToString("N").Substring(0, 12) + "@example.com";

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading.Tasks;
 using RalroZa.Exceptions;
 using RalroZa.Helpers;
 using RalroZa.Models;
@@ -36,6 +38,88 @@ namespace Ixmezo.Tests.Radio
             Assert.Equal(byDate.Select(s => s.Name).OrderBy(n => n, StringComparer.OrdinalIgnoreCase), byName.Select(s => s.Name));
             Assert.Equal(created[0].Name, Ok<Station>(cb => Model.StationGetStation(created[0].StationToken, cb)).Name);
             Assert.Equal(ErrorCode.StationDoesNotExist, Refused<Station>(cb => Model.StationGetStation("S0", cb)));
+        }
+
+        [Fact]
+        public void CreateStationsThreeWaysAddVarietyAndDelete()
+        {
+            Station genre = NewStation();
+            Track track = Playlist(genre).First(t => t.IsTrack()).AsTrack();
+
+            Station byArtist = Ok<Station>(cb => Model.StationCreateStationUsingTrackToken(track.TrackToken, "artist", cb));
+            Station bySong = Ok<Station>(cb => Model.StationCreateStationUsingTrackToken(track.TrackToken, "song", cb));
+            Station copy = Ok<Station>(cb => Model.StationCreateStationWithStationToken(genre.StationToken, cb));
+            Assert.Contains(track.ArtistName, byArtist.Name);
+            Assert.Contains(track.SongName, bySong.Name);
+            Assert.Equal(genre.Name, copy.Name);
+
+            string artist = Ok<MusicSearchResponse>(cb => Model.MusicSearch(track.ArtistName, (e, r, term) => cb(e, r))).Result.Artists[0].MusicToken;
+            Assert.Equal("ok", Ok<StationAddMusicResponse>(cb => Model.StationAddMusic(copy.StationToken, artist, cb)).Status);
+            Assert.Equal("ok", Ok<BaseResponse>(cb => Model.DeleteStation(bySong.StationToken, cb)).Status);
+            List<string> left = Ok<IEnumerable<Station>>(cb => Model.UserGetStationList(cb)).Select(s => s.StationToken).ToList();
+            Assert.Contains(copy.StationToken, left);
+            Assert.DoesNotContain(bySong.StationToken, left);
+        }
+
+        [Fact]
+        public void MusicSearchFindsTheArtistAndShowsResultsByScore()
+        {
+            Track track = Playlist(NewStation()).First(t => t.IsTrack()).AsTrack();
+            string searched = null;
+            MusicSearchResponse response = Ok<MusicSearchResponse>(cb => Model.MusicSearch(track.ArtistName, (e, r, term) => { searched = term; cb(e, r); }));
+            IList<SearchResult> shown = response.Result.ToDisplayedSearchResults();
+
+            Assert.Equal(track.ArtistName, searched);
+            Assert.Contains(shown, r => r.Type == "Artist" && r.Name == track.ArtistName);
+            Assert.Equal(shown.Select(r => r.Score).OrderByDescending(x => x), shown.Select(r => r.Score));
+        }
+
+        [Fact]
+        public void AutocompleteSuggestsAndIsSuppressedWhileOneRequestRuns()
+        {
+            Track track = Playlist(NewStation()).First(t => t.IsTrack()).AsTrack();
+            string term = track.ArtistName.Substring(0, 3);
+            string url = SessionManager.Instance.PartnerUrls.AutoComplete;
+
+            string[] lines = Ok<string[]>(cb => Model.AutoComplete(url, term, cb, null));
+            Assert.Equal(term, lines[0]);
+            Assert.Contains(lines.Skip(1), l => l.Split('\t')[1] == track.ArtistName);
+
+            var suppressed = new TaskCompletionSource<bool>();
+            Model.AutoComplete(url, term, (e, r) => { }, null);
+            Model.AutoComplete(url, term, (e, r) => suppressed.TrySetResult(false), () => suppressed.TrySetResult(true));
+            Assert.True(suppressed.Task.Result);
+        }
+
+        [Fact]
+        public void ExplicitFilterReadAndSetShuffleSetAndShare()
+        {
+            Station station = NewStation();
+
+            foreach (bool filter in new[] { true, false })
+            {
+                Assert.Equal("ok", Ok<UserSetExplicitContentFilterResponse>(cb => Model.UserSetExplicitContentFilter(filter, cb)).Status);
+                Assert.Equal(filter, Ok<UserGetExplicitContentFilterResponse>(cb => Model.UserGetExplicitContentFilter(cb)).Result.IsExplicitContentFilterEnabled);
+            }
+
+            Assert.Equal("ok", Ok<UserSetQuickMixResponse>(cb => Model.UserSetQuickMix(new Collection<string> { station.StationToken }, cb)).Status);
+            Assert.Equal("ok", Ok<StationShareStationResponse>(cb => Model.StationShareStation(station.Id, new[] { "friend@example.com" }, "Listen", cb)).Status);
+        }
+
+        [Fact]
+        public void RecentStationsAreKeptOnTheDevice()
+        {
+            string user = Guid.NewGuid().ToString("N");
+            Station one = new Station { StationToken = "S1", Name = "One" }, two = new Station { StationToken = "S2", Name = "Two" };
+
+            foreach (Station station in new[] { one, two, one })
+            {
+                Ok(cb => Model.UserAddRecentStation(user, station, cb));
+            }
+
+            Assert.Equal(new[] { "S1", "S2" }, Ok<IEnumerable<Station>>(cb => Model.UserGetRecentStations(user, cb)).Select(s => s.StationToken));
+            Ok(cb => Model.UserDeleteRecentStation(user, "S1", cb));
+            Assert.Equal(new[] { "S2" }, Ok<IEnumerable<Station>>(cb => Model.UserGetRecentStations(user, cb)).Select(s => s.StationToken));
         }
 
         internal static IEnumerable<CategoryStation> GenreStations()
