@@ -2,6 +2,7 @@
 // listener-tracking server, on http://localhost:80 and https://localhost:443 in this process.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
@@ -231,7 +232,7 @@ namespace RadioService
         private static string EncryptedSyncTime()
         {
             var plain = new List<byte>(Guid.NewGuid().ToByteArray().Take(4));
-            plain.AddRange(Encoding.ASCII.GetBytes(Now().ToString()));
+            plain.AddRange(Encoding.ASCII.GetBytes(Now().ToString(CultureInfo.InvariantCulture)));
             while (plain.Count % 8 != 0)
             {
                 plain.Add(2);
