@@ -155,7 +155,8 @@ namespace RadioService
         {
             var user = call.User();
             var station = OwnStation(user, call.Text("stationToken"));
-            var filter = (bool?)call.Body["forceExplicitContentFilterEnabled"] ?? user.ExplicitContentFilter;
+            // forcing can only switch the filter on (kids corner); false leaves the user's setting
+            var filter = call.Flag("forceExplicitContentFilterEnabled") || user.ExplicitContentFilter;
             var sources = station.IsQuickMix ? QuickMixStations(user) : new[] { station };
             var candidates = new List<(Song Song, Station Station, string Seed)>();
             foreach (var source in sources)
