@@ -59,12 +59,6 @@ namespace Ixmezo.Tests.Agent
         [Fact]
         public void StartingAStationPlaysItsFirstTrackWithTilesLockScreenHistoryAndTracker()
         {
-            int trackerSessions;
-            lock (Server.Sync)
-            {
-                trackerSessions = Server.TrackerSessions.Count;
-            }
-
             Station station = Phone.Play();
 
             AudioTrack track = Player.Track;
@@ -80,10 +74,8 @@ namespace Ixmezo.Tests.Agent
             Phone.WaitFor(() => LockScreenImage() != null && LockScreenImage().Contains("/Lockscreen/"), "the track on the lock screen");
             Phone.WaitFor(() => PrimaryTileFront() != null && PrimaryTileFront().StartsWith("isostore:"), "the now-playing tile");
             Phone.WaitFor(() => MediaHistory.Instance.NowPlaying.Title == track.Title && MediaHistory.Instance.NowPlaying.ImageStream.Length > 0, "the track with its art in the music hub");
-            lock (Server.Sync)
-            {
-                Assert.True(Server.TrackerSessions.Count > trackerSessions);
-            }
+            // the tracker's saved session ends in a played period still open
+            Assert.Matches("\"End\":\"\\\\/Date\\(-62135596800000[^}]*}]", IsolatedStorageService.Instance.Read<string>("TrackerState.txt"));
         }
 
         [Fact]
@@ -165,7 +157,8 @@ namespace Ixmezo.Tests.Agent
             Assert.NotSame(playing, Player.Track);
             Assert.Null(SleepTimer.GetExistingTimer());
 
-            Player.Play();
+            // "tune into your favorite station to carry on", as the sleep toast says
+            Phone.StartStation(station.StationToken, station.Name, station.ArtUrl);
             Phone.WaitFor(() => Phone.IsPlaying(station.StationToken), "playing again");
             playing = Player.Track;
             IsolatedStorageService.Instance.Write(DateTime.Now.AddMinutes(-SessionHelper.GetListeningTimeoutMinutes() - 1), "IdleTime.txt");
@@ -199,6 +192,23 @@ namespace Ixmezo.Tests.Agent
             Phone.WaitFor(() => Phone.IsPlaying(station.StationToken) && LockScreenImage() != DefaultLockScreen, "playing again");
             Player.Close();
             Phone.WaitFor(() => !IsolatedStorageService.Instance.FileExists("StationSessionState") && LockScreenImage() == DefaultLockScreen && PrimaryTileFront().StartsWith("appdata:"), "shut down and cleared");
+        }
+
+        [Fact]
+        public void KidsCornerStartPlaysTheHeadOfThePlaylistRefilledAtTrackReady()
+        {
+            Phone.SignIn();
+            Station station = Phone.CreateStation("G101");
+
+            Phone.StartStation(station.StationToken, station.Name, station.ArtUrl, true);
+
+            Phone.WaitFor(() => Phone.IsPlaying(station.StationToken), "a track playing");
+            string next = TrackTagHelper.GetTrackId(SessionHelper.ReadPlaylistFromIsolatedStorage(station.StationToken).AudioTracks[0].Tag);
+            lock (Server.Sync)
+            {
+                List<string> handedOut = Server.Plays.Values.Where(p => p.StationToken == station.StationToken).Select(p => p.Token).ToList();
+                Assert.Equal(handedOut[handedOut.IndexOf(next) - 1], TrackTagHelper.GetTrackId(Player.Track.Tag));
+            }
         }
 
         [Fact]
