@@ -87,9 +87,12 @@ namespace Ixmezo
             Microsoft.Phone.BackgroundAudio.BackgroundAudioPlayer.Instance.Play();
         }
 
+        /// <summary>
+        /// A closed app hears no more of the player.
+        /// </summary>
         private static void Player_PlayStateChanged(object sender, EventArgs e)
         {
-            if (SessionHelper.ShouldShowIdleMessage())
+            if (!Application.Current.IsTerminated && SessionHelper.ShouldShowIdleMessage())
             {
                 RootFrame.Dispatcher.BeginInvoke(() => ShowIdleMessage());
             }

@@ -64,6 +64,7 @@ namespace Ixmezo.Tests.App
             }
 
             Assert.Null(Dispatcher.UnhandledException);
+            await OnUi(() => { Application.Current.Terminate(); return true; });
         }
 
         /// <summary>Runs the action on the phone's UI thread, as the phone runs the app.</summary>
