@@ -5,8 +5,6 @@ namespace Microsoft.Phone.Controls.Primitives
 {
     public class LoopingSelector : Control
     {
-        public ILoopingSelectorDataSource DataSource { get; set; }
-
         public bool IsExpanded { get; set; }
     }
 }

@@ -111,7 +111,7 @@ namespace Microsoft.Phone.Controls
             var oldPage = this.Content as Page;
             if (oldPage != null)
             {
-                var leaving = new NavigatingCancelEventArgs(target, mode);
+                var leaving = new NavigatingCancelEventArgs(target);
                 oldPage.OnNavigatingFrom(leaving);
                 if (leaving.Cancel)
                 {

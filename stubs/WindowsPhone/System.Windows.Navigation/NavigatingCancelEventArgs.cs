@@ -5,14 +5,11 @@ namespace System.Windows.Navigation
 {
     public class NavigatingCancelEventArgs : CancelEventArgs
     {
-        public NavigatingCancelEventArgs(Uri uri, NavigationMode navigationMode)
+        public NavigatingCancelEventArgs(Uri uri)
         {
             this.Uri = uri;
-            this.NavigationMode = navigationMode;
         }
 
         public Uri Uri { get; private set; }
-
-        public NavigationMode NavigationMode { get; private set; }
     }
 }

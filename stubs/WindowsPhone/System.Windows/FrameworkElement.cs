@@ -52,7 +52,7 @@ namespace System.Windows
         }
 
         /// <summary>Raises Loaded, as the phone does when the element enters the shown tree.</summary>
-        public void RaiseLoaded()
+        internal void RaiseLoaded()
         {
             if (this.Loaded != null)
             {

@@ -1,5 +1,5 @@
 // Stand-in for the phone's System.Windows.UIElement. Nothing is drawn, so layout has nothing to do: an
-// element measures at no size, and its key events come only from whoever raises them.
+// element measures at no size.
 using System.Windows.Input;
 using System.Windows.Media;
 
@@ -45,15 +45,6 @@ namespace System.Windows
         internal virtual Size MeasureCore(Size availableSize)
         {
             return new Size(0, 0);
-        }
-
-        /// <summary>Raises KeyUp, as the phone does when a key is released over the element.</summary>
-        public void RaiseKeyUp(KeyEventArgs e)
-        {
-            if (this.KeyUp != null)
-            {
-                this.KeyUp(this, e);
-            }
         }
     }
 }
