@@ -6,3 +6,10 @@ namespace Windows.Phone.Speech.Recognition
     {
     }
 }
+
+namespace Windows.Storage
+{
+    internal static class NamespaceHolder
+    {
+    }
+}
