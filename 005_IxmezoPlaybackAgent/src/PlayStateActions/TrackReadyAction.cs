@@ -62,9 +62,7 @@ namespace Ixmezo.PlaybackAgent.PlayStateActions
             {
                 SessionHelper.ClearShouldClearPlaylist();
                 this.listHolder.Playlist.Clear();
-                // The fetched track is not assigned to the player here; PlayTrack resumes whatever
-                // track the player already holds.
-                await this.listHolder.Playlist.GetNextTrack(this.currentStation, this.model, false);
+                player.Track = await this.listHolder.Playlist.GetNextTrack(this.currentStation, this.model, false);
                 player.PlayTrack();
             }
             else
@@ -72,7 +70,7 @@ namespace Ixmezo.PlaybackAgent.PlayStateActions
                 // Cache lookup is keyed by OriginalString while caching uses AbsoluteUri.
                 if (track != null && track.AlbumArt != null && !CachedImageWorker.IsCached(track.AlbumArt.OriginalString))
                 {
-                    await CachedImageHelper.CacheImageAsync(track.AlbumArt.AbsoluteUri);
+                    await RalroZa.Helpers.CachedImageHelper.CacheImageAsync(track.AlbumArt.AbsoluteUri);
                 }
                 this.CheckShouldContinue(player);
                 // Set only on the normal path, after caching, so artwork loading can use the
