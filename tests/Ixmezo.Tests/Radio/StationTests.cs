@@ -41,6 +41,19 @@ namespace Ixmezo.Tests.Radio
         }
 
         [Fact]
+        public void ALongStationListArrivesWhole()
+        {
+            SignIn();
+            string genre = GenreStations().First().StationToken;
+            for (int i = 0; i < 20; i++)
+            {
+                Ok<Station>(cb => Model.StationCreateStationUsingMusicToken(genre, cb));
+            }
+
+            Assert.Equal(21, Ok<IEnumerable<Station>>(cb => Model.UserGetStationList(cb)).Count());
+        }
+
+        [Fact]
         public void CreateStationsThreeWaysAddVarietyAndDelete()
         {
             Station genre = NewStation();

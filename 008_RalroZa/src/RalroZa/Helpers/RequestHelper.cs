@@ -148,7 +148,9 @@ namespace RalroZa.Helpers
               {
                 try
                 {
-                  webStream.EndRead(readResult);
+                  var read = webStream.EndRead(readResult);
+                  // one read may give only the first part of the body
+                  webStream.ReadExactly(buffer, read, buffer.Length - read);
 
                   // parse JSON
                   var memoryStream = new MemoryStream(buffer);
