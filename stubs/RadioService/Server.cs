@@ -2,10 +2,12 @@
 // listener-tracking server, on http://localhost:80 and https://localhost:443 in this process.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
@@ -35,6 +37,7 @@ namespace RadioService
             InvalidGender = 1027, UserNotFound = 1029, InvalidAdToken = 1030, ErrorDeviceModelAlreadyExists = 1033;
 
         private const int SyncTimeTolerance = 3600;
+        private const int PortWaitSeconds = 300;
 
         private static readonly object StartLock = new object();
         private static WebApplication app;
@@ -88,17 +91,30 @@ namespace RadioService
                 }
 
                 var certificate = X509Certificate2.CreateFromPemFile(Path.Combine(CertificateFolder, "localhost.crt"), Path.Combine(CertificateFolder, "localhost.key"));
-                var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
-                builder.Logging.SetMinimumLevel(LogLevel.Warning);
-                builder.WebHost.ConfigureKestrel(kestrel =>
+                for (var attempt = 1; app == null; attempt++)
                 {
-                    kestrel.ListenLocalhost(80);
-                    kestrel.ListenLocalhost(443, listen => listen.UseHttps(certificate));
-                });
-                var web = builder.Build();
-                web.Run(Handle);
-                web.StartAsync().GetAwaiter().GetResult();
-                app = web;
+                    var builder = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
+                    builder.Logging.SetMinimumLevel(LogLevel.Warning).AddFilter("Microsoft.Extensions.Hosting", LogLevel.None);
+                    builder.WebHost.ConfigureKestrel(kestrel =>
+                    {
+                        kestrel.ListenLocalhost(80);
+                        kestrel.ListenLocalhost(443, listen => listen.UseHttps(certificate));
+                    });
+                    var web = builder.Build();
+                    web.Run(Handle);
+                    try
+                    {
+                        web.StartAsync().GetAwaiter().GetResult();
+                        app = web;
+                    }
+                    catch (IOException) when (attempt < PortWaitSeconds)
+                    {
+                        // another process on this machine (a second test run) holds the ports: wait for them
+                        Console.Error.WriteLine("RadioService: ports 80/443 in use, waiting");
+                        ((IDisposable)web).Dispose();
+                        Thread.Sleep(1000);
+                    }
+                }
             }
         }
 
@@ -179,6 +195,11 @@ namespace RadioService
             {
                 return Json(new JObject { ["stat"] = "fail", ["message"] = e.Message, ["code"] = e.Code });
             }
+            catch (Exception e)
+            {
+                Console.Error.WriteLine("RadioService: " + method + ": " + e);
+                return Json(new JObject { ["stat"] = "fail", ["message"] = e.Message, ["code"] = InternalError });
+            }
         }
 
         private static Reply Json(JObject json)
@@ -211,7 +232,7 @@ namespace RadioService
         private static string EncryptedSyncTime()
         {
             var plain = new List<byte>(Guid.NewGuid().ToByteArray().Take(4));
-            plain.AddRange(Encoding.ASCII.GetBytes(Now().ToString()));
+            plain.AddRange(Encoding.ASCII.GetBytes(Now().ToString(CultureInfo.InvariantCulture)));
             while (plain.Count % 8 != 0)
             {
                 plain.Add(2);
