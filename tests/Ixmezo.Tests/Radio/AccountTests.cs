@@ -1,4 +1,5 @@
 using Microsoft.AppStudio.Phone;
+using RadioService;
 using RalroZa.Exceptions;
 using RalroZa.Helpers;
 using RalroZa.Models;
@@ -27,6 +28,8 @@ namespace Ixmezo.Tests.Radio
             string email = SignIn();
 
             Assert.True(SessionHelper.HasValidAuthentication());
+            Assert.Contains(SessionHelper.DeviceID, Server.DeviceModels);
+            Assert.Equal(4, SessionHelper.VersionNumber.WindowsAppStore.Split('.').Length);
             Assert.Equal(ErrorCode.InvalidLogin, Refused<UserLoginResponse>(cb => Model.AuthUserLogin(email, "wrong1", cb)));
         }
 
@@ -68,6 +71,7 @@ namespace Ixmezo.Tests.Radio
             string email = SignIn();
 
             Assert.Equal("ok", Ok<UserEmailPasswordResponse>(cb => Model.UserEmailPassword(email, cb)).Status);
+            Assert.Contains(email, Server.PasswordEmails);
             Assert.Equal(ErrorCode.UserNotFound, Refused<UserEmailPasswordResponse>(cb => Model.UserEmailPassword(NewEmail(), cb)));
         }
 

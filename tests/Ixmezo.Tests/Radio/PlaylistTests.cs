@@ -5,6 +5,7 @@ using System.IO.IsolatedStorage;
 using System.Linq;
 using Ixmezo.ImageCaching;
 using Microsoft.Phone.BackgroundAudio;
+using RadioService;
 using RalroZa.Exceptions;
 using RalroZa.Helpers;
 using RalroZa.Models;
@@ -65,6 +66,9 @@ namespace Ixmezo.Tests.Radio
             Ok(cb => Model.UserSleepSong(track.TrackToken, cb));
             Ok(cb => Model.BookmarkAddSongBookmark(track.TrackToken, cb));
             Assert.NotEmpty(Ok<IEnumerable<FocusTrait>>(cb => Model.TrackExplainTrack(track.TrackToken, cb)));
+            Assert.False(Server.Feedbacks.Single(f => f.UserId == SessionHelper.UserId).IsPositive);
+            Assert.Contains(Server.Sleeps, s => s.UserId == SessionHelper.UserId);
+            Assert.Contains(Server.Bookmarks, b => b.UserId == SessionHelper.UserId);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
+using RadioService;
 using RalroZa.Exceptions;
 using RalroZa.Helpers;
 using RalroZa.Models;
@@ -68,6 +69,7 @@ namespace Ixmezo.Tests.Radio
 
             string artist = Ok<MusicSearchResponse>(cb => Model.MusicSearch(track.ArtistName, (e, r, term) => cb(e, r))).Result.Artists[0].MusicToken;
             Assert.Equal("ok", Ok<StationAddMusicResponse>(cb => Model.StationAddMusic(copy.StationToken, artist, cb)).Status);
+            Assert.Contains(artist, Server.Stations[copy.StationToken].Seeds);
             Assert.Equal("ok", Ok<BaseResponse>(cb => Model.DeleteStation(bySong.StationToken, cb)).Status);
             List<string> left = Ok<IEnumerable<Station>>(cb => Model.UserGetStationList(cb)).Select(s => s.StationToken).ToList();
             Assert.Contains(copy.StationToken, left);
@@ -116,7 +118,9 @@ namespace Ixmezo.Tests.Radio
             }
 
             Assert.Equal("ok", Ok<UserSetQuickMixResponse>(cb => Model.UserSetQuickMix(new Collection<string> { station.StationToken }, cb)).Status);
+            Assert.Equal(new[] { station.StationToken }, Server.Users[SessionManager.Instance.UserName].QuickMix);
             Assert.Equal("ok", Ok<StationShareStationResponse>(cb => Model.StationShareStation(station.Id, new[] { "friend@example.com" }, "Listen", cb)).Status);
+            Assert.Equal(new[] { "friend@example.com" }, Server.Shares.Single(s => s.UserId == SessionHelper.UserId).Emails);
         }
 
         [Fact]
