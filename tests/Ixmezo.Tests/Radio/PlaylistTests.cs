@@ -47,11 +47,13 @@ namespace Ixmezo.Tests.Radio
             Assert.Equal(ad.Title, Ok<AdMetadata>(cb => Model.AdGetAdMetadata(adToken, cb)).Title);
             var track = new AudioTrack(new Uri("http://audio.example"), "Ad", "Ad", "Ixmezo", null, adToken, EnabledPlayerControls.Pause);
             SessionManager.Instance.WriteStationSessionToIsolatedStorage(station.StationToken, station.Name, station.ArtUrl, false);
+            SessionHelper.Settings.SelectedAudioQuality = AudioQualitySetting.Low;
             track.SetTrackFromAd(ad, CurrentStation.LoadNowPlayingStation());
+            SessionHelper.Settings.SelectedAudioQuality = AudioQualitySetting.Medium;
 
             Assert.True(track.IsAd());
             Assert.Equal(ad.Title, track.Title);
-            Assert.Equal(ad.AudioUrlMap.Medium.AudioUrl, track.Source.ToString());
+            Assert.Equal(ad.AudioUrlMap.Low.AudioUrl, track.Source.ToString());
             Assert.Equal(ad.ClickThroughUrl, track.Tag.Split('|')[3]);
             Assert.Equal(ErrorCode.InvalidAdToken, Refused<AdMetadata>(cb => Model.AdGetAdMetadata("A0", cb)));
         }

@@ -6,6 +6,7 @@ using RalroZa;
 using RalroZa.Exceptions;
 using RalroZa.Helpers;
 using RalroZa.Models;
+using Windows.Phone.System.Analytics;
 using Xunit;
 
 namespace Ixmezo.Tests.Radio
@@ -59,6 +60,18 @@ namespace Ixmezo.Tests.Radio
             return Ok<IEnumerable<BaseTrackOrAd>>(cb => Model.StationGetPlaylist(station.StationToken, null, cb)).ToList();
         }
 
+        /// <summary>Signs out the account another test may have left on this device, as the app's sign-out does.</summary>
+        internal static void FreeDevice()
+        {
+            var (error, login) = Wait<UserLoginResponse>(cb => Model.AuthDeviceLogin(HostInformation.PublisherHostId, cb));
+            if (error == null)
+            {
+                SessionManager.Instance.UserAuthToken = login.Result.UserAuthToken;
+                SessionManager.Instance.UserId = login.Result.UserId;
+                Ok<BaseResponse>(cb => Model.DisassociateDevice(HostInformation.PublisherHostId, cb));
+            }
+        }
+
         internal static string NewEmail()
         {
             return "u" + Guid.NewGuid().ToString("N").Substring(0, 12) + "@example.com";
@@ -67,6 +80,7 @@ namespace Ixmezo.Tests.Radio
         /// <summary>Creates a fresh account, then signs it in and keeps the session as the sign-in page does.</summary>
         internal static string SignIn(string password = "secret1")
         {
+            FreeDevice();
             string email = NewEmail();
             Ok<UserCreateUserResponse>(cb => Model.UserCreateUser(email, password, "10001", 1990, "female", false, cb));
             UserLoginResult login = Ok<UserLoginResponse>(cb => Model.AuthUserLogin(email, password, cb)).Result;
