@@ -5,6 +5,7 @@ using System.IO.IsolatedStorage;
 using System.Linq;
 using Ixmezo.ImageCaching;
 using Microsoft.Phone.BackgroundAudio;
+using RadioService;
 using RalroZa.Exceptions;
 using RalroZa.Helpers;
 using RalroZa.Models;
@@ -46,11 +47,13 @@ namespace Ixmezo.Tests.Radio
             Assert.Equal(ad.Title, Ok<AdMetadata>(cb => Model.AdGetAdMetadata(adToken, cb)).Title);
             var track = new AudioTrack(new Uri("http://audio.example"), "Ad", "Ad", "Ixmezo", null, adToken, EnabledPlayerControls.Pause);
             SessionManager.Instance.WriteStationSessionToIsolatedStorage(station.StationToken, station.Name, station.ArtUrl, false);
+            SessionHelper.Settings.SelectedAudioQuality = AudioQualitySetting.Low;
             track.SetTrackFromAd(ad, CurrentStation.LoadNowPlayingStation());
+            SessionHelper.Settings.SelectedAudioQuality = AudioQualitySetting.Medium;
 
             Assert.True(track.IsAd());
             Assert.Equal(ad.Title, track.Title);
-            Assert.Equal(ad.AudioUrlMap.Medium.AudioUrl, track.Source.ToString());
+            Assert.Equal(ad.AudioUrlMap.Low.AudioUrl, track.Source.ToString());
             Assert.Equal(ad.ClickThroughUrl, track.Tag.Split('|')[3]);
             Assert.Equal(ErrorCode.InvalidAdToken, Refused<AdMetadata>(cb => Model.AdGetAdMetadata("A0", cb)));
         }
@@ -65,6 +68,9 @@ namespace Ixmezo.Tests.Radio
             Ok(cb => Model.UserSleepSong(track.TrackToken, cb));
             Ok(cb => Model.BookmarkAddSongBookmark(track.TrackToken, cb));
             Assert.NotEmpty(Ok<IEnumerable<FocusTrait>>(cb => Model.TrackExplainTrack(track.TrackToken, cb)));
+            Assert.False(Server.Feedbacks.Single(f => f.UserId == SessionHelper.UserId).IsPositive);
+            Assert.Contains(Server.Sleeps, s => s.UserId == SessionHelper.UserId);
+            Assert.Contains(Server.Bookmarks, b => b.UserId == SessionHelper.UserId);
         }
 
         [Fact]
