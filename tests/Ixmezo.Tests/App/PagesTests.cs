@@ -28,9 +28,9 @@ namespace Ixmezo.Tests.App
         [Fact]
         public async Task EachPageOpensThroughTheFrameFromItsPath()
         {
-            await OnUi(() => new Ixmezo.App());
+            AppDriver.Start(Paths[0], behindLicenceCheck: false);
             DateTime lastShown = DateTime.UtcNow;
-            await OnUi(() => { Ixmezo.App.RootFrame.Navigated += (sender, e) => lastShown = DateTime.UtcNow; return true; });
+            AppDriver.Ui(() => { Ixmezo.App.RootFrame.Navigated += (sender, e) => lastShown = DateTime.UtcNow; return true; });
             foreach (string path in Paths)
             {
                 // A page left signed out moves on (to MainPage, StartUp, SignIn): that ends before the next one opens.
@@ -51,7 +51,7 @@ namespace Ixmezo.Tests.App
                             Deployment.Current.Dispatcher.BeginInvoke(() => loaded.TrySetResult(Ixmezo.App.RootFrame.Visibility));
                     }
                 };
-                await OnUi(() =>
+                AppDriver.Ui(() =>
                 {
                     Ixmezo.App.RootFrame.Navigated += navigated;
                     return Ixmezo.App.RootFrame.Navigate(new Uri(path, UriKind.Relative));
@@ -59,20 +59,12 @@ namespace Ixmezo.Tests.App
 
                 Assert.True(await Task.WhenAny(loaded.Task, Task.Delay(TimeSpan.FromSeconds(20))) == loaded.Task, path + " not loaded");
                 Visibility shown = loaded.Task.Result;
-                await OnUi(() => { Ixmezo.App.RootFrame.Navigated -= navigated; return true; });
+                AppDriver.Ui(() => { Ixmezo.App.RootFrame.Navigated -= navigated; return true; });
                 Assert.Equal(name == "Styles" ? Visibility.Collapsed : Visibility.Visible, shown);
             }
 
             Assert.Null(Dispatcher.UnhandledException);
-            await OnUi(() => { Application.Current.Terminate(); return true; });
-        }
-
-        /// <summary>Runs the action on the phone's UI thread, as the phone runs the app.</summary>
-        private static Task<T> OnUi<T>(Func<T> action)
-        {
-            var done = new TaskCompletionSource<T>();
-            Deployment.Current.Dispatcher.BeginInvoke(() => done.SetResult(action()));
-            return done.Task.WaitAsync(TimeSpan.FromSeconds(20));
+            AppDriver.Close();
         }
     }
 }

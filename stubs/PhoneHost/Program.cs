@@ -1,0 +1,76 @@
+// Stand-in for the phone's part in starting the app: it reads the app's WMAppManifest.xml, starts the
+// RadioService stand-in when none runs, registers the audio agent the manifest names with the player,
+// creates the App on the UI thread, navigates to the default page and runs until the app terminates.
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Threading;
+using System.Windows;
+using System.Xml.Linq;
+using Microsoft.Phone.BackgroundAudio;
+
+namespace PhoneHost
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            // The tracker's host is fixed in its code: its requests go through the service as a proxy.
+            Environment.SetEnvironmentVariable("HTTP_PROXY", "http://localhost:80");
+            Environment.SetEnvironmentVariable("NO_PROXY", "localhost");
+            if (!IsServiceRunning())
+            {
+                RadioService.Server.EnsureRunning();
+            }
+
+            Launch(null);
+            while (!Application.Current.IsTerminated)
+            {
+                Thread.Sleep(100);
+            }
+
+            return 0;
+        }
+
+        /// <summary>The manifest's default page.</summary>
+        public static string DefaultPage
+        {
+            get { return Manifest().Descendants("DefaultTask").First().Attribute("NavigationPage").Value; }
+        }
+
+        /// <summary>Registers the agent, then creates the App on the UI thread and opens the page (the default one when null).</summary>
+        public static void Launch(string page)
+        {
+            XElement agent = Manifest().Descendants("BackgroundServiceAgent").First(a => (string)a.Attribute("Specifier") == "AudioPlayerAgent");
+            BackgroundAudioPlayer.AgentType = Type.GetType((string)agent.Attribute("Type") + ", " + (string)agent.Attribute("Source"), true);
+            string target = page ?? DefaultPage;
+            Deployment.Current.Dispatcher.BeginInvoke(() =>
+            {
+                new Ixmezo.App();
+                Ixmezo.App.RootFrame.Navigate(new Uri(target, UriKind.Relative));
+            });
+        }
+
+        private static XDocument Manifest()
+        {
+            return XDocument.Load(Path.Combine(AppContext.BaseDirectory, "WMAppManifest.xml"));
+        }
+
+        /// <summary>True when something (a RadioService of another process) already answers on localhost:443.</summary>
+        private static bool IsServiceRunning()
+        {
+            try
+            {
+                using (var client = new TcpClient("localhost", 443))
+                {
+                    return true;
+                }
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+    }
+}

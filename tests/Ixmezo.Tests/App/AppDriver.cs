@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Threading;
+using Ixmezo.Tests.Agent;
+using Ixmezo.Tests.LockScreen;
+using Ixmezo.Tests.Radio;
+using Ixmezo.ViewModels;
+using Microsoft.Phone.Tasks;
+using RalroZa.Helpers;
+using RalroZa.Models;
+using Windows.Phone.System.Analytics;
+
+namespace Ixmezo.Tests.App
+{
+    /// <summary>
+    /// Drives the app as the phone does: the phone host's launch, the UI thread, the frame, and what the
+    /// stand-in shows the user. Each test starts the app and closes it at its end.
+    /// </summary>
+    internal static class AppDriver
+    {
+        static AppDriver()
+        {
+            // As the phone host sets them: the tracker's requests go through the service.
+            Environment.SetEnvironmentVariable("HTTP_PROXY", "http://localhost:80");
+            Environment.SetEnvironmentVariable("NO_PROXY", "localhost");
+            RadioService.Server.EnsureRunning();
+        }
+
+        /// <summary>
+        /// Launches the app as the phone host does, at the page given (a path with its query) or at the
+        /// manifest's default page; behind the licence check unless told otherwise (only tests set it).
+        /// </summary>
+        public static void Start(string page = null, bool behindLicenceCheck = true)
+        {
+            Close();
+            typeof(ViewModelBase).GetField("networkAddressOk", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, behindLicenceCheck);
+            Ui(() =>
+            {
+                // What a new process of the app starts with.
+                Ixmezo.App.MainVm = null;
+                Ixmezo.App.AllStationsVm = null;
+                Ixmezo.App.MainPageVisited = false;
+                Ixmezo.App.Cache.Clear();
+                Dispatcher.UnhandledException = null;
+                lock (MessageBox.Shown)
+                {
+                    MessageBox.Shown.Clear();
+                }
+
+                EmailComposeTask.Shown.Clear();
+                SmsComposeTask.Shown.Clear();
+                ShareLinkTask.Shown.Clear();
+                WebBrowserTask.Shown.Clear();
+                MarketplaceSearchTask.Shown.Clear();
+            });
+            PhoneHost.Program.Launch(page);
+            Settle();
+        }
+
+        /// <summary>A fresh account signed in through the client's code, the device associated as the sign-in page leaves it.</summary>
+        public static string SignIn()
+        {
+            string email = RadioClient.SignIn();
+            RadioClient.Ok<BaseResponse>(cb => RadioClient.Model.AssociateDevice(HostInformation.PublisherHostId, cb));
+            SessionManager.Instance.SetDeviceAssociated(email);
+            return email;
+        }
+
+        /// <summary>Runs the function on the UI thread and waits for its result.</summary>
+        public static T Ui<T>(Func<T> action)
+        {
+            return UiThread.Run(action);
+        }
+
+        public static void Ui(Action action)
+        {
+            UiThread.Run(() => { action(); return true; });
+        }
+
+        /// <summary>Waits until the dispatcher has run what was queued on it so far.</summary>
+        public static void Settle()
+        {
+            Ui(() => { });
+        }
+
+        /// <summary>Waits until the frame shows a page of the type, and what the dispatcher queued with it has run.</summary>
+        public static T WaitForPage<T>(int seconds = 30) where T : Page
+        {
+            T page = null;
+            Phone.WaitFor(() => (page = Ui(() => Ixmezo.App.RootFrame.Content as T)) != null, "the page " + typeof(T).Name, seconds);
+            Settle();
+            return page;
+        }
+
+        /// <summary>The message boxes shown since the start, as "caption: text".</summary>
+        public static List<string> Messages
+        {
+            get
+            {
+                lock (MessageBox.Shown)
+                {
+                    return new List<string>(MessageBox.Shown);
+                }
+            }
+        }
+
+        public static bool IsClosed
+        {
+            get { return Ui(() => Application.Current.IsTerminated); }
+        }
+
+        /// <summary>Closes the app (a test's end, or what a failed test left open).</summary>
+        public static void Close()
+        {
+            Ui(() =>
+            {
+                if (Ixmezo.App.RootFrame != null && !Application.Current.IsTerminated)
+                {
+                    Application.Current.Terminate();
+                }
+            });
+        }
+    }
+}
