@@ -1,5 +1,4 @@
 using System;
-using System.Net.NetworkInformation;
 using System.Windows;
 using Ixmezo.ViewModels;
 using Microsoft.Phone.Net.NetworkInformation;
