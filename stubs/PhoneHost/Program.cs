@@ -5,6 +5,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows;
 using System.Xml.Linq;
@@ -25,9 +26,15 @@ namespace PhoneHost
             }
 
             Launch(null);
-            while (!Application.Current.IsTerminated)
+
+            // Ctrl+C or a kill ends the host too: the in-process service's web host only stops itself on them.
+            var stopped = new ManualResetEventSlim();
+            using (PosixSignalRegistration.Create(PosixSignal.SIGINT, context => stopped.Set()))
+            using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, context => stopped.Set()))
             {
-                Thread.Sleep(100);
+                while (!Application.Current.IsTerminated && !stopped.Wait(100))
+                {
+                }
             }
 
             return 0;
