@@ -7,6 +7,7 @@ using System.Linq;
 using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Threading;
+using System.Threading.Tasks;
 using System.Windows;
 using System.Xml.Linq;
 using Microsoft.Phone.BackgroundAudio;
@@ -25,14 +26,14 @@ namespace PhoneHost
                 RadioService.Server.EnsureRunning();
             }
 
-            Launch(null);
+            Application app = Launch(null);
 
             // Ctrl+C or a kill ends the host too: the in-process service's web host only stops itself on them.
             var stopped = new ManualResetEventSlim();
             using (PosixSignalRegistration.Create(PosixSignal.SIGINT, context => stopped.Set()))
             using (PosixSignalRegistration.Create(PosixSignal.SIGTERM, context => stopped.Set()))
             {
-                while (!Application.Current.IsTerminated && !stopped.Wait(100))
+                while (!app.IsTerminated && !stopped.Wait(100))
                 {
                 }
             }
@@ -47,16 +48,19 @@ namespace PhoneHost
         }
 
         /// <summary>Registers the agent, then creates the App on the UI thread and opens the page (the default one when null).</summary>
-        public static void Launch(string page)
+        public static Application Launch(string page)
         {
             XElement agent = Manifest().Descendants("BackgroundServiceAgent").First(a => (string)a.Attribute("Specifier") == "AudioPlayerAgent");
             BackgroundAudioPlayer.AgentType = Type.GetType((string)agent.Attribute("Type") + ", " + (string)agent.Attribute("Source"), true);
             string target = page ?? DefaultPage;
+            var created = new TaskCompletionSource<Application>();
             Deployment.Current.Dispatcher.BeginInvoke(() =>
             {
-                new Ixmezo.App();
+                var app = new Ixmezo.App();
                 Ixmezo.App.RootFrame.Navigate(new Uri(target, UriKind.Relative));
+                created.SetResult(app);
             });
+            return created.Task.Result;
         }
 
         private static XDocument Manifest()
