@@ -16,7 +16,7 @@ namespace PhoneHost
 {
     public static class Program
     {
-        public static int Main(string[] args)
+        public static void Main(string[] args)
         {
             // The tracker's host is fixed in its code: its requests go through the service as a proxy.
             Environment.SetEnvironmentVariable("HTTP_PROXY", "http://localhost:80");
@@ -38,11 +38,12 @@ namespace PhoneHost
                 }
             }
 
-            return 0;
+            // The phone ends the app's process, whatever threads it still runs (the client's worker queue).
+            Environment.Exit(0);
         }
 
         /// <summary>The manifest's default page.</summary>
-        public static string DefaultPage
+        private static string DefaultPage
         {
             get { return Manifest().Descendants("DefaultTask").First().Attribute("NavigationPage").Value; }
         }
