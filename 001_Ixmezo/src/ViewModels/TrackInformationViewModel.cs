@@ -109,15 +109,15 @@ namespace Ixmezo.ViewModels
                   var traits = "";
 
                   //Join the traits together
-                  if (resp.Count() > 2)
+                  if (resp.Count() > 1)
                   {
-                    // The loop covers every trait except the last two; with three traits A, B, C
-                    // it gives "A, ", and trimming leaves "A".
-                    for(int i=0; i < resp.Count()-2; i++)
+                    // The loop covers every trait except the last; with three traits A, B, C
+                    // it gives "A, B, ", and trimming leaves "A, B".
+                    for(int i=0; i < resp.Count()-1; i++)
                       traits += string.Format("{0}, ", resp.ElementAt(i).Name);
 
-                    // WhyThisTrack is set only when there are more than two traits; with one or
-                    // two it stays unset.
+                    // WhyThisTrack is set only when there are at least two traits; with one it
+                    // stays unset.
                     if(traits.Length > 2)
                     {
                       traits = traits.Remove(traits.Length-2,2);

@@ -1,5 +1,7 @@
 // Stand-in for the phone's Microsoft.Phone.Net.NetworkInformation.DeviceNetworkInformation: the machine's
-// network is the phone's Wi-Fi; it has no cellular data.
+// network is the phone's Wi-Fi (on a machine with only its loopback, as in an isolated test, the loopback that
+// reaches the service); it has no cellular data.
+using System.Linq;
 using System.Net.NetworkInformation;
 
 namespace Microsoft.Phone.Net.NetworkInformation
@@ -8,12 +10,12 @@ namespace Microsoft.Phone.Net.NetworkInformation
     {
         public static bool IsNetworkAvailable
         {
-            get { return NetworkInterface.GetIsNetworkAvailable(); }
+            get { return Connected; }
         }
 
         public static bool IsWiFiEnabled
         {
-            get { return NetworkInterface.GetIsNetworkAvailable(); }
+            get { return Connected; }
         }
 
         public static bool IsCellularDataEnabled
@@ -24,6 +26,15 @@ namespace Microsoft.Phone.Net.NetworkInformation
         public static bool IsCellularDataRoamingEnabled
         {
             get { return false; }
+        }
+
+        private static bool Connected
+        {
+            get
+            {
+                return NetworkInterface.GetIsNetworkAvailable() || NetworkInterface.GetAllNetworkInterfaces().Any(
+                    n => n.NetworkInterfaceType == System.Net.NetworkInformation.NetworkInterfaceType.Loopback && n.OperationalStatus != OperationalStatus.Down);
+            }
         }
     }
 }
