@@ -8,8 +8,8 @@ namespace RadioService
 {
     public static partial class Server
     {
-        /// <summary>The store version the service tells the app about.</summary>
-        private const string WindowsAppStoreVersion = "1.0.0.0";
+        /// <summary>The store version the service tells the app about (the store publishes a newer one by setting it).</summary>
+        public static string WindowsAppStoreVersion = "1.0.0.0";
 
         private static void CheckPartnerCredentials(Call call)
         {

@@ -20,7 +20,7 @@ namespace Ixmezo.ViewModels {
       // Filled once here, so later changes to the category's stations do not show.
       stations = new ObservableCollection<DisplayedCategoryStation>();
       foreach (var categoryStation in Model.Stations) {
-        stations.Add(new DisplayedCategoryStation(parent, null, categoryStation));   
+        stations.Add(new DisplayedCategoryStation(parent, parent.Model, categoryStation));   
       }
     }
 

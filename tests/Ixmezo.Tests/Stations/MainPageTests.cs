@@ -1,0 +1,67 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using Ixmezo.Resources;
+using Ixmezo.Tests.Radio;
+using Ixmezo.ViewModels;
+using Microsoft.Phone.BackgroundAudio;
+using BackgroundAudioPlayer = Microsoft.Phone.BackgroundAudio.BackgroundAudioPlayer;
+using Microsoft.Xna.Framework.Media;
+using RalroZa.Helpers;
+using RalroZa.Models;
+using Xunit;
+
+namespace Ixmezo.Tests.Stations
+{
+    public class MainPageTests : IDisposable
+    {
+        public void Dispose()
+        {
+            RadioService.Server.WindowsAppStoreVersion = "1.0.0.0";
+            StationsApp.Stop();
+        }
+
+        [Fact]
+        public void MainPageShowsRecentStationsGenresLibraryShuffleAndUpdatePrompt()
+        {
+            RadioService.Server.WindowsAppStoreVersion = "1.0.1.0"; // told at sign-in
+            StationsApp.Start();
+            SessionHelper.Settings.LastUpdateCheckTime = DateTime.MinValue;
+            string prompt = AppResources.Main_Update + ": " + AppResources.Main_UpdateAvailable;
+            Station older = RadioClient.Ok<Station>(cb => RadioClient.Model.StationCreateStationUsingMusicToken("G101", cb));
+            Station newer = RadioClient.Ok<Station>(cb => RadioClient.Model.StationCreateStationUsingMusicToken("G201", cb));
+            foreach (Station played in new[] { older, newer })
+            {
+                RadioClient.Ok(cb => RadioClient.Model.UserAddRecentStation(SessionHelper.UserId, played, cb));
+            }
+
+            lock (MediaLibrary.OnPhone)
+            {
+                MediaLibrary.OnPhone.Add(new Artist("Ada Quill Trio", new List<Album> { new Album(null) }, new List<string> { "One" }));
+            }
+
+            MainViewModel vm = StationsApp.Go<MainViewModel>("/Views/MainPage.xaml");
+            StationsApp.Until(() => vm.RecentStations != null && vm.Genres != null && vm.AllLibraryArtists != null && vm.ShuffleStation != null, "the main page loaded");
+            Assert.Equal(new[] { newer.Name, older.Name }, StationsApp.On(() => vm.RecentStations.Select(s => s.Name).ToArray()));
+            Assert.Equal(new[] { "Rock", "Jazz", "Hip Hop" }, StationsApp.On(() => vm.Genres.Select(g => g.CategoryName).ToArray()));
+            Assert.Equal("Ada Quill Trio", StationsApp.On(() => vm.AllLibraryArtists.Single().ToString()));
+            Assert.True(StationsApp.On(() => vm.ShuffleStation.IsQuickMix));
+            StationsApp.Until(() => MessageBox.Shown.Contains(prompt), "the update prompt");
+            Assert.Contains(new Uri(AppResources.WindowsStoreIxmezoUrl), Windows.System.Launcher.Launched);
+
+            // a genre station played from the main page opens NowPlaying for a new station of it
+            StationsApp.On(() => { vm.Genres[1].Stations[0].PlayStationCommand.Execute(null); return true; });
+            Assert.Equal("Late Night Jazz", StationsApp.Shown("NowPlaying")["stationName"]);
+
+            // back on the main page with a station playing, Stop ends play and the station session
+            vm = StationsApp.Go<MainViewModel>("/Views/MainPage.xaml");
+            Agent.Phone.StartStation(older.StationToken, older.Name, older.ArtUrl);
+            Agent.Phone.WaitFor(() => Agent.Phone.IsPlaying(older.StationToken), "the station playing");
+            StationsApp.On(() => { vm.StopStationCommand.Execute(null); return true; });
+            Assert.Null(BackgroundAudioPlayer.Instance.Track);
+            Assert.True(string.IsNullOrEmpty(SessionHelper.ReadNowPlayingStationId()));
+            Assert.Single(MessageBox.Shown, prompt); // once a day
+        }
+    }
+}
