@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using Ixmezo.Resources;
+using Ixmezo.Tests.App;
 using Ixmezo.Tests.Radio;
 using Ixmezo.ViewModels;
 using Microsoft.Phone.BackgroundAudio;
@@ -19,6 +20,11 @@ namespace Ixmezo.Tests.Stations
         public void Dispose()
         {
             RadioService.Server.WindowsAppStoreVersion = "1.0.0.0";
+            lock (MediaLibrary.OnPhone)
+            {
+                MediaLibrary.OnPhone.Clear();
+            }
+
             StationsApp.Stop();
         }
 
@@ -26,11 +32,11 @@ namespace Ixmezo.Tests.Stations
         public void MainPageShowsRecentStationsGenresLibraryShuffleAndUpdatePrompt()
         {
             RadioService.Server.WindowsAppStoreVersion = "1.0.1.0"; // told at sign-in
-            StationsApp.Start();
             SessionHelper.Settings.LastUpdateCheckTime = DateTime.MinValue;
             string prompt = AppResources.Main_Update + ": " + AppResources.Main_UpdateAvailable;
-            Station older = RadioClient.Ok<Station>(cb => RadioClient.Model.StationCreateStationUsingMusicToken("G101", cb));
-            Station newer = RadioClient.Ok<Station>(cb => RadioClient.Model.StationCreateStationUsingMusicToken("G201", cb));
+            StationsApp.SignIn();
+            Station older = StationsApp.NewStation("G101");
+            Station newer = StationsApp.NewStation("G201");
             foreach (Station played in new[] { older, newer })
             {
                 RadioClient.Ok(cb => RadioClient.Model.UserAddRecentStation(SessionHelper.UserId, played, cb));
@@ -41,24 +47,24 @@ namespace Ixmezo.Tests.Stations
                 MediaLibrary.OnPhone.Add(new Artist("Ada Quill Trio", new List<Album> { new Album(null) }, new List<string> { "One" }));
             }
 
-            MainViewModel vm = StationsApp.Go<MainViewModel>("/Views/MainPage.xaml");
+            MainViewModel vm = StationsApp.Start<MainViewModel>("/Views/MainPage.xaml");
             StationsApp.Until(() => vm.RecentStations != null && vm.Genres != null && vm.AllLibraryArtists != null && vm.ShuffleStation != null, "the main page loaded");
-            Assert.Equal(new[] { newer.Name, older.Name }, StationsApp.On(() => vm.RecentStations.Select(s => s.Name).ToArray()));
-            Assert.Equal(new[] { "Rock", "Jazz", "Hip Hop" }, StationsApp.On(() => vm.Genres.Select(g => g.CategoryName).ToArray()));
-            Assert.Equal("Ada Quill Trio", StationsApp.On(() => vm.AllLibraryArtists.Single().ToString()));
-            Assert.True(StationsApp.On(() => vm.ShuffleStation.IsQuickMix));
+            Assert.Equal(new[] { newer.Name, older.Name }, AppDriver.Ui(() => vm.RecentStations.Select(s => s.Name).ToArray()));
+            Assert.Equal(new[] { "Rock", "Jazz", "Hip Hop" }, AppDriver.Ui(() => vm.Genres.Select(g => g.CategoryName).ToArray()));
+            Assert.Equal("Ada Quill Trio", AppDriver.Ui(() => vm.AllLibraryArtists.Single().ToString()));
+            Assert.True(AppDriver.Ui(() => vm.ShuffleStation.IsQuickMix));
             StationsApp.Until(() => MessageBox.Shown.Contains(prompt), "the update prompt");
             Assert.Contains(new Uri(AppResources.WindowsStoreIxmezoUrl), Windows.System.Launcher.Launched);
 
             // a genre station played from the main page opens NowPlaying for a new station of it
-            StationsApp.On(() => { vm.Genres[1].Stations[0].PlayStationCommand.Execute(null); return true; });
+            StationsApp.Run(() => vm.Genres[1].Stations[0].PlayStationCommand);
             Assert.Equal("Late Night Jazz", StationsApp.Shown("NowPlaying")["stationName"]);
 
             // back on the main page with a station playing, Stop ends play and the station session
             vm = StationsApp.Go<MainViewModel>("/Views/MainPage.xaml");
             Agent.Phone.StartStation(older.StationToken, older.Name, older.ArtUrl);
             Agent.Phone.WaitFor(() => Agent.Phone.IsPlaying(older.StationToken), "the station playing");
-            StationsApp.On(() => { vm.StopStationCommand.Execute(null); return true; });
+            StationsApp.Run(() => vm.StopStationCommand);
             Assert.Null(BackgroundAudioPlayer.Instance.Track);
             Assert.True(string.IsNullOrEmpty(SessionHelper.ReadNowPlayingStationId()));
             Assert.Single(MessageBox.Shown, prompt); // once a day

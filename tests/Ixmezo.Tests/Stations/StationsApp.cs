@@ -1,57 +1,52 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
-using System.Reflection;
 using System.Threading;
-using System.Threading.Tasks;
-using System.Windows;
 using System.Windows.Controls;
+using Ixmezo.Tests.App;
 using Ixmezo.Tests.Radio;
-using Ixmezo.ViewModels;
+using Microsoft.AppStudio.Phone;
+using RalroZa.Helpers;
+using RalroZa.Models;
 using Xunit;
 
 namespace Ixmezo.Tests.Stations
 {
-    /// <summary>The app as the phone runs it, behind the licence check, with a fresh listener signed in.</summary>
+    /// <summary>What the station and search tests add to AppDriver: a fresh listener's app at a page, and waits on what it shows.</summary>
     internal static class StationsApp
     {
-        public static void Start()
+        /// <summary>A new listener signed in.</summary>
+        public static void SignIn()
         {
-            RadioService.Server.EnsureRunning();
-            typeof(ViewModelBase).GetField("networkAddressOk", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
-            Microsoft.Phone.BackgroundAudio.BackgroundAudioPlayer.AgentType = typeof(Ixmezo.PlaybackAgent.AudioPlayer);
-            RadioClient.SignIn();
+            AppDriver.SignIn();
             // the service counts its listeners from one again in each run: a listener's stations played are new
-            Microsoft.AppStudio.Phone.IsolatedStorageService.Instance.DeleteFile(RalroZa.Helpers.SessionHelper.UserId + "_RecentStations");
-            Ixmezo.App.MainVm = null;
-            Ixmezo.App.AllStationsVm = null;
-            Ixmezo.App.Cache.Clear();
-            On(() => new Ixmezo.App());
+            IsolatedStorageService.Instance.DeleteFile(SessionHelper.UserId + "_RecentStations");
         }
 
-        /// <summary>Runs the action on the UI thread and waits for it.</summary>
-        public static T On<T>(Func<T> action)
+        /// <summary>A station of the listener's, made from a genre station of the catalogue.</summary>
+        public static Station NewStation(string genreStationToken)
         {
-            var done = new TaskCompletionSource<T>();
-            Deployment.Current.Dispatcher.BeginInvoke(() =>
-            {
-                try
-                {
-                    done.SetResult(action());
-                }
-                catch (Exception e)
-                {
-                    done.SetException(e);
-                }
-            });
-            return done.Task.WaitAsync(TimeSpan.FromSeconds(20)).GetAwaiter().GetResult();
+            return RadioClient.Ok<Station>(cb => RadioClient.Model.StationCreateStationUsingMusicToken(genreStationToken, cb));
         }
 
-        /// <summary>Navigates and waits for the page of that type to show with its view model.</summary>
-        public static TVm Go<TVm>(string path) where TVm : class
+        /// <summary>The app launched at the page, with its view model.</summary>
+        public static TVm Start<TVm>(string page) where TVm : class
         {
-            On(() => Ixmezo.App.RootFrame.Navigate(new Uri(path, UriKind.Relative)));
-            return Until(() => Vm<TVm>(), "a " + typeof(TVm).Name + " at " + path);
+            AppDriver.Start(page);
+            return Until(() => Vm<TVm>(), "a " + typeof(TVm).Name + " at " + page);
+        }
+
+        /// <summary>Navigates as a link does and waits for the page with its view model.</summary>
+        public static TVm Go<TVm>(string page) where TVm : class
+        {
+            AppDriver.Ui(() => Ixmezo.App.RootFrame.Navigate(new Uri(page, UriKind.Relative)));
+            return Until(() => Vm<TVm>(), "a " + typeof(TVm).Name + " at " + page);
+        }
+
+        /// <summary>Runs a command of the page's user on the UI thread.</summary>
+        public static void Run(Func<System.Windows.Input.ICommand> command)
+        {
+            AppDriver.Ui(() => command().Execute(null));
         }
 
         /// <summary>Waits for the named page to show and answers its query.</summary>
@@ -61,11 +56,11 @@ namespace Ixmezo.Tests.Stations
                 ? ((Page)Ixmezo.App.RootFrame.Content).NavigationContext.QueryString : null, "the page " + page);
         }
 
-        /// <summary>Ends play and the app, as the user leaving it does.</summary>
+        /// <summary>Ends play and the app.</summary>
         public static void Stop()
         {
             Microsoft.Phone.BackgroundAudio.BackgroundAudioPlayer.Instance.Close();
-            On(() => { Application.Current.Terminate(); return true; });
+            AppDriver.Close();
             Assert.Null(System.Windows.Threading.Dispatcher.UnhandledException);
         }
 
@@ -81,7 +76,7 @@ namespace Ixmezo.Tests.Stations
             Stopwatch clock = Stopwatch.StartNew();
             while (true)
             {
-                T v = On(value);
+                T v = AppDriver.Ui(value);
                 if (v != null && !(v is bool && !(bool)(object)v))
                 {
                     return v;
