@@ -28,7 +28,7 @@ namespace Ixmezo.Tests.Stations
             Station garage = StationsApp.NewStation("G101");
             Station lyrical = StationsApp.NewStation("G302");
             Station jazz = StationsApp.NewStation("G201");
-            RadioClient.Ok(cb => RadioClient.Model.UserAddRecentStation(SessionHelper.UserId, lyrical, cb));
+            StationsApp.Played(lyrical);
             Phone.StartStation(jazz.StationToken, jazz.Name, jazz.ArtUrl);
             Phone.WaitFor(() => Phone.IsPlaying(jazz.StationToken), "the station playing");
 

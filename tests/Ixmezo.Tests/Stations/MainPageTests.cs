@@ -39,7 +39,7 @@ namespace Ixmezo.Tests.Stations
             Station newer = StationsApp.NewStation("G201");
             foreach (Station played in new[] { older, newer })
             {
-                RadioClient.Ok(cb => RadioClient.Model.UserAddRecentStation(SessionHelper.UserId, played, cb));
+                StationsApp.Played(played);
             }
 
             lock (MediaLibrary.OnPhone)

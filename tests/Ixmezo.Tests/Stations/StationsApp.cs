@@ -29,6 +29,14 @@ namespace Ixmezo.Tests.Stations
             return RadioClient.Ok<Station>(cb => RadioClient.Model.StationCreateStationUsingMusicToken(genreStationToken, cb));
         }
 
+        /// <summary>Records the station as played, as NowPlaying does: the station as the service gives it, among the recent ones.</summary>
+        public static Station Played(Station station)
+        {
+            Station played = RadioClient.Ok<Station>(cb => RadioClient.Model.StationGetStation(station.StationToken, cb));
+            RadioClient.Ok(cb => RadioClient.Model.UserAddRecentStation(SessionHelper.UserId, played, cb));
+            return played;
+        }
+
         /// <summary>The app launched at the page, with its view model.</summary>
         public static TVm Start<TVm>(string page) where TVm : class
         {
