@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Linq;
 using System.Threading;
 using System.Windows.Controls;
+using Ixmezo.Tests.Agent;
 using Ixmezo.Tests.App;
 using Ixmezo.Tests.Radio;
 using Microsoft.AppStudio.Phone;
+using Microsoft.Phone.BackgroundAudio;
 using RalroZa.Helpers;
 using RalroZa.Models;
 using Xunit;
@@ -64,9 +67,16 @@ namespace Ixmezo.Tests.Stations
                 ? ((Page)Ixmezo.App.RootFrame.Content).NavigationContext.QueryString : null, "the page " + page);
         }
 
-        /// <summary>Ends play and the app.</summary>
+        /// <summary>Ends play and the app, once a station NowPlaying opened plays (its work done).</summary>
         public static void Stop()
         {
+            var nowPlaying = AppDriver.Ui(() => Ixmezo.App.RootFrame == null ? null : Ixmezo.App.RootFrame.Content as Ixmezo.Views.NowPlaying);
+            if (nowPlaying != null)
+            {
+                string token = AppDriver.Ui(() => nowPlaying.NavigationContext.QueryString["stationToken"]);
+                Phone.WaitFor(() => SessionHelper.ReadNowPlayingStationId() == token && Phone.Player.PlayerState == PlayState.Playing, "the station playing");
+            }
+
             Microsoft.Phone.BackgroundAudio.BackgroundAudioPlayer.Instance.Close();
             AppDriver.Close();
             Assert.Null(System.Windows.Threading.Dispatcher.UnhandledException);
@@ -76,6 +86,19 @@ namespace Ixmezo.Tests.Stations
         {
             var page = Ixmezo.App.RootFrame.Content as Ixmezo.Views.IxmezoApplicationPage;
             return page == null ? null : page.ViewModel as TVm;
+        }
+
+        /// <summary>Waits, looking on the UI thread, until the list shown is the one expected.</summary>
+        public static void Expect(string[] expected, Func<string[]> shown)
+        {
+            string[] last = null;
+            Stopwatch clock = Stopwatch.StartNew();
+            while (clock.Elapsed < TimeSpan.FromSeconds(30) && !expected.SequenceEqual(last = AppDriver.Ui(shown) ?? new string[0]))
+            {
+                Thread.Sleep(50);
+            }
+
+            Assert.Equal(expected, last);
         }
 
         /// <summary>Waits, looking on the UI thread, until the value is there (not null, not false).</summary>
