@@ -45,6 +45,7 @@ namespace Ixmezo.Tests.Searches
 
             GenreDetailViewModel genre = StationsApp.Go<GenreDetailViewModel>("/Views/GenreDetail.xaml?categoryName=Jazz");
             AppDriver.Ui(() => genre.SearchText = "Swing");
+            StationsApp.Expect(new[] { "Swing Street (by The Blue Hour Band)", "Swing Jazz ((Genre Station))" }, () => genre.TopSearchResults.Select(r => r.Name + " (" + r.Type + ")").ToArray());
             StationsApp.Run(() => genre.ShowResultsCommand);
             Assert.Equal("Swing", StationsApp.Shown("Search")["searchText"]);
         }
