@@ -26,7 +26,7 @@ namespace Ixmezo.Tests.Searches
 
         private static string NowPlayingStation()
         {
-            string token = StationsApp.Shown("NowPlaying")["stationToken"];
+            string token = StationsApp.NowPlaying()["stationToken"];
             lock (Server.Sync)
             {
                 return Server.Stations[token].Name + " from " + string.Join(",", Server.Stations[token].Seeds);

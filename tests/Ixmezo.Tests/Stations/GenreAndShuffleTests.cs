@@ -28,7 +28,7 @@ namespace Ixmezo.Tests.Stations
             GenreDetailViewModel vm = StationsApp.Until(() => StationsApp.Vm<GenreDetailViewModel>(), "the genre's page");
             Assert.Equal(new[] { "Block Party Hip Hop", "Lyrical Hip Hop" }, StationsApp.Until(() => vm.Stations.Count == 2 ? vm.Stations.Select(s => s.Name).ToArray() : null, "its stations"));
             StationsApp.Run(() => vm.Stations[1].PlayStationCommand);
-            string token = StationsApp.Shown("NowPlaying")["stationToken"];
+            string token = StationsApp.NowPlaying()["stationToken"];
             Assert.Equal("Lyrical Hip Hop", RadioClient.Ok<IEnumerable<Station>>(cb => RadioClient.Model.UserGetStationList(cb)).Single(s => s.StationToken == token).Name);
         }
 
@@ -56,7 +56,7 @@ namespace Ixmezo.Tests.Stations
             }
 
             StationsApp.Run(() => main.PlayShuffleCommand);
-            Assert.Equal(AppDriver.Ui(() => main.ShuffleStation.StationToken), StationsApp.Shown("NowPlaying")["stationToken"]);
+            Assert.Equal(AppDriver.Ui(() => main.ShuffleStation.StationToken), StationsApp.NowPlaying()["stationToken"]);
         }
     }
 }

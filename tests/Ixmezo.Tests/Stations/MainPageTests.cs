@@ -6,8 +6,6 @@ using Ixmezo.Resources;
 using Ixmezo.Tests.App;
 using Ixmezo.Tests.Radio;
 using Ixmezo.ViewModels;
-using Microsoft.Phone.BackgroundAudio;
-using BackgroundAudioPlayer = Microsoft.Phone.BackgroundAudio.BackgroundAudioPlayer;
 using Microsoft.Xna.Framework.Media;
 using RalroZa.Helpers;
 using RalroZa.Models;
@@ -37,10 +35,8 @@ namespace Ixmezo.Tests.Stations
             StationsApp.SignIn();
             Station older = StationsApp.NewStation("G101");
             Station newer = StationsApp.NewStation("G201");
-            foreach (Station played in new[] { older, newer })
-            {
-                StationsApp.Played(played);
-            }
+            StationsApp.Played(older);
+            StationsApp.Played(newer);
 
             lock (MediaLibrary.OnPhone)
             {
@@ -56,16 +52,14 @@ namespace Ixmezo.Tests.Stations
             StationsApp.Until(() => MessageBox.Shown.Contains(prompt), "the update prompt");
             Assert.Contains(new Uri(AppResources.WindowsStoreIxmezoUrl), Windows.System.Launcher.Launched);
 
-            // a genre station played from the main page opens NowPlaying for a new station of it
+            // a genre station played from the main page opens NowPlaying for a new station of it, which plays
             StationsApp.Run(() => vm.Genres[1].Stations[0].PlayStationCommand);
-            Assert.Equal("Late Night Jazz", StationsApp.Shown("NowPlaying")["stationName"]);
+            Assert.Equal("Late Night Jazz", StationsApp.NowPlaying()["stationName"]);
 
-            // back on the main page with a station playing, Stop ends play and the station session
+            // back on the main page, Stop ends play and the station session
             vm = StationsApp.Go<MainViewModel>("/Views/MainPage.xaml");
-            Agent.Phone.StartStation(older.StationToken, older.Name, older.ArtUrl);
-            Agent.Phone.WaitFor(() => Agent.Phone.IsPlaying(older.StationToken), "the station playing");
             StationsApp.Run(() => vm.StopStationCommand);
-            Assert.Null(BackgroundAudioPlayer.Instance.Track);
+            Assert.Null(Agent.Phone.Player.Track);
             Assert.True(string.IsNullOrEmpty(SessionHelper.ReadNowPlayingStationId()));
             Assert.Single(MessageBox.Shown, prompt); // once a day
         }

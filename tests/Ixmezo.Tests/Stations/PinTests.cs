@@ -38,7 +38,7 @@ namespace Ixmezo.Tests.Stations
             Assert.False(AppDriver.Ui(() => shown.PinStationCommand.CanExecute(null))); // shows as pinned
 
             AppDriver.Start(tile.NavigationUri.OriginalString);
-            var query = StationsApp.Shown("NowPlaying");
+            var query = StationsApp.NowPlaying();
             Assert.Equal(station.StationToken, query["stationToken"]);
             Assert.Equal(station.Name, query["stationName"]);
         }

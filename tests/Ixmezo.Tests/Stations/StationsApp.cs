@@ -67,17 +67,23 @@ namespace Ixmezo.Tests.Stations
                 ? ((Page)Ixmezo.App.RootFrame.Content).NavigationContext.QueryString : null, "the page " + page);
         }
 
-        /// <summary>Ends play and the app, once a station NowPlaying opened plays (its work done).</summary>
+        /// <summary>Waits for NowPlaying to show and play its station (its work done), and answers its query.</summary>
+        public static IDictionary<string, string> NowPlaying()
+        {
+            IDictionary<string, string> query = Shown("NowPlaying");
+            Phone.WaitFor(() => SessionHelper.ReadNowPlayingStationId() == query["stationToken"] && Phone.Player.PlayerState == PlayState.Playing, "the station playing");
+            return query;
+        }
+
+        /// <summary>Ends play and the app, once a station NowPlaying opened plays.</summary>
         public static void Stop()
         {
-            var nowPlaying = AppDriver.Ui(() => Ixmezo.App.RootFrame == null ? null : Ixmezo.App.RootFrame.Content as Ixmezo.Views.NowPlaying);
-            if (nowPlaying != null)
+            if (AppDriver.Ui(() => Ixmezo.App.RootFrame != null && Ixmezo.App.RootFrame.Content is Ixmezo.Views.NowPlaying))
             {
-                string token = AppDriver.Ui(() => nowPlaying.NavigationContext.QueryString["stationToken"]);
-                Phone.WaitFor(() => SessionHelper.ReadNowPlayingStationId() == token && Phone.Player.PlayerState == PlayState.Playing, "the station playing");
+                NowPlaying();
             }
 
-            Microsoft.Phone.BackgroundAudio.BackgroundAudioPlayer.Instance.Close();
+            Phone.Player.Close();
             AppDriver.Close();
             Assert.Null(System.Windows.Threading.Dispatcher.UnhandledException);
         }
