@@ -51,7 +51,7 @@ namespace Ixmezo.Tests.Searches
         }
 
         [Fact]
-        public void SearchShowsResultsByScoreOrNoneAndPlaysThePickedOneTheMatchOrTheFirst()
+        public void SearchShowsResultsByScoreOrNoneAndPlaysThePickedOneOrTheFirst()
         {
             StationsApp.SignIn();
             SearchViewModel vm = StationsApp.Start<SearchViewModel>("/Views/Search.xaml?searchText=zzz");
@@ -62,8 +62,6 @@ namespace Ixmezo.Tests.Searches
             StationsApp.Run(() => vm.MusicSearchResults[1].PlayDisplayedStationCommand);
             Assert.Equal("Swing Jazz from G202", NowPlayingStation());
 
-            StationsApp.Start<SearchViewModel>(Views.Search.Path("milo brass", navigateToMatch: true).OriginalString);
-            Assert.Equal("Milo Brass Radio from R5", NowPlayingStation());
             StationsApp.Start<SearchViewModel>(Views.Search.Path("swing", navigateToFirstResult: true).OriginalString);
             Assert.Equal("Swing Street Radio from S12", NowPlayingStation());
         }
@@ -89,7 +87,7 @@ namespace Ixmezo.Tests.Searches
         }
 
         [Fact]
-        public void ProtocolLinksOpenSearchForTheirTerm()
+        public void ProtocolLinksOpenSearchForTheirTermWhichPlaysTheMatchingArtist()
         {
             StationsApp.SignIn();
             StationsApp.Start<SearchViewModel>("/Protocol?encodedLaunchUri=" + WebUtility.UrlEncode("ixmezo://milo brass/play"));
