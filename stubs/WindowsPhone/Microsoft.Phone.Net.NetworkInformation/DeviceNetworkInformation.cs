@@ -1,21 +1,25 @@
 // Stand-in for the phone's Microsoft.Phone.Net.NetworkInformation.DeviceNetworkInformation: the machine's
-// network is the phone's Wi-Fi (on a machine with only its loopback, as in an isolated test, the loopback that
-// reaches the service); it has no cellular data.
+// network is the phone's Wi-Fi; it has no cellular data. The phone's servers run on this machine, so an interface up,
+// its loopback too, is a network. A test switches the phone's radios off with IsFlightMode.
 using System.Linq;
-using System.Net.NetworkInformation;
+using NetInterface = System.Net.NetworkInformation.NetworkInterface;
+using OperationalStatus = System.Net.NetworkInformation.OperationalStatus;
 
 namespace Microsoft.Phone.Net.NetworkInformation
 {
     public static class DeviceNetworkInformation
     {
+        /// <summary>The phone's flight mode, which a test sets: no network.</summary>
+        public static bool IsFlightMode { get; set; }
+
         public static bool IsNetworkAvailable
         {
-            get { return Connected; }
+            get { return !IsFlightMode && NetInterface.GetAllNetworkInterfaces().Any(i => i.OperationalStatus == OperationalStatus.Up); }
         }
 
         public static bool IsWiFiEnabled
         {
-            get { return Connected; }
+            get { return IsNetworkAvailable; }
         }
 
         public static bool IsCellularDataEnabled
@@ -26,15 +30,6 @@ namespace Microsoft.Phone.Net.NetworkInformation
         public static bool IsCellularDataRoamingEnabled
         {
             get { return false; }
-        }
-
-        private static bool Connected
-        {
-            get
-            {
-                return NetworkInterface.GetIsNetworkAvailable() || NetworkInterface.GetAllNetworkInterfaces().Any(
-                    n => n.NetworkInterfaceType == System.Net.NetworkInformation.NetworkInterfaceType.Loopback && n.OperationalStatus != OperationalStatus.Down);
-            }
         }
     }
 }
