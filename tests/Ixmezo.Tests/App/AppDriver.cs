@@ -45,6 +45,7 @@ namespace Ixmezo.Tests.App
                 Ixmezo.App.MainPageVisited = false;
                 Ixmezo.App.Cache.Clear();
                 typeof(Ixmezo.Views.NowPlaying).GetField("nowPlayViewModel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+                typeof(Ixmezo.Views.NowPlaying).GetField("nowPlayViewModel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
                 Dispatcher.UnhandledException = null;
                 lock (MessageBox.Shown)
                 {

@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Reflection;
 using System.Windows;
 using Ixmezo.Tests.Agent;
+using Ixmezo.Tests.App;
 using Ixmezo.ViewModels;
 using Microsoft.AppStudio.Phone;
 using Microsoft.Phone.BackgroundAudio;
@@ -31,18 +32,16 @@ namespace Ixmezo.Tests.Playing
 
         public NowPlayingTests()
         {
-            typeof(ViewModelBase).GetField("networkAddressOk", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
             Phone.SignIn();
             this.station = Phone.CreateStation("G101");
             // the phone's store outlives the service, whose station tokens start again with each run
             IsolatedStorageService.Instance.DeleteFile(this.station.StationToken);
-            Start();
         }
 
         public void Dispose()
         {
-            HttpClient.DefaultProxy = new WebProxy();
             Stop();
+            AppDriver.Close();
         }
 
         /// <summary>Background audio ends, and the agent has finished with it, before the next test.</summary>
@@ -54,33 +53,15 @@ namespace Ixmezo.Tests.Playing
             Phone.WaitFor(() => IsolatedStorageService.Instance.FileExists("IdleTime.txt"), "the agent done with the shutdown");
         }
 
-        /// <summary>
-        /// The app running, as one process runs it: started once, and started again (with the now-playing
-        /// page's view model of a new process) only after an earlier test closed it.
-        /// </summary>
-        internal static void Start()
-        {
-            Ui.Run(() =>
-            {
-                if (!(Application.Current is Ixmezo.App) || Application.Current.IsTerminated)
-                {
-                    typeof(Views.NowPlaying).GetField("nowPlayViewModel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-                    new Ixmezo.App();
-                }
-
-                return true;
-            });
-        }
-
         private DisplayedTrack Selected
         {
             get { return Ui.Run(() => this.vm.SelectedTrack); }
         }
 
-        /// <summary>Opens a station as a station item does, and waits for its first track on the page.</summary>
+        /// <summary>Starts the app behind the licence check at a station's now-playing page (as its tile does), and waits for its first track there.</summary>
         private void Open(Station opened)
         {
-            Ui.Run(() => Ixmezo.App.RootFrame.Navigate(Views.NowPlaying.Path(opened.StationToken, opened.Name, opened.ArtUrl, false)));
+            AppDriver.Start(Views.NowPlaying.Path(opened.StationToken, opened.Name, opened.ArtUrl, false).OriginalString);
             Phone.WaitFor(() => Phone.IsPlaying(opened.StationToken), "the station playing");
             this.vm = Ui.Run(() => (NowPlayingViewModel)((Views.NowPlaying)Ixmezo.App.RootFrame.Content).ViewModel);
             this.WaitForTrack();
@@ -306,33 +287,43 @@ namespace Ixmezo.Tests.Playing
         [Fact]
         public void APlaylistLostToTheNetworkOffersARetryThatPlays()
         {
-            HttpClient.DefaultProxy = new Outage(3);
-            int boxes = MessageBox.Shown.Count;
-            this.Open(this.station);
+            IWebProxy proxy = HttpClient.DefaultProxy;
+            HttpClient.DefaultProxy = new Outage(3, proxy);
+            try
+            {
+                this.Open(this.station);
+            }
+            finally
+            {
+                HttpClient.DefaultProxy = proxy;
+            }
 
-            Assert.Equal(new[] { "Network error: " + Ixmezo.Resources.AppResources.NowPlaying_NetworkErrorMessage }, MessageBox.Shown.Skip(boxes));
+            Assert.Equal(new[] { "Network error: " + Ixmezo.Resources.AppResources.NowPlaying_NetworkErrorMessage }, AppDriver.Messages);
         }
 
         /// <summary>The network failing for the next playlist requests: they go to a proxy that is not there.</summary>
         private class Outage : IWebProxy
         {
+            private readonly IWebProxy proxy;
+
             private int failures;
 
-            public Outage(int failures)
+            public Outage(int failures, IWebProxy proxy)
             {
                 this.failures = failures;
+                this.proxy = proxy;
             }
 
             public ICredentials Credentials { get; set; }
 
             public Uri GetProxy(Uri destination)
             {
-                return new Uri("http://localhost:9");
+                return destination.Query.Contains("getPlaylist") ? new Uri("http://localhost:9") : this.proxy.GetProxy(destination);
             }
 
             public bool IsBypassed(Uri host)
             {
-                return !host.Query.Contains("getPlaylist") || System.Threading.Interlocked.Decrement(ref this.failures) < 0;
+                return host.Query.Contains("getPlaylist") ? System.Threading.Interlocked.Decrement(ref this.failures) < 0 : this.proxy.IsBypassed(host);
             }
         }
     }
