@@ -33,7 +33,7 @@ namespace Ixmezo.Tests.App
         /// Launches the app as the phone host does, at the page given (a path with its query) or at the
         /// manifest's default page; behind the licence check unless told otherwise (only tests set it).
         /// </summary>
-        public static void Start(string page = null, bool behindLicenceCheck = true)
+        public static void Start(string page = null, bool behindLicenceCheck = true, Action<Page> shown = null)
         {
             Close();
             typeof(ViewModelBase).GetField("networkAddressOk", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, behindLicenceCheck);
@@ -59,6 +59,12 @@ namespace Ixmezo.Tests.App
                 MarketplaceSearchTask.Shown.Clear();
             });
             PhoneHost.Program.Launch(page);
+            if (shown != null)
+            {
+                // queued after the app's creation, before its first page shows: each page shown, before its OnNavigatedTo
+                Deployment.Current.Dispatcher.BeginInvoke(() => Ixmezo.App.RootFrame.Navigated += (sender, e) => shown((Page)e.Content));
+            }
+
             Settle();
         }
 
