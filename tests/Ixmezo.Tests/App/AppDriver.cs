@@ -44,8 +44,6 @@ namespace Ixmezo.Tests.App
                 Ixmezo.App.AllStationsVm = null;
                 Ixmezo.App.MainPageVisited = false;
                 Ixmezo.App.Cache.Clear();
-                typeof(Ixmezo.Views.NowPlaying).GetField("nowPlayViewModel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-                typeof(Ixmezo.Views.NowPlaying).GetField("nowPlayViewModel", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
                 Dispatcher.UnhandledException = null;
                 lock (MessageBox.Shown)
                 {
@@ -128,6 +126,15 @@ namespace Ixmezo.Tests.App
                 if (Ixmezo.App.RootFrame != null && !Application.Current.IsTerminated)
                 {
                     Application.Current.Terminate();
+                }
+
+                // The process ends: the now-playing page's view model (its timers, its player events) with it.
+                FieldInfo nowPlaying = typeof(Ixmezo.Views.NowPlaying).GetField("nowPlayViewModel", BindingFlags.NonPublic | BindingFlags.Static);
+                var vm = (NowPlayingViewModel)nowPlaying.GetValue(null);
+                if (vm != null)
+                {
+                    vm.Unload();
+                    nowPlaying.SetValue(null, null);
                 }
             });
         }
