@@ -301,6 +301,17 @@ namespace Ixmezo.Tests.Playing
             Assert.Equal(new[] { "Network error: " + Ixmezo.Resources.AppResources.NowPlaying_NetworkErrorMessage }, AppDriver.Messages);
         }
 
+        [Fact]
+        public void TheIdleMessageAfterTheListeningTimeoutThenPlayGoesOn()
+        {
+            this.Open(this.station);
+
+            IsolatedStorageService.Instance.Write(DateTime.Now.AddMinutes(-SessionHelper.GetListeningTimeoutMinutes() - 1), "IdleTime.txt");
+            Phone.WaitFor(() => AppDriver.Messages.Contains(": " + Ixmezo.Resources.AppResources.App_IdleMessage), "the idle message");
+            Phone.WaitFor(() => Phone.IsPlaying(this.station.StationToken), "playing on");
+            Assert.False(SessionHelper.ShouldShowIdleMessage());
+        }
+
         /// <summary>The network failing for the next playlist requests: they go to a proxy that is not there.</summary>
         private class Outage : IWebProxy
         {
