@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
-using System.Reflection;
 using System.Windows;
 using Ixmezo.Tests.Agent;
 using Ixmezo.Tests.App;
@@ -22,7 +21,7 @@ namespace Ixmezo.Tests.Playing
 {
     /// <summary>
     /// The now-playing page's jobs, driven as the user and the phone drive them: the app started behind the
-    /// licence check, a listener signed in, one of its stations opened through the frame.
+    /// licence check at a station of a signed-in listener, against the service and the phone stand-in's player and agent.
     /// </summary>
     public class NowPlayingTests : IDisposable
     {

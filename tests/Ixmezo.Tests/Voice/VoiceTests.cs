@@ -12,7 +12,6 @@ using Ixmezo.ViewModels;
 using Microsoft.AppStudio.Phone;
 using Microsoft.Phone.BackgroundAudio;
 using RadioService;
-using RalroZa.Helpers;
 using RalroZa.Models;
 using Windows.Phone.Speech.Synthesis;
 using Windows.Phone.Speech.VoiceCommands;
