@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Ixmezo.Analytics;
@@ -21,17 +20,6 @@ namespace Ixmezo.Tests.Analytics
         private const string StateFile = "TrackerState.txt";
 
         private const string ListenerIdFile = "TrackingListenerId.txt";
-
-        /// <summary>
-        /// The tracker's host is fixed in its code: the proxy setting sends it to the local service.
-        /// .NET reads the proxy once, so it is set when the test assembly loads, before any request.
-        /// </summary>
-        [ModuleInitializer]
-        internal static void PointTrackerAtService()
-        {
-            Environment.SetEnvironmentVariable("HTTP_PROXY", "http://localhost:80");
-            Environment.SetEnvironmentVariable("NO_PROXY", "localhost");
-        }
 
         public TrackingTests()
         {
