@@ -470,7 +470,8 @@ namespace Ixmezo.ViewModels
                 else
                 {
                     // Undoes the optimistic flip from the FilterOn setter, so the toggle shows the
-                    // value before the failed change.
+                    // value before the failed change, and usable again.
+                    callingServerField = false;
                     filterEnabled = !filterEnabled;
                     PerformCommonErrorHandling(ex);
                 }

@@ -4,7 +4,9 @@
 // constructed; NavigationContext.QueryString holds the decoded query; the old page gets OnNavigatingFrom
 // (which may cancel) and OnNavigatedFrom, the new one OnNavigatedTo and then Loaded. Pages left forward stay
 // alive in the back stack, and going back shows the same page again. The back key goes to the page first,
-// and with an empty back stack it closes the app. Navigated tells of each page shown.
+// and with an empty back stack it closes the app. Navigated tells of each page shown. Leaving the app is a
+// navigation to app://external/; coming back after the app was tombstoned shows a new page of the same kind
+// with the State the phone kept for it.
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -141,8 +143,47 @@ namespace Microsoft.Phone.Controls
             }
 
             this.currentSource = target;
+            this.Arrive(page, mode, true);
+        }
+
+        /// <summary>The user leaves the app (Start key, a task): the page is left for app://external/.</summary>
+        public void Deactivate()
+        {
+            this.Dispatcher.BeginInvoke(() =>
+            {
+                var page = (Page)this.Content;
+                var external = new Uri("app://external/");
+                page.OnNavigatingFrom(new NavigatingCancelEventArgs(external));
+                page.OnNavigatedFrom(new NavigationEventArgs(null, external, NavigationMode.New, false));
+            });
+        }
+
+        /// <summary>The user comes back; a tombstoned app has lost its page, and gets a new one with the old one's State.</summary>
+        public void Activate(bool tombstoned)
+        {
+            this.Dispatcher.BeginInvoke(() =>
+            {
+                var page = (PhoneApplicationPage)this.Content;
+                if (tombstoned)
+                {
+                    var lost = page;
+                    page = (PhoneApplicationPage)Activator.CreateInstance(lost.GetType());
+                    page.NavigationService = this.navigationService;
+                    page.NavigationContext = lost.NavigationContext;
+                    foreach (var entry in lost.State)
+                    {
+                        page.State.Add(entry);
+                    }
+                }
+
+                this.Arrive(page, NavigationMode.Back, false);
+            });
+        }
+
+        private void Arrive(Page page, NavigationMode mode, bool initiator)
+        {
             this.Content = page;
-            var arrived = new NavigationEventArgs(page, target, mode, true);
+            var arrived = new NavigationEventArgs(page, this.currentSource, mode, initiator);
             if (this.Navigated != null)
             {
                 this.Navigated(this, arrived);
