@@ -2,10 +2,12 @@ using System;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using Ixmezo.Resources;
+using Ixmezo.Tests.Agent;
+using Ixmezo.Tests.App;
 using Ixmezo.Tests.Radio;
 using Ixmezo.ViewModels;
+using Ixmezo.Views;
 using Microsoft.Phone.Controls;
 using RadioService;
 using RalroZa.Helpers;
@@ -13,11 +15,14 @@ using RalroZa.Models;
 using Windows.Phone.System.Analytics;
 using Windows.Phone.System.UserProfile;
 using Xunit;
+using SignInPage = Ixmezo.Views.SignIn;
+using static Ixmezo.Tests.App.AppDriver;
 
 namespace Ixmezo.Tests.Account
 {
     public class AccountTests
     {
+        /// <summary>An account made on the service, the device free, the app not yet the lock-screen provider.</summary>
         private static string NewAccount()
         {
             RadioClient.FreeDevice();
@@ -29,47 +34,51 @@ namespace Ixmezo.Tests.Account
 
         private static void WaitForAssociation(string email)
         {
-            Ui.WaitFor(() => SessionHelper.GetUserNameForAssociatedDevice() == email, "the device associated");
+            Phone.WaitFor(() => SessionHelper.GetUserNameForAssociatedDevice() == email, "the device associated");
             lock (Server.Sync)
             {
                 Assert.Equal(email, Server.Devices[HostInformation.PublisherHostId].Username);
             }
         }
 
+        private static bool Showed(string message)
+        {
+            return Messages.Any(m => m.EndsWith(": " + message, StringComparison.Ordinal));
+        }
+
         [Fact]
         public void SignInChecksTheFieldsAssociatesTheDeviceAndGoesOnOrToTheDeepLink()
         {
             string email = NewAccount();
-            Ui.Start();
-            var vm = Ui.Open<SignInViewModel>("/Views/SignIn.xaml");
+            Start(SignInPage.Path().OriginalString);
+            var vm = (SignInViewModel)WaitForPage<SignInPage>().DataContext;
 
-            Ui.Run(() => vm.SignInCommand.Execute(null));
+            Ui(() => vm.SignInCommand.Execute(null));
             Assert.Equal(AppResources.Error_1011, vm.ErrorMessage);
-            Ui.Run(() => { vm.Username = email; vm.SignInCommand.Execute(null); });
+            Ui(() => { vm.Username = email; vm.SignInCommand.Execute(null); });
             Assert.Equal(AppResources.Error_1012_Blank, vm.ErrorMessage);
-            Ui.Run(() => { vm.Password = "wrong1"; vm.SignInCommand.Execute(null); });
-            Ui.WaitFor(() => Ui.Showed(AppResources.Error_1002), "the wrong-password message");
-            Assert.True(Ui.Shows("SignIn"));
+            Ui(() => { vm.Password = "wrong1"; vm.SignInCommand.Execute(null); });
+            Phone.WaitFor(() => Showed(AppResources.Error_1002), "the wrong-password message");
+            Assert.IsType<SignInPage>(Ui(() => Ixmezo.App.RootFrame.Content));
 
-            Ui.Run(() => { vm.Password = "secret1"; vm.SignInCommand.Execute(null); });
-            Ui.Shown<FirstRunLockscreenViewModel>("FirstRunLockscreen");
+            Ui(() => { vm.Password = "secret1"; vm.SignInCommand.Execute(null); });
+            WaitForPage<FirstRunLockscreen>();
             WaitForAssociation(email);
 
-            vm = Ui.Open<SignInViewModel>("/Views/SignIn.xaml?deepLink=" + HttpUtility.UrlEncode("/Views/SettingsAdvanced.xaml?clearBackStack=True"));
-            Ui.Run(() => { vm.Username = email; vm.Password = "secret1"; vm.SignInCommand.Execute(null); });
-            Ui.Shown<SettingsAdvancedViewModel>("SettingsAdvanced");
-            Ui.End();
+            vm = (SignInViewModel)Open<SignInPage>(SignInPage.Path(HttpUtility.UrlEncode("/Views/SettingsAdvanced.xaml?clearBackStack=True")).OriginalString).DataContext;
+            Ui(() => { vm.Username = email; vm.Password = "secret1"; vm.SignInCommand.Execute(null); });
+            WaitForPage<SettingsAdvanced>();
+            Close();
         }
 
         [Fact]
         public void RegisterShowsEachRuleKeepsTypedFieldsWhileAwayAndSignsTheNewAccountIn()
         {
-            RadioClient.FreeDevice();
-            LockScreenManager.IsProvidedByCurrentApplication = false;
+            NewAccount();
             string email = RadioClient.NewEmail();
-            Ui.Start();
-            var vm = Ui.Open<RegisterViewModel>("/Views/Register.xaml");
-            Page page = Ui.Page;
+            Start(Register.Path.OriginalString);
+            Register page = WaitForPage<Register>();
+            var vm = (RegisterViewModel)page.DataContext;
             var rules = new (Action Type, string Message)[]
             {
                 (() => { }, AppResources.Error_1011),
@@ -80,48 +89,49 @@ namespace Ixmezo.Tests.Account
                 (() => vm.ZipCode = "10001", AppResources.Error_1025_Blank),
                 (() => vm.BirthYear = "90", AppResources.Error_1025_Invalid),
                 (() => vm.BirthYear = (DateTime.UtcNow.Year - 5).ToString(), AppResources.Error_GenderNotSpecified),
-                (() => Ui.Named<ListPicker>(page, "GenderPicker").SelectedItem = AppResources.Register_GenderFemale, AppResources.Error_TermsNotAccepted),
+                (() => Named<ListPicker>(page, "GenderPicker").SelectedItem = AppResources.Register_GenderFemale, AppResources.Error_TermsNotAccepted),
             };
             foreach (var rule in rules)
             {
-                Ui.Run(() => { rule.Type(); vm.RegisterCommand.Execute(null); });
+                Ui(() => { rule.Type(); vm.RegisterCommand.Execute(null); });
                 Assert.Equal(rule.Message, vm.ErrorMessage);
             }
 
             // the service refuses a five-year-old
-            Ui.Run(() => { vm.AgreeToTerms = true; vm.RegisterCommand.Execute(null); });
-            Ui.WaitFor(() => Ui.Shows("AgeRestriction"), "the age restriction");
-            Ui.Run(() => Ixmezo.App.RootFrame.PressBackKey());
-            Ui.WaitFor(() => Ui.Page == page, "back on the form");
+            Ui(() => { vm.AgreeToTerms = true; vm.RegisterCommand.Execute(null); });
+            WaitForPage<AgeRestriction>();
+            Ui(() => Ixmezo.App.RootFrame.PressBackKey());
+            Assert.Same(page, WaitForPage<Register>());
 
             // the user types, leaves the app, and the phone tombstones it
-            Ui.Run(() =>
+            string[] boxes = { "EnteredEmail", "EnteredZipCode", "EnteredBirthYear" };
+            Ui(() =>
             {
-                Ui.Named<PhoneTextBox>(page, "EnteredEmail").Text = email;
-                Ui.Named<PhoneTextBox>(page, "EnteredZipCode").Text = "10001";
-                Ui.Named<PhoneTextBox>(page, "EnteredBirthYear").Text = "1990";
-                Ui.Named<CheckBox>(page, "EnteredAgree").IsChecked = true;
+                Named<PhoneTextBox>(page, "EnteredEmail").Text = email;
+                Named<PhoneTextBox>(page, "EnteredZipCode").Text = "10001";
+                Named<PhoneTextBox>(page, "EnteredBirthYear").Text = "1990";
+                Named<CheckBox>(page, "EnteredAgree").IsChecked = true;
             });
-            Ui.Run(() => Ixmezo.App.RootFrame.Deactivate());
-            Ui.Run(() => Ixmezo.App.RootFrame.Activate(true));
-            Page back = Ui.Page;
+            Ui(() => Ixmezo.App.RootFrame.Deactivate());
+            Ui(() => Ixmezo.App.RootFrame.Activate(true));
+            Register back = WaitForPage<Register>();
             vm = (RegisterViewModel)back.DataContext;
             Assert.NotSame(page, back);
-            Assert.Equal(new[] { email, "10001", "1990" }, new[] { "EnteredEmail", "EnteredZipCode", "EnteredBirthYear" }.Select(n => Ui.Named<PhoneTextBox>(back, n).Text));
-            Assert.True(Ui.Named<CheckBox>(back, "EnteredAgree").IsChecked);
+            Assert.Equal(new[] { email, "10001", "1990" }, boxes.Select(n => Named<PhoneTextBox>(back, n).Text));
+            Assert.True(Named<CheckBox>(back, "EnteredAgree").IsChecked);
             Assert.True(vm.IsFemale);
 
             // the fields reach the view model as their bindings carry them; the password is typed again
-            Ui.Run(() =>
+            Ui(() =>
             {
-                vm.Email = Ui.Named<PhoneTextBox>(back, "EnteredEmail").Text;
-                vm.ZipCode = Ui.Named<PhoneTextBox>(back, "EnteredZipCode").Text;
-                vm.BirthYear = Ui.Named<PhoneTextBox>(back, "EnteredBirthYear").Text;
-                vm.AgreeToTerms = Ui.Named<CheckBox>(back, "EnteredAgree").IsChecked;
+                vm.Email = Named<PhoneTextBox>(back, "EnteredEmail").Text;
+                vm.ZipCode = Named<PhoneTextBox>(back, "EnteredZipCode").Text;
+                vm.BirthYear = Named<PhoneTextBox>(back, "EnteredBirthYear").Text;
+                vm.AgreeToTerms = Named<CheckBox>(back, "EnteredAgree").IsChecked;
                 vm.Password = "secret1";
                 vm.RegisterCommand.Execute(null);
             });
-            Ui.Shown<FirstRunLockscreenViewModel>("FirstRunLockscreen");
+            WaitForPage<FirstRunLockscreen>();
             WaitForAssociation(email);
             lock (Server.Sync)
             {
@@ -129,49 +139,49 @@ namespace Ixmezo.Tests.Account
                 Assert.Equal("female", Server.Users[email].Gender);
             }
 
-            Ui.End();
+            Close();
         }
 
         [Fact]
         public void ForgotPasswordMailsThePasswordAndGoesBack()
         {
             string email = NewAccount();
-            Ui.Start();
-            var signIn = Ui.Open<SignInViewModel>("/Views/SignIn.xaml");
-            Ui.Run(() => signIn.ForgotPasswordCommand.Execute(null));
-            var vm = Ui.Shown<ForgotPasswordViewModel>("ForgotPassword");
+            Start(SignInPage.Path().OriginalString);
+            var signIn = (SignInViewModel)WaitForPage<SignInPage>().DataContext;
+            Ui(() => signIn.ForgotPasswordCommand.Execute(null));
+            var vm = (ForgotPasswordViewModel)WaitForPage<ForgotPassword>().DataContext;
 
-            Ui.Run(() => vm.RetrieveCommand.Execute(null));
+            Ui(() => vm.RetrieveCommand.Execute(null));
             Assert.Equal(AppResources.Error_1011, vm.ErrorMessage);
-            Ui.Run(() => { vm.Email = email; vm.RetrieveCommand.Execute(null); });
+            Ui(() => { vm.Email = email; vm.RetrieveCommand.Execute(null); });
 
-            Ui.WaitFor(() => Ui.Showed(AppResources.ForgotPassword_PasswordSent) && Ui.Shows("SignIn"), "the sent message, back on sign-in");
+            WaitForPage<SignInPage>();
+            Assert.True(Showed(AppResources.ForgotPassword_PasswordSent));
             lock (Server.Sync)
             {
                 Assert.Contains(email, Server.PasswordEmails);
             }
 
-            Ui.End();
+            Close();
         }
 
         [Fact]
         public void SwitchAccountsAfterItsConfirmSignsOutToSignIn()
         {
-            string email = RadioClient.SignIn();
-            RadioClient.Ok<BaseResponse>(cb => RadioClient.Model.AssociateDevice(HostInformation.PublisherHostId, cb));
-            SessionManager.Instance.SetDeviceAssociated(email);
-            Ui.Start();
-            var vm = Ui.Open<SettingsViewModel>("/Views/SettingsAccount.xaml");
+            string email = AppDriver.SignIn();
+            Start(SettingsAccount.Path.OriginalString);
+            var vm = (SettingsViewModel)WaitForPage<SettingsAccount>().DataContext;
             Assert.Equal(email, vm.UserName);
 
             MessageBox.Answer = MessageBoxResult.Cancel;
-            Ui.Run(() => vm.SwitchAccountsCommand.Execute(null));
+            Ui(() => vm.SwitchAccountsCommand.Execute(null));
+            Settle();
             MessageBox.Answer = MessageBoxResult.OK;
-            Assert.True(Ui.Showed(AppResources.Settings_ConfirmSwitchAccountsBody));
-            Assert.True(Ui.Shows("SettingsAccount"));
-            Ui.Run(() => vm.SwitchAccountsCommand.Execute(null));
+            Assert.True(Showed(AppResources.Settings_ConfirmSwitchAccountsBody));
+            Assert.IsType<SettingsAccount>(Ui(() => Ixmezo.App.RootFrame.Content));
+            Ui(() => vm.SwitchAccountsCommand.Execute(null));
 
-            Ui.Shown<SignInViewModel>("SignIn");
+            WaitForPage<SignInPage>();
             lock (Server.Sync)
             {
                 Assert.False(Server.Devices.ContainsKey(HostInformation.PublisherHostId));
@@ -179,7 +189,7 @@ namespace Ixmezo.Tests.Account
 
             Assert.False(SessionHelper.HasValidAuthentication());
             Assert.False(SessionHelper.IsDeviceAssociated());
-            Ui.End();
+            Close();
         }
     }
 }

@@ -95,6 +95,19 @@ namespace Ixmezo.Tests.App
             return page;
         }
 
+        /// <summary>Opens the page within the running app, as a link the user taps does.</summary>
+        public static T Open<T>(string path) where T : Page
+        {
+            Ui(() => Ixmezo.App.RootFrame.Navigate(new Uri(path, UriKind.Relative)));
+            return WaitForPage<T>();
+        }
+
+        /// <summary>A named element of the page, the field that the XAML compiler made for it.</summary>
+        public static T Named<T>(Page page, string name)
+        {
+            return (T)page.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
+        }
+
         /// <summary>The message boxes shown since the start, as "caption: text".</summary>
         public static List<string> Messages
         {
