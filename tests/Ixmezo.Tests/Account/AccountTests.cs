@@ -191,5 +191,33 @@ namespace Ixmezo.Tests.Account
             Assert.False(SessionHelper.IsDeviceAssociated());
             Close();
         }
+        [Fact]
+        public void ServiceErrorsReachTheUserAsTheViewModelsMapThem()
+        {
+            AppDriver.SignIn();
+            Start(SettingsAccount.Path.OriginalString);
+            var account = (SettingsViewModel)WaitForPage<SettingsAccount>().DataContext;
+
+            // a code with the generic message: the service does not know the track asked about
+            Open<TrackInformation>(TrackInformation.Path("T0").OriginalString);
+            Phone.WaitFor(() => Showed(AppResources.Error_Generic), "the generic message");
+            Ui(() => Ixmezo.App.RootFrame.PressBackKey());
+            WaitForPage<SettingsAccount>();
+
+            // 1009: the device was freed elsewhere, so signing out finds it not associated
+            RadioClient.FreeDevice();
+            Ui(() => account.SwitchAccountsCommand.Execute(null));
+            var signIn = (SignInViewModel)WaitForPage<SignInPage>().DataContext;
+            Assert.True(Showed(AppResources.Error_1009));
+            Assert.False(SessionHelper.IsDeviceAssociated());
+
+            // a code with its own message
+            Ui(() => signIn.ForgotPasswordCommand.Execute(null));
+            var forgot = (ForgotPasswordViewModel)WaitForPage<ForgotPassword>().DataContext;
+            Ui(() => { forgot.Email = RadioClient.NewEmail(); forgot.RetrieveCommand.Execute(null); });
+            Phone.WaitFor(() => Showed(AppResources.Error_1029), "the unknown e-mail message");
+            Assert.IsType<ForgotPassword>(Ui(() => Ixmezo.App.RootFrame.Content));
+            Close();
+        }
     }
 }
