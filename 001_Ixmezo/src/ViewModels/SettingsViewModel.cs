@@ -470,7 +470,7 @@ namespace Ixmezo.ViewModels
                 else
                 {
                     // Undoes the optimistic flip from the FilterOn setter, so the toggle shows the
-                    // value before the failed change, and usable again.
+                    // value before the failed change; the call is over, so the toggle is usable again.
                     callingServerField = false;
                     filterEnabled = !filterEnabled;
                     PerformCommonErrorHandling(ex);
