@@ -5,7 +5,6 @@ using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Ixmezo.Controls;
 using Ixmezo.LockScreenAgent;
 using Ixmezo.Resources;
 using Ixmezo.Tests.Agent;
