@@ -33,7 +33,7 @@ namespace Ixmezo.Tests.App
         /// Launches the app as the phone host does, at the page given (a path with its query) or at the
         /// manifest's default page; behind the licence check unless told otherwise (only tests set it).
         /// </summary>
-        public static void Start(string page = null, bool behindLicenceCheck = true)
+        public static void Start(string page = null, bool behindLicenceCheck = true, Action<Page> shown = null)
         {
             Close();
             typeof(ViewModelBase).GetField("networkAddressOk", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, behindLicenceCheck);
@@ -57,6 +57,12 @@ namespace Ixmezo.Tests.App
                 MarketplaceSearchTask.Shown.Clear();
             });
             PhoneHost.Program.Launch(page);
+            if (shown != null)
+            {
+                // queued after the app's creation, before its first page shows: each page shown, before its OnNavigatedTo
+                Deployment.Current.Dispatcher.BeginInvoke(() => Ixmezo.App.RootFrame.Navigated += (sender, e) => shown((Page)e.Content));
+            }
+
             Settle();
         }
 
@@ -95,6 +101,19 @@ namespace Ixmezo.Tests.App
             return page;
         }
 
+        /// <summary>Opens the page within the running app, as a link the user taps does.</summary>
+        public static T Open<T>(string path) where T : Page
+        {
+            Ui(() => Ixmezo.App.RootFrame.Navigate(new Uri(path, UriKind.Relative)));
+            return WaitForPage<T>();
+        }
+
+        /// <summary>A named element of the page, the field that the XAML compiler made for it.</summary>
+        public static T Named<T>(Page page, string name)
+        {
+            return (T)page.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page);
+        }
+
         /// <summary>The message boxes shown since the start, as "caption: text".</summary>
         public static List<string> Messages
         {
@@ -120,6 +139,15 @@ namespace Ixmezo.Tests.App
                 if (Ixmezo.App.RootFrame != null && !Application.Current.IsTerminated)
                 {
                     Application.Current.Terminate();
+                }
+
+                // The process ends: the now-playing page's view model (its timers, its player events) with it.
+                FieldInfo nowPlaying = typeof(Ixmezo.Views.NowPlaying).GetField("nowPlayViewModel", BindingFlags.NonPublic | BindingFlags.Static);
+                var vm = (NowPlayingViewModel)nowPlaying.GetValue(null);
+                if (vm != null)
+                {
+                    vm.Unload();
+                    nowPlaying.SetValue(null, null);
                 }
             });
         }
