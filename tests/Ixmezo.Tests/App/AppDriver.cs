@@ -23,9 +23,6 @@ namespace Ixmezo.Tests.App
     {
         static AppDriver()
         {
-            // As the phone host sets them: the tracker's requests go through the service.
-            Environment.SetEnvironmentVariable("HTTP_PROXY", "http://localhost:80");
-            Environment.SetEnvironmentVariable("NO_PROXY", "localhost");
             RadioService.Server.EnsureRunning();
         }
 

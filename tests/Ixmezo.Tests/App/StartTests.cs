@@ -1,6 +1,7 @@
 using System;
 using Ixmezo.Resources;
 using Ixmezo.Tests.Agent;
+using Ixmezo.Tests.Radio;
 using Ixmezo.Views;
 using Microsoft.Phone.Net.NetworkInformation;
 using RalroZa.Helpers;
@@ -9,8 +10,17 @@ using Xunit;
 namespace Ixmezo.Tests.App
 {
     /// <summary>The app's start: StartUp as the phone host opens it, from the manifest's default page or a link.</summary>
-    public class StartTests
+    public class StartTests : IDisposable
     {
+        /// <summary>The app closed, the network back, the device freed on the service and in the store, for the tests that follow.</summary>
+        public void Dispose()
+        {
+            AppDriver.Close();
+            DeviceNetworkInformation.IsFlightMode = false;
+            RadioClient.FreeDevice();
+            SessionHelper.SetDeviceNotAssociated();
+        }
+
         [Fact]
         public void TheStartEndsWithTheLicenceMessageAndTheAppClosed()
         {
@@ -31,7 +41,6 @@ namespace Ixmezo.Tests.App
             AppDriver.WaitForPage<MainPage>();
             Assert.Equal(userId, SessionHelper.UserId);
             Assert.NotNull(SessionHelper.UserAuthToken);
-            AppDriver.Close();
         }
 
         [Fact]
@@ -40,7 +49,6 @@ namespace Ixmezo.Tests.App
             SessionHelper.SetDeviceNotAssociated();
             AppDriver.Start();
             AppDriver.WaitForPage<SignIn>();
-            AppDriver.Close();
         }
 
         [Fact]
@@ -50,7 +58,6 @@ namespace Ixmezo.Tests.App
             AppDriver.Start(StartUp.DeepLinkPath(new Uri("/Views/Search.xaml?searchText=jazz", UriKind.Relative)).OriginalString);
             Search search = AppDriver.WaitForPage<Search>();
             Assert.Equal("jazz", AppDriver.Ui(() => search.NavigationContext.QueryString["searchText"]));
-            AppDriver.Close();
         }
 
         [Fact]
@@ -58,18 +65,10 @@ namespace Ixmezo.Tests.App
         {
             AppDriver.SignIn();
             DeviceNetworkInformation.IsFlightMode = true;
-            try
-            {
-                DateTime started = DateTime.UtcNow;
-                AppDriver.Start();
-                AppDriver.WaitForPage<NoConnection>();
-                Assert.True(DateTime.UtcNow - started >= TimeSpan.FromSeconds(6), "three retries two seconds apart");
-            }
-            finally
-            {
-                DeviceNetworkInformation.IsFlightMode = false;
-                AppDriver.Close();
-            }
+            DateTime started = DateTime.UtcNow;
+            AppDriver.Start();
+            AppDriver.WaitForPage<NoConnection>();
+            Assert.True(DateTime.UtcNow - started >= TimeSpan.FromSeconds(6), "three retries two seconds apart");
         }
     }
 }
