@@ -183,6 +183,7 @@ namespace Microsoft.Phone.Controls
         private void Arrive(Page page, NavigationMode mode, bool initiator)
         {
             this.Content = page;
+            Console.WriteLine("[page] " + this.currentSource);
             var arrived = new NavigationEventArgs(page, this.currentSource, mode, initiator);
             if (this.Navigated != null)
             {
