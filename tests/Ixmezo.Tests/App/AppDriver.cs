@@ -56,8 +56,12 @@ namespace Ixmezo.Tests.App
             PhoneHost.Program.Launch(page);
             if (shown != null)
             {
-                // queued after the app's creation, before its first page shows: each page shown, before its OnNavigatedTo
-                Deployment.Current.Dispatcher.BeginInvoke(() => Ixmezo.App.RootFrame.Navigated += (sender, e) => shown((Page)e.Content));
+                // queued right after the first page showed (the launch navigated on the UI thread); then each page shown
+                Deployment.Current.Dispatcher.BeginInvoke(() =>
+                {
+                    shown((Page)Ixmezo.App.RootFrame.Content);
+                    Ixmezo.App.RootFrame.Navigated += (sender, e) => shown((Page)e.Content);
+                });
             }
 
             Settle();
