@@ -47,13 +47,9 @@ namespace Ixmezo.Tests.Agent
             return ShellTile.ActiveTiles.First().Shown.TryGetValue("BackgroundImage", out front) ? front.ToString() : null;
         }
 
-        /// <summary>Background audio ends, and the agent has finished with it, before the next test.</summary>
         public void Dispose()
         {
-            Player.Close();
-            SessionHelper.ClearIdleTime();
-            Player.Pause();
-            Phone.WaitFor(() => IsolatedStorageService.Instance.FileExists("IdleTime.txt"), "the agent done with the shutdown");
+            Phone.Reset();
         }
 
         [Fact]

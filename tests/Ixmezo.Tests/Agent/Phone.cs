@@ -4,6 +4,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Ixmezo.ImageCaching;
 using Ixmezo.PlaybackAgent;
+using Ixmezo.Tests.Radio;
+using Microsoft.AppStudio.Phone;
 using Microsoft.Phone.BackgroundAudio;
 using RalroZa;
 using RalroZa.Helpers;
@@ -76,6 +78,20 @@ namespace Ixmezo.Tests.Agent
             StartStation(station.StationToken, station.Name, station.ArtUrl);
             WaitFor(() => IsPlaying(station.StationToken), "the station's first track playing");
             return station;
+        }
+
+        /// <summary>
+        /// The phone as a test leaves it: background audio shut down with no track, the agent done with the
+        /// shutdown (which ends the station session and clears ShouldPause), and the device tied to no listener.
+        /// </summary>
+        public static void Reset()
+        {
+            Player.Close();
+            SessionHelper.ClearIdleTime();
+            Player.Pause();
+            WaitFor(() => IsolatedStorageService.Instance.FileExists("IdleTime.txt"), "the agent done with the shutdown");
+            RadioClient.FreeDevice();
+            SessionHelper.SetDeviceNotAssociated();
         }
 
         public static bool IsPlaying(string stationToken)

@@ -35,7 +35,7 @@ namespace Ixmezo.Tests.App
         /// </summary>
         public static void Start(string page = null, bool behindLicenceCheck = true, Action<Page> shown = null)
         {
-            Close();
+            Terminate();
             typeof(ViewModelBase).GetField("networkAddressOk", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, behindLicenceCheck);
             Ui(() =>
             {
@@ -131,8 +131,15 @@ namespace Ixmezo.Tests.App
             get { return Ui(() => Application.Current.IsTerminated); }
         }
 
-        /// <summary>Closes the app (a test's end, or what a failed test left open).</summary>
+        /// <summary>A test's end: the app closed, and the phone back as a fresh one (see Phone.Reset).</summary>
         public static void Close()
+        {
+            Terminate();
+            Phone.Reset();
+        }
+
+        /// <summary>Ends the app's process (what a test or a failed test left open); background audio goes on.</summary>
+        private static void Terminate()
         {
             Ui(() =>
             {

@@ -18,6 +18,7 @@ namespace Ixmezo.Tests.App
             AppDriver.Start(behindLicenceCheck: false);
             Phone.WaitFor(() => AppDriver.IsClosed, "the app closed");
             Assert.Equal(new[] { ": " + AppResources.Error_12 }, AppDriver.Messages);
+            AppDriver.Close();
         }
 
         [Fact]

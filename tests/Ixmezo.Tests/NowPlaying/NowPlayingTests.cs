@@ -39,17 +39,7 @@ namespace Ixmezo.Tests.Playing
 
         public void Dispose()
         {
-            Stop();
             AppDriver.Close();
-        }
-
-        /// <summary>Background audio ends, and the agent has finished with it, before the next test.</summary>
-        internal static void Stop()
-        {
-            Phone.Player.Close();
-            SessionHelper.ClearIdleTime();
-            Phone.Player.Pause();
-            Phone.WaitFor(() => IsolatedStorageService.Instance.FileExists("IdleTime.txt"), "the agent done with the shutdown");
         }
 
         private DisplayedTrack Selected

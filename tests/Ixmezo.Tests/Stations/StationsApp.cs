@@ -83,7 +83,6 @@ namespace Ixmezo.Tests.Stations
                 NowPlaying();
             }
 
-            Phone.Player.Close();
             AppDriver.Close();
             Assert.Null(System.Windows.Threading.Dispatcher.UnhandledException);
         }

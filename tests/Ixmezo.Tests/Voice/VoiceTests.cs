@@ -6,7 +6,6 @@ using System.Xml.Linq;
 using Ixmezo.Resources;
 using Ixmezo.Tests.Agent;
 using Ixmezo.Tests.App;
-using Ixmezo.Tests.Playing;
 using Ixmezo.Tests.Stations;
 using Ixmezo.ViewModels;
 using Microsoft.AppStudio.Phone;
@@ -34,7 +33,6 @@ namespace Ixmezo.Tests.Voice
 
         public void Dispose()
         {
-            NowPlayingTests.Stop();
             AppDriver.Close();
         }
 
