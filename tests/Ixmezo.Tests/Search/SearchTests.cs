@@ -1,3 +1,4 @@
+using Ixmezo.Tests.Agent;
 using System;
 using System.Linq;
 using System.Net;
@@ -70,7 +71,7 @@ namespace Ixmezo.Tests.Searches
         public void AddVarietyAddsThePickedMusicToTheStation()
         {
             StationsApp.SignIn();
-            Station station = StationsApp.NewStation("G101");
+            Station station = Phone.CreateStation("G101");
             NowPlayingViewModel playing = StationsApp.Start<NowPlayingViewModel>(Views.NowPlaying.Path(station.StationToken, station.Name).OriginalString);
             StationsApp.Until(() => playing.Station != null && playing.Station.StationToken == station.StationToken, "the station loaded");
             StationsApp.Run(() => playing.StationSettingsCommand);

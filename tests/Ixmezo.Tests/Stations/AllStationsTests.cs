@@ -25,9 +25,9 @@ namespace Ixmezo.Tests.Stations
         public void AllStationsSortsByDateOrNameMarksThePlayingOneAndDeletesAPinnedOne()
         {
             StationsApp.SignIn();
-            Station garage = StationsApp.NewStation("G101");
-            Station lyrical = StationsApp.NewStation("G302");
-            Station jazz = StationsApp.NewStation("G201");
+            Station garage = Phone.CreateStation("G101");
+            Station lyrical = Phone.CreateStation("G302");
+            Station jazz = Phone.CreateStation("G201");
             StationsApp.Played(lyrical);
             Phone.StartStation(jazz.StationToken, jazz.Name, jazz.ArtUrl);
             Phone.WaitFor(() => Phone.IsPlaying(jazz.StationToken), "the station playing");

@@ -1,3 +1,4 @@
+using Ixmezo.Tests.Agent;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -37,8 +38,8 @@ namespace Ixmezo.Tests.Stations
         {
             string email = AppDriver.SignIn();
             SessionHelper.Settings.ShuffleStations = null; // no shuffle set saved on the phone yet
-            Station rock = StationsApp.NewStation("G101");
-            Station jazz = StationsApp.NewStation("G201");
+            Station rock = Phone.CreateStation("G101");
+            Station jazz = Phone.CreateStation("G201");
             MainViewModel main = StationsApp.Start<MainViewModel>("/Views/MainPage.xaml");
             StationsApp.Until(() => main.ShuffleStation, "the shuffle station");
             StationsApp.Run(() => main.EditQuickMixCommand);

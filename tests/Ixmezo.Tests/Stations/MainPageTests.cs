@@ -1,3 +1,4 @@
+using Ixmezo.Tests.Agent;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,8 +34,8 @@ namespace Ixmezo.Tests.Stations
             SessionHelper.Settings.LastUpdateCheckTime = DateTime.MinValue;
             string prompt = AppResources.Main_Update + ": " + AppResources.Main_UpdateAvailable;
             StationsApp.SignIn();
-            Station older = StationsApp.NewStation("G101");
-            Station newer = StationsApp.NewStation("G201");
+            Station older = Phone.CreateStation("G101");
+            Station newer = Phone.CreateStation("G201");
             StationsApp.Played(older);
             StationsApp.Played(newer);
 

@@ -1,3 +1,4 @@
+using Ixmezo.Tests.Agent;
 using System;
 using System.Linq;
 using Ixmezo.Tests.App;
@@ -26,7 +27,7 @@ namespace Ixmezo.Tests.Stations
         public void APinnedStationsTileShowsItsArtAndOpensNowPlayingForIt()
         {
             StationsApp.SignIn();
-            Station station = StationsApp.Played(StationsApp.NewStation("G202"));
+            Station station = StationsApp.Played(Phone.CreateStation("G202"));
             MainViewModel main = StationsApp.Start<MainViewModel>("/Views/MainPage.xaml");
             DisplayedStation shown = StationsApp.Until(() => main.RecentStations == null ? null : main.RecentStations.FirstOrDefault(s => s.StationToken == station.StationToken), "the station's tile");
             Assert.True(RalroZa.Helpers.CachedImageHelper.CacheImageAsync(shown.StationModel.ArtUrl).Result); // the art the tile shows

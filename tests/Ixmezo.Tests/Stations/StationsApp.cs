@@ -26,12 +26,6 @@ namespace Ixmezo.Tests.Stations
             IsolatedStorageService.Instance.DeleteFile(SessionHelper.UserId + "_RecentStations");
         }
 
-        /// <summary>A station of the listener's, made from a genre station of the catalogue.</summary>
-        public static Station NewStation(string genreStationToken)
-        {
-            return RadioClient.Ok<Station>(cb => RadioClient.Model.StationCreateStationUsingMusicToken(genreStationToken, cb));
-        }
-
         /// <summary>Records the station as played, as NowPlaying does: the station as the service gives it, among the recent ones.</summary>
         public static Station Played(Station station)
         {
