@@ -8,6 +8,7 @@ using Ixmezo.Tests.Agent;
 using Ixmezo.Tests.LockScreen;
 using Ixmezo.Tests.Radio;
 using Ixmezo.ViewModels;
+using Microsoft.Phone.Controls;
 using Microsoft.Phone.Tasks;
 using RalroZa.Helpers;
 using RalroZa.Models;
@@ -53,17 +54,27 @@ namespace Ixmezo.Tests.App
                 WebBrowserTask.Shown.Clear();
                 MarketplaceSearchTask.Shown.Clear();
             });
-            PhoneHost.Program.Launch(page);
             if (shown != null)
             {
-                // queued right after the first page showed (the launch navigated on the UI thread); then each page shown
-                Deployment.Current.Dispatcher.BeginInvoke(() =>
+                // a look on the UI thread that queues itself again until the launch has made the new App, so that it
+                // runs before the first page shows: each page shown, before its OnNavigatedTo
+                PhoneApplicationFrame old = Ui(() => Ixmezo.App.RootFrame);
+                Action hook = null;
+                hook = () =>
                 {
-                    shown((Page)Ixmezo.App.RootFrame.Content);
-                    Ixmezo.App.RootFrame.Navigated += (sender, e) => shown((Page)e.Content);
-                });
+                    if (Ixmezo.App.RootFrame == old)
+                    {
+                        Deployment.Current.Dispatcher.BeginInvoke(hook);
+                    }
+                    else
+                    {
+                        Ixmezo.App.RootFrame.Navigated += (sender, e) => shown((Page)e.Content);
+                    }
+                };
+                Deployment.Current.Dispatcher.BeginInvoke(hook);
             }
 
+            PhoneHost.Program.Launch(page);
             Settle();
         }
 

@@ -39,6 +39,8 @@ namespace Ixmezo.Tests.Searches
         {
             StationsApp.SignIn();
             MainViewModel main = StationsApp.Start<MainViewModel>("/Views/MainPage.xaml");
+            // the page's load builds the all-stations model, whose start clears the suggestions: the user types once it is done
+            StationsApp.Until(() => Ixmezo.App.AllStationsVm != null && !main.IsLoading, "the main page loaded");
             AppDriver.Ui(() => main.SearchText = "Copper");
             StationsApp.Expect(new[] { "Copper Valley (Artist)", "River Of Copper (by Copper Valley)" }, () => main.TopSearchResults.Select(r => r.Name + " (" + r.Type + ")").ToArray());
             StationsApp.Run(() => main.TopSearchResults[0].PlayDisplayedStationCommand);

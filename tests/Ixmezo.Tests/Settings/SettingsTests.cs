@@ -119,10 +119,10 @@ namespace Ixmezo.Tests.Settings
             string partner = SessionHelper.PartnerId;
             SessionHelper.PartnerId = "0";
             Ui(() => vm.FilterOn = true);
-            Phone.WaitFor(() => Ui(() => vm.ToggleIsEnabled), "the toggle usable after the failure");
+            Phone.WaitFor(() => Messages.Contains(": " + AppResources.Error_1010), "the failure told");
             SessionHelper.PartnerId = partner;
+            Assert.True(Ui(() => vm.ToggleIsEnabled));
             Assert.False(vm.FilterOn);
-            Assert.Contains(": " + AppResources.Error_1010, Messages);
             Close();
         }
 

@@ -41,11 +41,30 @@ namespace Ixmezo.Tests.Voice
         {
             var pages = new List<string>();
             Uri launch = VoiceCommandService.Recognize(command, searchTerms);
-            AppDriver.Start(launch.OriginalString, shown: page => Deployment.Current.Dispatcher.BeginInvoke(() =>
+            AppDriver.Start(launch.OriginalString, shown: page =>
             {
                 var voice = page as Ixmezo.Views.VoiceCommandLaunch;
-                pages.Add(voice != null ? ((VoiceCommandLaunchViewModel)voice.ViewModel).LoadingText : page.GetType().Name);
-            }));
+                if (voice == null)
+                {
+                    pages.Add(page.GetType().Name);
+                    return;
+                }
+
+                // the page makes its view model in OnNavigatedTo, once it knows the listener is signed in
+                Action read = null;
+                read = () =>
+                {
+                    if (voice.ViewModel != null)
+                    {
+                        pages.Add(((VoiceCommandLaunchViewModel)voice.ViewModel).LoadingText);
+                    }
+                    else if (Ixmezo.App.RootFrame.Content == voice)
+                    {
+                        Deployment.Current.Dispatcher.BeginInvoke(read);
+                    }
+                };
+                Deployment.Current.Dispatcher.BeginInvoke(read);
+            });
             Phone.WaitFor(() => AppDriver.Ui(() => pages.Count > 1), "the command's page");
             lock (SpeechSynthesizer.Spoken)
             {
@@ -110,9 +129,10 @@ namespace Ixmezo.Tests.Voice
             Assert.Equal("jazz", StationsApp.Shown("Search")["searchText"]);
 
             Assert.Equal(new[] { AppResources.IxmezoShuffleFeedback, "NowPlaying" }, Say("IxmezoShuffle"));
+            string shuffle = StationsApp.NowPlaying()["stationToken"];
             lock (Server.Sync)
             {
-                Assert.True(Server.Stations[StationsApp.NowPlaying()["stationToken"]].IsQuickMix);
+                Assert.True(Server.Stations[shuffle].IsQuickMix);
             }
 
             Assert.Equal(new[] { AppResources.IxmezoCreateStationFeedback, "Search" }, Say("IxmezoCreateStation", "swing").Take(2));
