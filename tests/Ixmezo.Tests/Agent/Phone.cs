@@ -41,6 +41,8 @@ namespace Ixmezo.Tests.Agent
             LockScreenManager.IsProvidedByCurrentApplication = true;
             SessionHelper.ClearIdleTime();
             SleepTimer.ClearSleepTimer();
+            // the app and its agent share one process here: the last listener's stored sign-in goes, or the agent reads it back
+            SessionHelper.ClearAuthenticationInfo();
             string email = Guid.NewGuid().ToString("N") + "@example.com";
             Call<UserCreateUserResponse>(done => Model.UserCreateUser(email, "secret123", "10001", 1990, "female", false, done));
             UserLoginResult login = Call<UserLoginResponse>(done => Model.AuthUserLogin(email, "secret123", done)).Result;

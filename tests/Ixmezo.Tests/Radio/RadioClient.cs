@@ -81,6 +81,8 @@ namespace Ixmezo.Tests.Radio
         internal static string SignIn(string password = "secret1")
         {
             FreeDevice();
+            // the app and its agent share one process here: the last listener's stored sign-in goes, or the agent reads it back
+            SessionHelper.ClearAuthenticationInfo();
             string email = NewEmail();
             Ok<UserCreateUserResponse>(cb => Model.UserCreateUser(email, password, "10001", 1990, "female", false, cb));
             UserLoginResult login = Ok<UserLoginResponse>(cb => Model.AuthUserLogin(email, password, cb)).Result;

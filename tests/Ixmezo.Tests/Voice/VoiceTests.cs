@@ -112,8 +112,9 @@ namespace Ixmezo.Tests.Voice
             StationsApp.NowPlaying();
             Say("IxmezoDislikeTrack");
             Phone.WaitFor(() => Rated(station.StationToken, false), "the track disliked");
-            Assert.Equal(2, IsolatedStorageService.Instance.Read<List<DateTime>>(station.StationToken).Count);
-            StationsApp.NowPlaying();
+            // the agent skips once the rating is taken; the page it opens meanwhile may close the player that it finds stopped with no track
+            Phone.WaitFor(() => IsolatedStorageService.Instance.Read<List<DateTime>>(station.StationToken).Count == 2, "the skip counted");
+            Assert.Equal(station.StationToken, StationsApp.Shown("NowPlaying")["stationToken"]);
         }
 
         [Fact]
