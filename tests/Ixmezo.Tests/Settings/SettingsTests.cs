@@ -112,7 +112,8 @@ namespace Ixmezo.Tests.Settings
                 Assert.True(Server.Users[email].ExplicitContentFilter);
             }
 
-            Assert.True(SessionHelper.ShouldClearPlaylist());
+            // the callback frees the toggle before it marks the playlist
+            Phone.WaitFor(() => SessionHelper.ShouldClearPlaylist(), "the playlist marked for clearing");
             SessionHelper.ClearShouldClearPlaylist();
 
             // a change the service refuses (it does not know the partner) leaves the toggle usable as it was
