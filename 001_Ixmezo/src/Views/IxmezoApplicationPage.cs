@@ -140,7 +140,7 @@ namespace Ixmezo.Views
             return MessageBoxResult.None;
         }
 
-        public MessageBoxResult ShowMessage(string message, string caption, MessageBoxButton buttons = MessageBoxButton.OK)
+        public MessageBoxResult ShowMessage(string message, string caption, MessageBoxButton buttons)
         {
             try
             {

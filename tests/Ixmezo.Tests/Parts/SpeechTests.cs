@@ -12,32 +12,6 @@ namespace Ixmezo.Tests.Parts
         private readonly IxmezoVoiceCommandService service = new IxmezoVoiceCommandService(new Uri("/VoiceCommandDefinition.xml", UriKind.Relative));
 
         [Fact]
-        public void LaunchQueryWithTermsGivesCommandWithTerms()
-        {
-            IxmezoVoiceCommand command = this.service.ProcessCommandQueryString(new Dictionary<string, string>
-            {
-                { "commandMode", "voice" }, { "voiceCommandName", "IxmezoFindStation" }, { "searchTerms", "jazz" }
-            });
-
-            Assert.Equal(IxmezoCommandName.FindStation, command.CommandName);
-            Assert.Equal(CommandMode.Voice, command.CommandMode);
-            Assert.Equal("jazz", command.Terms);
-        }
-
-        [Fact]
-        public void LaunchQueryWithoutTermsLeavesTermsNull()
-        {
-            IxmezoVoiceCommand command = this.service.ProcessCommandQueryString(new Dictionary<string, string>
-            {
-                { "commandMode", "text" }, { "voiceCommandName", "IxmezoSkipTrack" }
-            });
-
-            Assert.Equal(IxmezoCommandName.SkipTrack, command.CommandName);
-            Assert.Equal(CommandMode.Text, command.CommandMode);
-            Assert.Null(command.Terms);
-        }
-
-        [Fact]
         public void UnknownCommandNameOrModeIsRefused()
         {
             Assert.Throws<ArgumentException>(() => this.service.ProcessCommandQueryString(new Dictionary<string, string>

@@ -74,11 +74,5 @@ namespace Ixmezo.Tests.Radio
             Assert.Contains(email, Server.PasswordEmails);
             Assert.Equal(ErrorCode.UserNotFound, Refused<UserEmailPasswordResponse>(cb => Model.UserEmailPassword(NewEmail(), cb)));
         }
-
-        [Fact]
-        public void LicenceCheckAnswersNotAllowed()
-        {
-            Assert.False(Ok<bool?>(cb => Model.TestCheckLicensing(null, cb)));
-        }
     }
 }

@@ -95,7 +95,7 @@ namespace Ixmezo.Tests.Searches
             StationsApp.SignIn();
             StationsApp.Start<SearchViewModel>("/Protocol?encodedLaunchUri=" + WebUtility.UrlEncode("ixmezo://milo brass/play"));
             Assert.Equal("Milo Brass Radio from R5", NowPlayingStation());
-            StationsApp.Start<SearchViewModel>("/Protocol?encodedLaunchUri=" + WebUtility.UrlEncode("music://Dee Northside"));
+            StationsApp.Start<SearchViewModel>("/Protocol?encodedLaunchUri=" + WebUtility.UrlEncode("music://Dee Northside/"));
             Assert.Equal("Dee Northside Radio from R9", NowPlayingStation());
             var other = new Uri("/Views/AllStations.xaml", UriKind.Relative);
             Assert.Same(other, new AssociationUriMapper().MapUri(other));

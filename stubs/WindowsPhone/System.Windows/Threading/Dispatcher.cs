@@ -20,11 +20,6 @@ namespace System.Windows.Threading
         /// <summary>The last exception that a queued action threw and nothing caught.</summary>
         public static Exception UnhandledException { get; set; }
 
-        public bool CheckAccess()
-        {
-            return Thread.CurrentThread == this.thread;
-        }
-
         public void BeginInvoke(Action action)
         {
             this.queue.Add(action);
