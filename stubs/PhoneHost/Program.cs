@@ -48,9 +48,13 @@ namespace PhoneHost
             get { return Manifest().Descendants("DefaultTask").First().Attribute("NavigationPage").Value; }
         }
 
-        /// <summary>Registers the agent, then creates the App on the UI thread and opens the page (the default one when null).</summary>
+        /// <summary>
+        /// Runs the app in its install folder, as the phone does, registers the agent, then creates the App on the
+        /// UI thread and opens the page (the default one when null).
+        /// </summary>
         public static Application Launch(string page)
         {
+            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             XElement agent = Manifest().Descendants("BackgroundServiceAgent").First(a => (string)a.Attribute("Specifier") == "AudioPlayerAgent");
             BackgroundAudioPlayer.AgentType = Type.GetType((string)agent.Attribute("Type") + ", " + (string)agent.Attribute("Source"), true);
             string target = page ?? DefaultPage;

@@ -44,6 +44,7 @@ namespace Ixmezo.Tests.Stations
                 MediaLibrary.OnPhone.Add(new Artist("Ada Quill Trio", new List<Album> { new Album(null) }, new List<string> { "One" }));
             }
 
+            System.IO.Directory.SetCurrentDirectory(System.IO.Path.GetTempPath()); // the phone host runs the app in its install folder
             MainViewModel vm = StationsApp.Start<MainViewModel>("/Views/MainPage.xaml");
             StationsApp.Until(() => vm.RecentStations != null && vm.Genres != null && vm.AllLibraryArtists != null && vm.ShuffleStation != null, "the main page loaded");
             Assert.Equal(new[] { newer.Name, older.Name }, AppDriver.Ui(() => vm.RecentStations.Select(s => s.Name).ToArray()));
