@@ -179,12 +179,12 @@ namespace Ixmezo.ViewModels
                            }
 
                            // With no match or several matches, the user goes to the search page
-                           // for the artist name, URL-encoded for the path.
+                           // for the artist name.
                            if (count != 1)
                            {
                                this.parent.RunningOperationCount--;
                                this.parent.NowNavigateTo(
-                                   Views.Search.Path(System.Net.HttpUtility.UrlEncode(this.Artist)));
+                                   Views.Search.Path(this.Artist));
                            }
                        }
 

@@ -359,6 +359,7 @@ namespace Ixmezo.ViewModels
 
                 //Set the user id in the session - important to store it on the device along with the auth token
                 Session.UserId = r.Result.UserId;
+                Session.UserName = this.Email;
 
                 //Set the listening timeout for the session
                 Session.ListeningTimeoutMinutes = !r.Result.HasAudioAds

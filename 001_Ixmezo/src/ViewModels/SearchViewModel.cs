@@ -381,6 +381,7 @@ namespace Ixmezo.ViewModels
 
                 this.ResetScrollviewerOfDisplayedResults();
                 this.MusicSearchResults = bestResults;
+                return;
             }
             else if (exception is ServerResponseException)
             {

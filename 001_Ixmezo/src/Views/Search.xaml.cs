@@ -26,7 +26,7 @@ namespace Ixmezo.Views
         /// </summary>
         public static Uri Path(string searchText, bool navigateToMatch = false, bool clearBackStack = false, bool navigateToFirstResult = false)
         {
-            string uri = string.Format("/Views/Search.xaml?searchText={0}", searchText);
+            string uri = string.Format("/Views/Search.xaml?searchText={0}", HttpUtility.UrlEncode(searchText));
             if (navigateToMatch)
                 uri += "&navigateToMatch=" + navigateToMatch;
             if (navigateToFirstResult)

@@ -74,7 +74,7 @@ namespace Ixmezo.Tests.Account
         [Fact]
         public void RegisterShowsEachRuleKeepsTypedFieldsWhileAwayAndSignsTheNewAccountIn()
         {
-            NewAccount();
+            SessionManager.Instance.UserName = NewAccount(); // the last listener signed in, then out
             string email = RadioClient.NewEmail();
             Start(Register.Path.OriginalString);
             Register page = WaitForPage<Register>();
@@ -139,6 +139,7 @@ namespace Ixmezo.Tests.Account
                 Assert.Equal("female", Server.Users[email].Gender);
             }
 
+            Assert.Equal(email, ((SettingsViewModel)Open<SettingsAccount>(SettingsAccount.Path.OriginalString).DataContext).UserName);
             Close();
         }
 

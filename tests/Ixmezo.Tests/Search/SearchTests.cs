@@ -2,6 +2,7 @@ using Ixmezo.Tests.Agent;
 using System;
 using System.Linq;
 using System.Net;
+using System.Xml.Linq;
 using Ixmezo.Resources;
 using Ixmezo.Tests.App;
 using Ixmezo.Tests.Stations;
@@ -51,6 +52,11 @@ namespace Ixmezo.Tests.Searches
             StationsApp.Expect(new[] { "Swing Street (by The Blue Hour Band)", "Swing Jazz ((Genre Station))" }, () => genre.TopSearchResults.Select(r => r.Name + " (" + r.Type + ")").ToArray());
             StationsApp.Run(() => genre.ShowResultsCommand);
             Assert.Equal("Swing", StationsApp.Shown("Search")["searchText"]);
+
+            main = StationsApp.Go<MainViewModel>("/Views/MainPage.xaml");
+            AppDriver.Ui(() => main.SearchText = "Dust & Diesel");
+            StationsApp.Run(() => main.ShowResultsCommand);
+            Assert.Equal("Dust & Diesel", StationsApp.Shown("Search")["searchText"]);
         }
 
         [Fact]
@@ -62,6 +68,7 @@ namespace Ixmezo.Tests.Searches
             AppDriver.Ui(() => vm.SearchText = "Swing");
             StationsApp.Run(() => vm.ShowResultsCommand);
             Rows(vm, "Swing Street (By The Blue Hour Band)", "Swing Jazz (Genre)");
+            Assert.False(AppDriver.Ui(() => vm.IsError));
             StationsApp.Run(() => vm.MusicSearchResults[1].PlayDisplayedStationCommand);
             Assert.Equal("Swing Jazz from G202", NowPlayingStation());
 
@@ -92,6 +99,9 @@ namespace Ixmezo.Tests.Searches
         [Fact]
         public void ProtocolLinksOpenSearchForTheirTermWhichPlaysTheMatchingArtist()
         {
+            // the schemes that the manifest declares start the app with these links
+            XDocument manifest = XDocument.Load(System.IO.Path.Combine(AppContext.BaseDirectory, "WMAppManifest.xml"));
+            Assert.Equal(new[] { "ixmezo", "music" }, manifest.Descendants("Protocol").Select(p => (string)p.Attribute("Name")));
             StationsApp.SignIn();
             StationsApp.Start<SearchViewModel>("/Protocol?encodedLaunchUri=" + WebUtility.UrlEncode("ixmezo://milo brass/play"));
             Assert.Equal("Milo Brass Radio from R5", NowPlayingStation());
