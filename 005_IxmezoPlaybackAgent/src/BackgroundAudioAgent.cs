@@ -192,6 +192,7 @@ namespace Ixmezo.PlaybackAgent
 
                 backgroundErrors.ReportError(error);
                 baseOnError(player, track, error, isFatal);
+                LittleWatson.ReportBackgroundException(IsolatedStorageService.Instance, error, "OnError");
             }
             catch (Exception)
             {
@@ -266,7 +267,7 @@ namespace Ixmezo.PlaybackAgent
                 {
                     // On failure the Post listeners are skipped, and notifyComplete is called
                     // inside HandleException, so it still runs exactly once.
-                    HandleException(notifyComplete, ex);
+                    HandleException(notifyComplete, ex, playState.ToString());
                     return;
                 }
             }
@@ -326,7 +327,7 @@ namespace Ixmezo.PlaybackAgent
                 }
                 catch (Exception ex)
                 {
-                    HandleException(notifyComplete, ex);
+                    HandleException(notifyComplete, ex, action.ToString());
                     return;
                 }
             }
@@ -348,10 +349,11 @@ namespace Ixmezo.PlaybackAgent
         /// Clears ShouldPause, reports the exception and completes the callback; callers must
         /// return right after, so notifyComplete is not called twice.
         /// </summary>
-        private void HandleException(Action notifyComplete, Exception ex)
+        private void HandleException(Action notifyComplete, Exception ex, string handling)
         {
             SessionHelper.ShouldPause = false;
             backgroundErrors.ReportError(ex);
+            LittleWatson.ReportBackgroundException(IsolatedStorageService.Instance, ex, handling);
             notifyComplete();
         }
 

@@ -5,7 +5,6 @@ using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Ixmezo.ViewModels;
 using Ixmezo.Helpers;
-using Ixmezo.PlaybackAgent;
 
 namespace Ixmezo.Views
 {

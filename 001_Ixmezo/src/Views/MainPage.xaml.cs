@@ -3,7 +3,6 @@ using System.Windows;
 using System.Xml.Linq;
 using Microsoft.Phone.Shell;
 using Ixmezo.Helpers;
-using Ixmezo.PlaybackAgent;
 using Ixmezo.ViewModels;
 using RalroZa.Helpers;
 using Ixmezo.Resources;

@@ -1,6 +1,5 @@
 using Microsoft.Phone.Shell;
 using Ixmezo.Helpers;
-using Ixmezo.PlaybackAgent;
 using Ixmezo.Resources;
 using Ixmezo.ViewModels;
 using RalroZa.Helpers;

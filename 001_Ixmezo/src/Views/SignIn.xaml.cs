@@ -11,7 +11,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Resources;
 using Ixmezo.Resources;
 using Ixmezo.Helpers;
-using Ixmezo.PlaybackAgent;
 using RalroZa.Helpers;
 using RalroZa;
 

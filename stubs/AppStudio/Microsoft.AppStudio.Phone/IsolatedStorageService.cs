@@ -2,6 +2,7 @@
 // objects kept as JSON files in the app's isolated store, which the app and its agents share.
 using System.IO;
 using System.IO.IsolatedStorage;
+using System.Threading.Tasks;
 using Newtonsoft.Json;
 
 namespace Microsoft.AppStudio.Phone
@@ -13,7 +14,7 @@ namespace Microsoft.AppStudio.Phone
         void Write<T>(T value, string file);
     }
 
-    public class IsolatedStorageService : IIsolatedStorageService
+    public class IsolatedStorageService : IIsolatedStorageService, IStorageService
     {
         private static readonly IsolatedStorageService instance = new IsolatedStorageService();
 
@@ -53,6 +54,12 @@ namespace Microsoft.AppStudio.Phone
 
         public void Write<T>(T value, string file)
         {
+            this.WriteAsync(JsonConvert.SerializeObject(value), file);
+        }
+
+        /// <summary>Writes the text as the file's content; it is written when this returns.</summary>
+        public Task WriteAsync(string content, string file)
+        {
             lock (gate)
             {
                 using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication())
@@ -65,10 +72,12 @@ namespace Microsoft.AppStudio.Phone
 
                     using (var writer = new StreamWriter(storage.OpenFile(file, FileMode.Create, FileAccess.Write)))
                     {
-                        writer.Write(JsonConvert.SerializeObject(value));
+                        writer.Write(content);
                     }
                 }
             }
+
+            return Task.CompletedTask;
         }
 
         public bool FileExists(string file)
@@ -80,6 +89,12 @@ namespace Microsoft.AppStudio.Phone
                     return storage.FileExists(file);
                 }
             }
+        }
+
+        public Task DeleteFileAsync(string file)
+        {
+            this.DeleteFile(file);
+            return Task.CompletedTask;
         }
 
         public void DeleteFile(string file)

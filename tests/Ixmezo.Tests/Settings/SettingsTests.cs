@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.IO.IsolatedStorage;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
@@ -238,18 +236,24 @@ namespace Ixmezo.Tests.Settings
         [Fact]
         public void CrashReportIsOfferedByMailOnceAtTheNextPage()
         {
-            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
-            using (var writer = new StreamWriter(store.OpenFile("LittleWatsonBackground.txt", FileMode.Create)))
+            // a station plays, then the service loses its tracks: the next can't be loaded, and the agent's OnError meets it
+            Station station = Phone.Play();
+            lock (Server.Sync)
             {
-                // as LittleWatson.ReportBackgroundException writes it
-                writer.Write("TrackReady\r\nThe agent failed\r\n   at Ixmezo.PlaybackAgent.AudioPlayer.OnPlayStateChanged()");
+                foreach (Server.Play play in Server.Plays.Values.Where(p => p.StationToken == station.StationToken).ToList())
+                {
+                    Server.Plays.Remove(play.Token);
+                }
             }
+
+            Phone.Player.SkipNext();
+            Phone.WaitFor(() => IsolatedStorageService.Instance.FileExists("LittleWatsonBackground.txt"), "the agent's report");
 
             Start(SignInPage.Path().OriginalString);
             WaitForPage<SignInPage>();
             Settle();
             Assert.Single(Messages);
-            Assert.Contains("The agent failed", EmailComposeTask.Shown.Single().Body);
+            Assert.Matches("^OnError\r\n.*404", EmailComposeTask.Shown.Single().Body);
             Assert.False(IsolatedStorageService.Instance.FileExists("LittleWatsonBackground.txt"));
 
             Open<LockScreenPreview>(LockScreenPreview.Path.OriginalString);
