@@ -67,6 +67,8 @@ namespace Ixmezo.ViewModels
             this.isNowPlayingTile = isNowPlayingTile;
             if (station != null)
                 IsSharedStation = station.IsShared;
+            // The station's art is cached for its tile; the pin command is asked again once it is.
+            RalroZa.Helpers.CachedImageHelper.CacheImage(StationArtUrl, uri => ((DelegateCommand)PinStationCommand).RaiseCanExecuteChanged());
         }
 
         public bool IsSharedStation

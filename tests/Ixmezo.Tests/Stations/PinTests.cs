@@ -30,7 +30,9 @@ namespace Ixmezo.Tests.Stations
             Station station = StationsApp.Played(Phone.CreateStation("G202"));
             MainViewModel main = StationsApp.Start<MainViewModel>("/Views/MainPage.xaml");
             DisplayedStation shown = StationsApp.Until(() => main.RecentStations == null ? null : main.RecentStations.FirstOrDefault(s => s.StationToken == station.StationToken), "the station's tile");
-            Assert.True(RalroZa.Helpers.CachedImageHelper.CacheImageAsync(shown.StationModel.ArtUrl).Result); // the art the tile shows
+            // the app caches the art the tile shows, and the pin command can run once it is there
+            StationsApp.Until(() => shown.PinStationCommand.CanExecute(null), "the station's art cached");
+            Assert.True(Ixmezo.ImageCaching.CachedImageWorker.IsCached(shown.StationModel.ArtUrl));
 
             StationsApp.Run(() => shown.PinStationCommand);
             ShellTile tile = ShellTile.ActiveTiles.Skip(1).Single();
