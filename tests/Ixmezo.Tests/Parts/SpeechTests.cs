@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Ixmezo.Speech;
-using Ixmezo.Speech.Enumerations;
 using Ixmezo.Speech.Extensions;
 using Xunit;
 
