@@ -38,12 +38,13 @@ namespace Ixmezo.Analytics
         public async Task<string> CreateListenerId()
         {
             string listenerId = null;
+            var client = new HttpClient();
 
             try
             {
                 // This request uses HttpClient's default time-out, not the one-second Timeout
                 // applied to posts.
-                string response = await new HttpClient().GetStringAsync(createUrl);
+                string response = await client.GetStringAsync(createUrl);
                 StringReader reader = new StringReader(response);
                 var serializer = new XmlSerializer(typeof(ltlistener));
                 ltlistener deserialized = (ltlistener)serializer.Deserialize(reader);
@@ -67,6 +68,10 @@ namespace Ixmezo.Analytics
                 {
                     TrackerTrace.WriteLine("CreateListenerId failed");
                 }
+            }
+            finally
+            {
+                client.Dispose();
             }
 
             return listenerId;
@@ -149,6 +154,11 @@ namespace Ixmezo.Analytics
                 {
                     TrackerTrace.WriteLine(methodName + " FAILED");
                 }
+            }
+            finally
+            {
+                content.Dispose();
+                client.Dispose();
             }
 
             return httpResponse;

@@ -38,8 +38,8 @@ namespace Ixmezo.LockScreenAgent
 
             WriteableBitmap lockScreenCover = new WriteableBitmap(LockScreenLayoutRoot, null);
 
-            // Any save error is swallowed so the cleanup below still runs, and the file may then
-            // be missing or partly written.
+            // Any save error is swallowed so the cleanup below still runs; a partly written file is
+            // deleted, so the caller does not set it as the lock screen.
             try
             {
                 // for windows phone 7.8 or upper versions we need saving background image to ISF storage
@@ -54,6 +54,11 @@ namespace Ixmezo.LockScreenAgent
             }
             catch
             {
+                using (IsolatedStorageFile isf = IsolatedStorageFile.GetUserStoreForApplication())
+                {
+                    if (isf.FileExists(lockScreenFilename))
+                        isf.DeleteFile(lockScreenFilename);
+                }
             }
 
             lockScreenCover = null;

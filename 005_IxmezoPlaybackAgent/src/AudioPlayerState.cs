@@ -7,8 +7,7 @@ using Microsoft.AppStudio.Phone;
 namespace Ixmezo.PlaybackAgent
 {
     /// <summary>
-    /// Only members marked DataMember are serialized, so ErrorTrackId is never written to the saved
-    /// file and reads back as null.
+    /// Only members marked DataMember are serialized.
     /// </summary>
     [DataContract]
     public class AudioPlayerState
@@ -21,6 +20,7 @@ namespace Ixmezo.PlaybackAgent
 
         private bool isDirty;
 
+        [DataMember]
         public string ErrorTrackId
         {
             get { return this.errorTrackId; }

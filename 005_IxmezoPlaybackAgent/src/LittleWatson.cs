@@ -14,11 +14,11 @@ namespace Ixmezo.PlaybackAgent
         public static void ReportBackgroundException(IStorageService service, Exception exception, string extra)
         {
 
-            // Neither task is awaited, so the delete and the write may overlap or still be running
-            // when this returns.
-            service.DeleteFileAsync(BackgroundFilename);
-            service.WriteAsync(extra + "\r\n" + exception.Message + "\r\n" + exception.StackTrace,
-                    BackgroundFilename);
+            // The write starts only once the delete has finished, so it cannot remove the new
+            // report; neither is awaited, so both may still be running when this returns.
+            service.DeleteFileAsync(BackgroundFilename).ContinueWith(deleted =>
+                service.WriteAsync(extra + "\r\n" + exception.Message + "\r\n" + exception.StackTrace,
+                    BackgroundFilename));
         }
     }
 }

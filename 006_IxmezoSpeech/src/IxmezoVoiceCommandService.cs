@@ -34,10 +34,9 @@ namespace Ixmezo.Speech
         {
             get
             {
-                // This reads as major >= 8 and minor >= 10, so 8.10 counts, but 9.0 does not
-                // because its minor is below 10.
-                return System.Environment.OSVersion.Version.Major >= 8 &&
-                       !(System.Environment.OSVersion.Version.Minor < 10);
+                // 8.1 reports itself as 8.10, so 8.10 and any later major version count.
+                return System.Environment.OSVersion.Version.Major > 8 ||
+                       (System.Environment.OSVersion.Version.Major == 8 && !(System.Environment.OSVersion.Version.Minor < 10));
             }
         }
 

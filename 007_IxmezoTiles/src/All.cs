@@ -158,7 +158,7 @@ namespace Ixmezo.Tiles
                 using (IsolatedStorageFile appStorage = IsolatedStorageFile.GetUserStoreForApplication())
                 {
                     // open a file in isolated storage
-                    using (IsolatedStorageFileStream logStream = appStorage.OpenFile("BAPLog", FileMode.OpenOrCreate, FileAccess.Write))
+                    using (IsolatedStorageFileStream logStream = appStorage.OpenFile("BAPLog", FileMode.Append, FileAccess.Write))
                     {
                         // create a stream writer to write text to the stream
                         using (StreamWriter sw = new StreamWriter(logStream))

@@ -89,6 +89,7 @@ namespace Ixmezo.Tiles
                             var stationArt = new BitmapImage();
                             stationArt.DecodePixelHeight = 210;
                             stationArt.SetSource(resource.Stream);
+                            resource.Stream.Close();
                             StationImage.Source = stationArt;
                         }
                     }

@@ -59,6 +59,7 @@ namespace Ixmezo.Tiles
                         var bg = new BitmapImage();
                         bg.DecodePixelHeight = 210;
                         bg.SetSource(resource.Stream);
+                        resource.Stream.Close();
                         BgImage.Source = bg;
                     }
 

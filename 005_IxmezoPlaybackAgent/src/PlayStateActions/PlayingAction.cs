@@ -138,6 +138,7 @@ namespace Ixmezo.PlaybackAgent.PlayStateActions
                         // also fail when closing the app because the Background Worker would sometimes have
                         // its streams closed before the method uses them.
                         MediaHistoryItem item = null;
+                        Stream defaultArtworkStream = null;
                         // Cached art larger than MediaHistoryItem.MaxImageSize, or missing from
                         // the cache, falls back to the bundled NoArtMedium image.
                         if ((st != null) && (st.Length <= MediaHistoryItem.MaxImageSize))
@@ -148,6 +149,7 @@ namespace Ixmezo.PlaybackAgent.PlayStateActions
                         {
                             //Use default artwork
                             var defaultArtworkStreamResource = Application.GetResourceStream(new Uri(@"Assets/Tiles/NoArtMedium.png", UriKind.Relative));
+                            defaultArtworkStream = defaultArtworkStreamResource.Stream;
 
                             item = GetHistoryItem(track.Title, currentStation.StationId, defaultArtworkStreamResource.Stream);
                         }
@@ -163,6 +165,11 @@ namespace Ixmezo.PlaybackAgent.PlayStateActions
                         if (st != null)
                         {
                             st.Close();
+                        }
+
+                        if (defaultArtworkStream != null)
+                        {
+                            defaultArtworkStream.Close();
                         }
                     }
                 }
