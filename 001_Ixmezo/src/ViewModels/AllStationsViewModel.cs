@@ -345,8 +345,8 @@ namespace Ixmezo.ViewModels
                         else
                         {
                             // Codes 1001 and 13 lead to signing in again and then retrying the
-                            // whole load.
-                            if (ex is ServerResponseException && (((ServerResponseException)ex).Response.Code == 1001 || ((ServerResponseException)ex).Response.Code == 13))
+                            // whole load, while retries remain.
+                            if (ex is ServerResponseException && retries > 0 && (((ServerResponseException)ex).Response.Code == 1001 || ((ServerResponseException)ex).Response.Code == 13))
                             {
                                 // Counted separately so the busy indicator stays on across the
                                 // sign-in, after the outer decrement below.
@@ -356,10 +356,9 @@ namespace Ixmezo.ViewModels
                                     Deployment.Current.Dispatcher.BeginInvoke(() =>
                                         {
                                             this.RunningOperationCount--;
-                                            // Retries with the default count of 3 whether or not
-                                            // sign-in succeeded, so every expired-session reply
-                                            // leads to another sign-in.
-                                            this.LoadAllStations(refresh, sortField, sortOrder, nowPlayingStation, callback);
+                                            // Retries with one retry fewer, so a server that keeps
+                                            // refusing ends at the error handling below.
+                                            this.LoadAllStations(refresh, sortField, sortOrder, nowPlayingStation, callback, retries - 1);
                                         });
                                 }, null);
                             }

@@ -300,8 +300,12 @@ namespace Ixmezo.ViewModels
                 {
                     // Codes 1001 and 13 mean the session is not authorised. The user is signed in
                     // again and the current text is requested again. Other server errors and
-                    // non-server errors show nothing here.
-                    this.SignInUser(success => App.Model.AutoComplete(SessionHelper.PartnerUrls.AutoComplete, this.SearchText, this.AutocompleteCallback, this.AutocompleteCallbackWhenSuppressed));
+                    // non-server errors show nothing here. The resent request is counted like the first.
+                    this.SignInUser(success =>
+                    {
+                        this.RunningOperationCount++;
+                        App.Model.AutoComplete(SessionHelper.PartnerUrls.AutoComplete, this.SearchText, this.AutocompleteCallback, this.AutocompleteCallbackWhenSuppressed);
+                    });
                 }
             }            
         }

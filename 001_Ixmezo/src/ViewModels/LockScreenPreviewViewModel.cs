@@ -106,8 +106,8 @@ namespace Ixmezo.ViewModels
         #region Methods
 
         /// <summary>
-        /// async void with a catch-all, so failures never escape; they only leave the lock screen
-        /// and the bound state unchanged.
+        /// async void with a catch-all, so failures never escape; they leave the lock screen
+        /// unchanged and the bound state shows the provider as it is.
         /// </summary>
         private async void RequestLockScreenAccess()
         {
@@ -140,6 +140,7 @@ namespace Ixmezo.ViewModels
             }
             catch
             {
+                OnPropertyChanged("IsLockScreenProvider");
             }
         }
 

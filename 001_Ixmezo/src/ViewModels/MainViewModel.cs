@@ -641,6 +641,7 @@ namespace Ixmezo.ViewModels
             // add event handler for changed notification
             try
             {                
+                backgroundAudioPlayer.PlayStateChanged -= Instance_PlayStateChanged;
                 backgroundAudioPlayer.PlayStateChanged += Instance_PlayStateChanged;
             }
             catch { }
@@ -820,9 +821,12 @@ namespace Ixmezo.ViewModels
 
                             if(t != null)
                             {
-                                // stationList may still be null here if no full station list was
-                                // ever fetched.
-                                stationList.Remove(t);
+                                // stationList is still null if no full station list was ever
+                                // fetched.
+                                if(stationList != null)
+                                {
+                                    stationList.Remove(t);
+                                }
                                 // A new DisplayedStation is passed to Remove, so a match depends
                                 // on how DisplayedStation defines equality.
                                 recentStationsField.Remove(new DisplayedStation(this, t, this.BackgroundAudioPlayer, false));
@@ -923,10 +927,9 @@ namespace Ixmezo.ViewModels
                 foreach(Station station in stationList)
                 {
                     tmpDisplayedStation = new DisplayedStation(this, station, this.BackgroundAudioPlayer, station.StationToken == NowPlayingStationToken);
-                    // Contains checks the six-item copy from RecentStations, not the full backing
-                    // list, so stations past the first six can be added again. Equality comes from
-                    // DisplayedStation.
-                    if(!RecentStations.Contains(tmpDisplayedStation) && !station.IsQuickMix)
+                    // Contains checks the full backing list, so stations past the first six are
+                    // not added again. Equality comes from DisplayedStation.
+                    if(!recentStationsField.Contains(tmpDisplayedStation) && !station.IsQuickMix)
                     {
                         // The playing station goes to the front only while there is room.
                         // Otherwise it is appended like any other station.
@@ -971,7 +974,7 @@ namespace Ixmezo.ViewModels
         /// Fetches more recent stations asynchronously until the first six stations are from the all stations list.
         /// </summary>
         /// <param name="completedCallback">The callback to call when stations have been added.</param>
-        private void FetchMoreRecentStations(Action<Exception> completedCallback = null)
+        private void FetchMoreRecentStations(Action<Exception> completedCallback = null, int retries = 3)
         {
             // fetch list of stations to add to the recent stations
             if(stationList == null || stationList.Count() == 0 || shuffleStation == null)
@@ -986,8 +989,8 @@ namespace Ixmezo.ViewModels
                         if(exception == null && stations != null)
                         {
                             // This takes off the increment made by whoever called this fetch. It
-                            // is taken off only on success or when the sign-in path resets the
-                            // counter, so other errors leave the count raised.
+                            // is taken off on success, on other errors below, or when the sign-in
+                            // path resets the counter.
                             RunningOperationCount -= 1;
                             stationList = stations.ToList();
                             AddMoreRecentStations(completedCallback);
@@ -1002,7 +1005,7 @@ namespace Ixmezo.ViewModels
                             {
                                 // A response code of 0 is handled here like an expired session,
                                 // which only this fetch does. The genre loader does not.
-                                if((exception as ServerResponseException).Response.Code == 1001 || (exception as ServerResponseException).Response.Code == 13 || (exception as ServerResponseException).Response.Code == 0)
+                                if(retries > 0 && ((exception as ServerResponseException).Response.Code == 1001 || (exception as ServerResponseException).Response.Code == 13 || (exception as ServerResponseException).Response.Code == 0))
                                 {
                                     // reset running operations
                                     RunningOperationCount = 0; 
@@ -1012,16 +1015,17 @@ namespace Ixmezo.ViewModels
                                         {
                                             Deployment.Current.Dispatcher.BeginInvoke(() =>
                                                 {
-                                                    // The fetch is repeated whether or not the sign-in
-                                                    // succeeded. A sign-in that keeps failing with one
-                                                    // of these codes will keep repeating this cycle.
-                                                    FetchMoreRecentStations(completedCallback);
+                                                    // The fetch is repeated with one retry fewer, so a
+                                                    // server that keeps answering one of these codes
+                                                    // ends at the error handling below.
+                                                    FetchMoreRecentStations(completedCallback, retries - 1);
                                                 });
                                         });
 
                                     return;
                                 }
                             }
+                            RunningOperationCount -= 1;
                             if(completedCallback != null) { completedCallback(null); }
                             this.PerformCommonErrorHandling(exception);
                         }

@@ -325,13 +325,13 @@ namespace Ixmezo.ViewModels
             // state.
             RunningOperationCount--;
 
+            // Whether the call succeeds, fails or was cancelled, allow the user to try again.
+            Deployment.Current.Dispatcher.BeginInvoke(() => { CanRegister = true; });
+
             if (cancelled)
             {
                 return;
             }
-
-            // Whether the call succeeds or fails, allow the user to try again.
-            Deployment.Current.Dispatcher.BeginInvoke(() => { CanRegister = true; });
 
             if (ex != null && ex is ServerResponseException)
             {
@@ -415,6 +415,8 @@ namespace Ixmezo.ViewModels
             {
                 error = AppResources.Error_1012_ContainsWhiteSpace;
                 PasswordHighlight = true;
+                ZipCodeHighlight = false;
+                BirthYearHighlight = false;
             }
             else if (Password.Length < 5)
             {

@@ -388,11 +388,12 @@ namespace Ixmezo.ViewModels
                 if ((exception as ServerResponseException).Response.Code == 1001 || (exception as ServerResponseException).Response.Code == 13) 
                 {
                     // The count stays raised until the retry is dispatched. The retried search
-                    // ends in this callback again, which lowers it.
+                    // adds its own count and ends in this callback again, which lowers it.
                     this.RunningOperationCount++;
                     this.SignInUser(sucesss => Deployment.Current.Dispatcher.BeginInvoke(() =>
                     {
                         this.RunningOperationCount--;
+                        this.RunningOperationCount++;
                         App.Model.MusicSearch(this.SearchText, this.SearchCallback);
                     }));
                     return;

@@ -346,13 +346,13 @@ namespace Ixmezo.ViewModels
 
             this.currentTimer = SleepTimer.CreateNewTimer(newTime);
 
+            this.IsTimerSet = true;
+            this.IsPaused = false;
+
             // Time is set before the countdown starts so the first frame already shows the new
             // value.
             this.UpdateTimeRemaining();
             this.StartCountdownTimer();
-
-            this.IsTimerSet = true;
-            this.IsPaused = false;
         }
 
         /// <summary>

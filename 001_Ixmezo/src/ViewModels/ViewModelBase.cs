@@ -474,10 +474,10 @@ namespace Ixmezo.ViewModels {
                 if (exc == null) {
                     ClearSessionAfterSignOut();
                 } else {
-                    // On the ignoreExceptions path the count is lowered here and again in
-                    // ClearSessionAfterSignOut. The clamp at zero keeps it from going negative.
-                    RunningOperationCount--;
+                    // On the ignoreExceptions path the count is lowered in
+                    // ClearSessionAfterSignOut instead.
                     if (!ignoreExceptions) {
+                        RunningOperationCount--;
                         PerformCommonErrorHandling(exc);
                     } else {
                         ClearSessionAfterSignOut();

@@ -290,6 +290,7 @@ namespace Ixmezo.ViewModels
                 ex =>
                 Deployment.Current.Dispatcher.BeginInvoke(() =>
                 {
+                    RunningOperationCount--;
                     if (ex == null)
                     {
                         var parts = currentTrack.Tag.Split("|".ToCharArray());
@@ -387,7 +388,9 @@ namespace Ixmezo.ViewModels
                                         RunningOperationCount--;
 
                                         // The retry searches the already title-cased term, so it
-                                        // matches the same way as the first attempt.
+                                        // matches the same way as the first attempt. It is counted
+                                        // as the first search was.
+                                        RunningOperationCount++;
                                         App.Model.MusicSearch(searchTerm, FindStationSearchCallback);
                                     });
                         

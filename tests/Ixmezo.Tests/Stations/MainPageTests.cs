@@ -65,5 +65,26 @@ namespace Ixmezo.Tests.Stations
             Assert.True(string.IsNullOrEmpty(SessionHelper.ReadNowPlayingStationId()));
             Assert.Single(MessageBox.Shown, prompt); // once a day
         }
+
+        [Fact]
+        public void AStationTheServiceNoLongerHasLeavesTheMainPageWhenOpened()
+        {
+            // six recent stations and the shuffle one: the main page fetches no full list
+            StationsApp.SignIn();
+            Station[] played = new[] { "G101", "G201", "G302", "G101", "G201", "G302" }.Select(g => StationsApp.Played(Phone.CreateStation(g))).ToArray();
+            StationsApp.Played(RadioClient.Ok<IEnumerable<Station>>(cb => RadioClient.Model.UserGetStationList(cb)).Single(s => s.IsQuickMix));
+            MainViewModel vm = StationsApp.Start<MainViewModel>("/Views/MainPage.xaml");
+            StationsApp.Until(() => vm.RecentStations != null && vm.RecentStations.Count == 6 && vm.ShuffleStation != null, "the main page loaded");
+            AllStationsViewModel all = StationsApp.Go<AllStationsViewModel>("/Views/AllStations.xaml");
+            StationsApp.Until(() => all.Stations, "the stations");
+
+            // deleted elsewhere, then opened from the list the phone still shows
+            Station gone = played[0];
+            RadioClient.Ok<BaseResponse>(cb => RadioClient.Model.DeleteStation(gone.StationToken, cb));
+            AppDriver.Ui(() => Ixmezo.App.RootFrame.Navigate(Views.NowPlaying.Path(gone.StationToken, gone.Name)));
+            StationsApp.Until(() => AppDriver.Messages.Exists(m => m.EndsWith(": " + AppResources.Error_1006)), "the station's error told");
+            StationsApp.Shown("MainPage");
+            Assert.Null(System.Windows.Threading.Dispatcher.UnhandledException);
+        }
     }
 }
