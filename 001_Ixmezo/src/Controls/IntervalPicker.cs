@@ -426,7 +426,7 @@ namespace Ixmezo.Controls
             // used instead, skipping the control that is already selected.
             if (index < 0 || index >= this.numberControls.Count)
                 {
-                var hit = VisualTreeHelper.FindElementsInHostCoordinates(this.viewportSelectionPoint, this.viewPort);
+                var hit = VisualTreeHelper.FindElementsInHostCoordinates(this.TransformToVisual(Application.Current.RootVisual).Transform(this.viewportSelectionPoint), this.viewPort);
                 var element =
                     hit.Where(el => el != this.SelectedControl && el is IntervalPickerItem).FirstOrDefault() as
                         IntervalPickerItem;
@@ -452,13 +452,12 @@ namespace Ixmezo.Controls
                 }
             this.shuffleDeviation += deltaX;
 
-            // The horizontal item width is used for both orientations here, so in vertical mode
-            // the recycling threshold follows item width, not item height.
-            var itemWidth = this.itemSize.Width + ItemMargin;
+            // The recycling step follows the item size along the scroll axis.
+            var itemWidth = this.Orientation == Orientation.Vertical ? this.itemSize.Height + ItemMargin : this.itemSize.Width + ItemMargin;
 
-            // Only one item is recycled per ViewportChanged call; a jump of more than two item
-            // widths in one event leaves the rest of the deviation for later events.
-            if (Math.Abs(this.shuffleDeviation) > this.itemSize.Width + ItemMargin)
+            // Items are recycled until less than one step of deviation is left, so a fast jump
+            // recycles as many items as it moved past.
+            while (Math.Abs(this.shuffleDeviation) > itemWidth)
                 {
                 if (this.shuffleDeviation > 0)
                     {
@@ -676,12 +675,12 @@ namespace Ixmezo.Controls
             }
 
         /// <summary>
-        /// A number that is not a multiple of Interval maps to index 0; other values are clamped to
-        /// the array. Example: min 5, interval 5, number 20 gives index 3.
+        /// A number that is not a whole number of steps from MinimumValue maps to index 0; other
+        /// values are clamped to the array. Example: min 5, interval 5, number 20 gives index 3.
         /// </summary>
         private Int32 GetIndexOfNumber(Int32 number)
             {
-            if (number%this.Interval != 0)
+            if ((number - this.MinimumValue)%this.Interval != 0)
                 {
                 return 0;
                 }

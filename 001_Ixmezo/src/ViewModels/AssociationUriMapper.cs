@@ -61,9 +61,9 @@ namespace Ixmezo.ViewModels
             }
            
             int slash = uriString.IndexOf("/", startsWith);
-            int length = slash - startsWith;
+            int length = (slash < 0 ? uriString.Length : slash) - startsWith;
             
-            // The text between the scheme and the next slash becomes the search query.
+            // The text between the scheme and the next slash (or the end) becomes the search query.
             string filteredString = uriString.Substring(startsWith, length);
             return Search.Path(filteredString, true);
         }

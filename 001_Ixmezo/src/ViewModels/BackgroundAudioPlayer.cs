@@ -107,8 +107,16 @@ namespace Ixmezo.ViewModels
                 }
                 catch
                 {
-                    // On failure the track is cleared and zero is returned.
-                    this.instance.Track = null;
+                    // On failure the track is cleared, if the player still allows it, and zero is
+                    // returned.
+                    try
+                    {
+                        this.instance.Track = null;
+                    }
+                    catch
+                    {
+                        // disposed or shut down
+                    }
                 }
 
                 return position;
@@ -200,11 +208,10 @@ namespace Ixmezo.ViewModels
         public void UpdateTrackTag(string tag)
         {
             // Necessary conditioning:
-            if (this.Track != null)
+            AudioTrack track = this.Track as AudioTrack;
+            if (track != null)
             {
-                // AudioTrack properties can only be changed between BeginEdit and EndEdit. The
-                // Track getter runs again here, and can return null if the player now throws.
-                AudioTrack track = this.Track as AudioTrack;
+                // AudioTrack properties can only be changed between BeginEdit and EndEdit.
                 track.BeginEdit();
                 track.Tag = tag;
                 track.EndEdit();

@@ -503,10 +503,9 @@ namespace Ixmezo.ViewModels
                 {
                     try
                     {
-                    	Task.Run(() =>
                     	{
-                    		// This runs on a worker thread. The skipping flag is not synchronized,
-                    		// so two quick taps can both pass the check.
+                    		// This runs on the UI thread, so a second quick tap finds the skipping
+                    		// flag already set.
                     		if (this.Session.CanUserSkip(this.StationId) && !this.SelectedTrack.IsAd)
                     		{
                     			if (this.skipping)
@@ -518,8 +517,6 @@ namespace Ixmezo.ViewModels
 
                     			if (!this.IsInFlightMode())
                     			{
-                    				// IsTrackLoading recomputes the button state off the UI thread
-                    				// here.
                     				this.IsTrackLoading = true;
                     				this.BackgroundAudioPlayer.SkipNext();
                     			}
@@ -539,7 +536,7 @@ namespace Ixmezo.ViewModels
                     				this.UiOperations.ShowMessage(AppResources.Error_ExceededSkipLimit);
                     			});
                     		}
-                    	});
+                    	}
                     }
                     catch
                     {
@@ -715,7 +712,7 @@ namespace Ixmezo.ViewModels
                 this.stationField = value;
                 // Setting Station to null throws on value.ArtUrl, so callers must pass a station.
                 this.displayedStationField = null;
-                if (value.ArtUrl != null)
+                if (!string.IsNullOrEmpty(value.ArtUrl))
                 {
                     this.BackgroundArtwork = new Uri(value.ArtUrl);
                 }
@@ -810,8 +807,8 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                // Infinity from a zero duration and any value during loading read as 0.
-                if (!this.IsTrackLoading && !double.IsInfinity(this.trackProgress))
+                // Infinity or NaN from a zero duration and any value during loading read as 0.
+                if (!this.IsTrackLoading && !double.IsInfinity(this.trackProgress) && !double.IsNaN(this.trackProgress))
                 {
                     return this.trackProgress;
                 }
@@ -1165,6 +1162,8 @@ namespace Ixmezo.ViewModels
                 this.NotifyPropertyChanged<bool>(() => IsTrackPlaying);
                 this.BackgroundAudioTimer_Tick(null, null);
 
+                // Removed first, as UpdateUI may already have subscribed before calling here.
+                this.BackgroundAudioPlayer.PlayStateChanged -= new System.EventHandler(this.BackgroundAudioPlayer_PlayStateChanged);
                 this.BackgroundAudioPlayer.PlayStateChanged += new System.EventHandler(this.BackgroundAudioPlayer_PlayStateChanged);
                 try
                 {
@@ -1280,6 +1279,7 @@ namespace Ixmezo.ViewModels
                         
                         bool logoutUser = false;
                         this.Session.WriteStationSessionToIsolatedStorage(StationId, !this.Station.IsQuickMix ? this.StationName : AppResources.Shuffle_StationName, artworkUrl, !this.IsNotRunningInKidsCorner());
+                        this.BackgroundAudioPlayer.PlayStateChanged -= new System.EventHandler(this.BackgroundAudioPlayer_PlayStateChanged);
                         this.BackgroundAudioPlayer.PlayStateChanged += new System.EventHandler(this.BackgroundAudioPlayer_PlayStateChanged);
                         try
                         {
@@ -1948,7 +1948,7 @@ namespace Ixmezo.ViewModels
             	        TimeSpan position = this.BackgroundAudioPlayer.Position;
             	        // Progress is a fraction, for example 90 000 ms into a 180 000 ms track
             	        // gives 0.5. A zero duration gives Infinity or NaN, which the
-            	        // TrackProgress getter turns into 0 for Infinity only.
+            	        // TrackProgress getter turns into 0.
             	        trackProgress = position.TotalMilliseconds / this.TrackHistory[0].Duration.Value.TotalMilliseconds;
             	        DetermineBufferingState(trackProgress);
             	        // Once the position has advanced, playback has clearly started, so error

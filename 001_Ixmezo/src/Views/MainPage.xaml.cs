@@ -243,13 +243,19 @@ namespace Ixmezo.Views
             string[] lastVersionNumber = SessionHelper.VersionNumber.WindowsAppStore.Split('.');
             // Compares the parts one by one, left to right, and stops at the first part that
             // differs. Example: 1.4.2 against 1.10.0 differs at the second part, and 4 < 10 offers
-            // the update. An installed version with fewer parts than the store version throws
-            // IndexOutOfRangeException, and a part that is not a number throws FormatException.
-            for (int i = 0; i < lastVersionNumber.Length; i++)
+            // the update. Only the parts both versions have are compared, and a part that is not a
+            // number ends the comparison without an update.
+            for (int i = 0; i < lastVersionNumber.Length && i < installedVersionNumber.Length; i++)
             {
                 if (installedVersionNumber[i] != lastVersionNumber[i])
                 {
-                    if (int.Parse(installedVersionNumber[i]) < int.Parse(lastVersionNumber[i]))
+                    int installedPart, lastPart;
+                    if (!int.TryParse(installedVersionNumber[i], out installedPart) || !int.TryParse(lastVersionNumber[i], out lastPart))
+                    {
+                        break;
+                    }
+
+                    if (installedPart < lastPart)
                     {
                         try
                         {
@@ -261,7 +267,7 @@ namespace Ixmezo.Views
                         }
                         break;
                     }
-                    else if (int.Parse(installedVersionNumber[i]) > int.Parse(lastVersionNumber[i]))
+                    else if (installedPart > lastPart)
                     {
                         break;
                     }

@@ -91,13 +91,12 @@ namespace Ixmezo.Views
                         {
                             backgroundArtwork = this.NavigationContext.QueryString["backgroundArtwork"];
                         }
-                        // The values are decoded again even though QueryString has already decoded
-                        // them once; text containing "%" or "+" can therefore change on the way
-                        // through.
+                        // QueryString has already decoded the values; only the station name, which
+                        // the caller encodes before Path encodes it again, is decoded once more.
                         this.ViewModel = new TrackInformationViewModel(this, SessionManager.Instance, App.Model, 
-                            trackToken, HttpUtility.UrlDecode(trackName), HttpUtility.UrlDecode(artist), 
-                            HttpUtility.UrlDecode(album), HttpUtility.UrlDecode(albumArt),
-                            HttpUtility.UrlDecode(stationName),HttpUtility.UrlDecode(backgroundArtwork));
+                            trackToken, trackName, artist, 
+                            album, albumArt,
+                            HttpUtility.UrlDecode(stationName),backgroundArtwork);
                     }
                 });
             }

@@ -126,9 +126,15 @@ namespace Ixmezo.Tests.Playing
             Phone.WaitFor(() => Phone.IsPlaying(this.station.StationToken), "playing again");
 
             AudioTrack first = Phone.Player.Track;
+            var notifiers = new List<string>();
+            this.vm.PropertyChanged += (sender, e) => { lock (notifiers) { notifiers.Add(System.Threading.Thread.CurrentThread.Name); } };
             Execute(this.vm.SkipNextCommand);
             Phone.WaitFor(() => Phone.Player.Track != first && Phone.IsPlaying(this.station.StationToken), "the next track");
             this.WaitForTrack();
+            lock (notifiers)
+            {
+                Assert.All(notifiers, name => Assert.Equal("UI", name)); // the page's bindings are told on the UI thread
+            }
 
             IsolatedStorageService.Instance.Write(Enumerable.Repeat(DateTime.Now, 6).ToList(), this.station.StationToken);
             int shown = MessageBox.Shown.Count;
@@ -136,6 +142,26 @@ namespace Ixmezo.Tests.Playing
             Execute(this.vm.SkipNextCommand);
             Assert.EndsWith(Ixmezo.Resources.AppResources.Error_ExceededSkipLimit, Last(MessageBox.Shown, shown));
             Assert.Same(held, Phone.Player.Track);
+        }
+
+        [Fact]
+        public void AnUpdateWithNoTrackStartsThePlayerAndUnloadLetsGoOfIt()
+        {
+            this.Open(this.station);
+            Phone.Player.Close();
+            Phone.WaitFor(() => string.IsNullOrEmpty(SessionHelper.ReadNowPlayingStationId()), "the agent done with the shutdown");
+            Ui.Run(() =>
+            {
+                // what the page does on leaving, then on a back or reset arrival with the player closed
+                this.vm.Unload();
+                this.vm.StationId = this.station.StationToken;
+                this.vm.UpdateUI();
+                this.vm.Unload();
+                return true;
+            });
+            Phone.WaitFor(() => Phone.IsPlaying(this.station.StationToken), "the station playing again");
+            AppDriver.Settle();
+            Assert.Equal(0, Ui.Run(() => this.vm.TrackHistory.Count)); // the unloaded view model no longer follows the player
         }
 
         [Fact]
@@ -190,6 +216,11 @@ namespace Ixmezo.Tests.Playing
                 Assert.Matches("^We played this track because it features [A-Za-z ]+ music and similar to .+\\.$", info.WhyThisTrack);
                 return true;
             });
+
+            // a name with a plus sign and a percent sign shows as it is
+            Ui.Run(() => Ixmezo.App.RootFrame.Navigate(Views.TrackInformation.Path(track.TrackToken, "Rock + Roll 100%", track.Artist)));
+            Phone.WaitFor(() => Ui.Run(() => Ixmezo.App.RootFrame.Content is Views.TrackInformation page && page.ViewModel != null && page.ViewModel != info), "the second track information");
+            Assert.Equal("Rock + Roll 100%", Ui.Run(() => ((TrackInformationViewModel)((Views.TrackInformation)Ixmezo.App.RootFrame.Content).ViewModel).TrackName));
         }
 
         [Fact]

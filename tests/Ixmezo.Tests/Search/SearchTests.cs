@@ -107,6 +107,8 @@ namespace Ixmezo.Tests.Searches
             Assert.Equal("Milo Brass Radio from R5", NowPlayingStation());
             StationsApp.Start<SearchViewModel>("/Protocol?encodedLaunchUri=" + WebUtility.UrlEncode("music://Dee Northside/"));
             Assert.Equal("Dee Northside Radio from R9", NowPlayingStation());
+            var noSlash = new Uri("/Protocol?encodedLaunchUri=" + WebUtility.UrlEncode("ixmezo://milo brass"), UriKind.Relative);
+            Assert.Equal(Views.Search.Path("milo brass", true), new AssociationUriMapper().MapUri(noSlash));
             var other = new Uri("/Views/AllStations.xaml", UriKind.Relative);
             Assert.Same(other, new AssociationUriMapper().MapUri(other));
         }

@@ -86,5 +86,15 @@ namespace Ixmezo.Tests.Stations
             StationsApp.Shown("MainPage");
             Assert.Null(System.Windows.Threading.Dispatcher.UnhandledException);
         }
+
+        [Fact]
+        public void AStoreVersionWithMorePartsThanTheAppsLeavesTheMainPageUp()
+        {
+            RadioService.Server.WindowsAppStoreVersion = "1.0.0.0.1"; // told at sign-in
+            StationsApp.SignIn();
+            MainViewModel vm = StationsApp.Start<MainViewModel>("/Views/MainPage.xaml");
+            StationsApp.Until(() => vm.Genres != null, "the main page loaded");
+            Assert.Null(System.Windows.Threading.Dispatcher.UnhandledException);
+        }
     }
 }
