@@ -38,6 +38,7 @@ namespace RadioService
 
         private const int SyncTimeTolerance = 3600;
         private const int PortWaitSeconds = 300;
+        private const int OutputBufferBytes = 4096;
 
         private static readonly object StartLock = new object();
         private static WebApplication app;
@@ -153,7 +154,12 @@ namespace RadioService
 
             context.Response.StatusCode = reply.Status;
             context.Response.ContentType = reply.ContentType;
-            context.Response.ContentLength = reply.Body.Length;
+            // As a web server does, a body that outgrows its output buffer goes out chunked, with no Content-Length.
+            if (reply.Body.Length <= OutputBufferBytes)
+            {
+                context.Response.ContentLength = reply.Body.Length;
+            }
+
             await context.Response.Body.WriteAsync(reply.Body, 0, reply.Body.Length);
         }
 

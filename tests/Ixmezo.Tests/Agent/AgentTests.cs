@@ -148,6 +148,16 @@ namespace Ixmezo.Tests.Agent
             Station station = Phone.Play();
             AudioTrack playing = Player.Track;
 
+            // a minute set and paused; two minutes on, its time has passed while paused: no sleep
+            SleepTimer.CreateNewTimer(1);
+            SleepTimer paused = SleepTimer.Pause();
+            paused.PauseTime = paused.PauseTime.AddMinutes(-2);
+            paused.SleepThreshold = paused.SleepThreshold.AddMinutes(-2);
+            paused.Save();
+            Phone.WaitFor(() => Player.Track != playing && Player.PlayerState == PlayState.Playing, "the next track");
+            Assert.True(SleepTimer.GetExistingTimer().IsPaused);
+            playing = Player.Track;
+
             SleepTimer.CreateNewTimer(DateTime.Now);
             Phone.WaitFor(() => Player.PlayerState == PlayState.Paused, "the sleep timer's pause");
             Assert.NotSame(playing, Player.Track);

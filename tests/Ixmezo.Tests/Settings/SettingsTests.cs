@@ -162,9 +162,16 @@ namespace Ixmezo.Tests.Settings
             Ui(() => vm.PauseResumeCommand.Execute(null));
             Assert.Equal(TimerState.TimerPaused, vm.MenuState);
             Assert.True(SleepTimer.GetExistingTimer().IsPaused);
+            // resumed 20 minutes on, past the 15 it was set for: the time left runs from now
+            SleepTimer paused = SleepTimer.GetExistingTimer();
+            paused.OriginalDateTime = paused.OriginalDateTime.AddMinutes(-20);
+            paused.PauseTime = paused.PauseTime.AddMinutes(-20);
+            paused.SleepThreshold = paused.SleepThreshold.AddMinutes(-20);
+            paused.Save();
             Ui(() => vm.PauseResumeCommand.Execute(null));
             Assert.Equal(TimerState.TimerGoing, vm.MenuState);
             Assert.False(SleepTimer.GetExistingTimer().IsPaused);
+            Assert.InRange(SleepTimer.GetExistingTimer().SleepThreshold, DateTime.Now.AddMinutes(14.9), DateTime.Now.AddMinutes(15));
             Ui(() => vm.ClearTimerCommand.Execute(null));
             Assert.Equal(TimerState.NoTimer, vm.MenuState);
             Assert.Null(SleepTimer.GetExistingTimer());

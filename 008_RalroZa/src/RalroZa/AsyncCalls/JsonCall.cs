@@ -30,9 +30,9 @@ namespace RalroZa.AsyncCalls
 
         public async Task<TResult> Run()
         {
-            HttpClient client = new HttpClient();
+            using HttpClient client = new HttpClient();
             this.SetRequestHeaders(client.DefaultRequestHeaders);
-            var responseMessage = await this.RunCall(client);
+            using var responseMessage = await this.RunCall(client);
             return await this.ProcessResponse(responseMessage);
         }
 

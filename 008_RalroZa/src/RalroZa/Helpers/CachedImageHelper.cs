@@ -73,22 +73,24 @@ namespace RalroZa.Helpers
                             store.CreateDirectory("Shared/ShellContent");
                         }
 
+                        var copying = false;
                         try
                         {
-                            var client = new HttpClient();
+                            using var client = new HttpClient();
                             // Ten-second limit; on expiry the exception is swallowed below and
                             // false is returned.
                             client.Timeout = TimeSpan.FromMilliseconds(10000.0);
 
-                            var result = await client.GetAsync(uri);
+                            using var result = await client.GetAsync(uri);
                             if (result.IsSuccessStatusCode)
                             {
                                 using (var responseStream = await result.Content.ReadAsStreamAsync())
                                 {
-                                    // FileMode.Create overwrites; if copying fails midway a
-                                    // partial file can remain and later counts as cached.
+                                    // FileMode.Create overwrites; if copying fails midway the
+                                    // partial file is deleted below, so it never counts as cached.
                                     using (var stream = store.OpenFile(localFilePath, FileMode.Create, FileAccess.ReadWrite))
                                     {
+                                        copying = true;
                                         await responseStream.CopyToAsync(stream);
                                         await stream.FlushAsync();
                                         stream.Close();
@@ -99,7 +101,12 @@ namespace RalroZa.Helpers
                             }
                         }
                         catch (Exception)
-                        { }
+                        {
+                            if (copying)
+                            {
+                                store.DeleteFile(localFilePath);
+                            }
+                        }
                     }
                     else if (!string.IsNullOrWhiteSpace(localFilePath) && store.FileExists(localFilePath))
                     {
@@ -141,6 +148,7 @@ namespace RalroZa.Helpers
                             // store instead of reusing the one disposed when this method returns.
                             imageRequest.BeginGetResponse(result =>
                                 {
+                                    var copying = false;
                                     try
                                     {
                                         var response = imageRequest.EndGetResponse(result);
@@ -150,7 +158,7 @@ namespace RalroZa.Helpers
                                             {
                                                 using (var fileStream = s.OpenFile(localFilePath, FileMode.Create, FileAccess.ReadWrite))
                                                 {
-
+                                                    copying = true;
                                                     responseStream.CopyTo(fileStream);
                                                     fileStream.Close();
                                                 }
@@ -166,6 +174,16 @@ namespace RalroZa.Helpers
                                     }
                                     catch (Exception)
                                     {
+                                        // A copy that failed midway leaves no partial file to
+                                        // count as cached later.
+                                        if (copying)
+                                        {
+                                            using (IsolatedStorageFile s = IsolatedStorageFile.GetUserStoreForApplication())
+                                            {
+                                                s.DeleteFile(localFilePath);
+                                            }
+                                        }
+
                                         Deployment.Current.Dispatcher.BeginInvoke(() => callback.Invoke(uri));
                                     }
                                 },

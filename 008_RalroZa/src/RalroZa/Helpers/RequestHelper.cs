@@ -129,22 +129,32 @@ namespace RalroZa.Helpers
 
       webRequest.BeginGetRequestStream(result =>
       {
-        using (var requestStream = webRequest.EndGetRequestStream(result))
+        try
         {
-          requestStream.Write(requestBody, 0, requestBody.Length);
-          requestStream.Close();
+          using (var requestStream = webRequest.EndGetRequestStream(result))
+          {
+            requestStream.Write(requestBody, 0, requestBody.Length);
+            requestStream.Close();
+          }
+        }
+        catch (Exception e)
+        {
+          // respond with error
+          callback(e, null);
+          return;
         }
 
         webRequest.BeginGetResponse(result2 =>
         {
           try
           {
-            // receive response
-            using (var response = webRequest.EndGetResponse(result2))
+            // receive response; it stays open until the read below has taken the body
+            var response = webRequest.EndGetResponse(result2);
             {
               var webStream = response.GetResponseStream();
-              var buffer = new byte[response.ContentLength];
-              webStream.BeginRead(buffer, 0, (int) response.ContentLength, readResult =>
+              // a body of unknown length (ContentLength -1, as when chunked) is read to its end below
+              var buffer = new byte[Math.Max(response.ContentLength, 0)];
+              webStream.BeginRead(buffer, 0, buffer.Length, readResult =>
               {
                 try
                 {
@@ -153,7 +163,10 @@ namespace RalroZa.Helpers
                   webStream.ReadExactly(buffer, read, buffer.Length - read);
 
                   // parse JSON
-                  var memoryStream = new MemoryStream(buffer);
+                  var memoryStream = new MemoryStream();
+                  memoryStream.Write(buffer, 0, buffer.Length);
+                  webStream.CopyTo(memoryStream);
+                  memoryStream.Position = 0;
                   webStream.Dispose();
                   TextReader reader = new StreamReader(memoryStream);
                   var responseBody = reader.ReadToEnd();

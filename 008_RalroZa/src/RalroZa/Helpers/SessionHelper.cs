@@ -64,7 +64,7 @@ namespace RalroZa.Helpers
     public static double SkipLimitHours
     {
       get { return skipLimitTime.TotalHours; }
-      set { skipLimitTime = new TimeSpan((int)value, 0, 0); }
+      set { skipLimitTime = TimeSpan.FromHours(value); }
     }
     public static string DeviceID
     {

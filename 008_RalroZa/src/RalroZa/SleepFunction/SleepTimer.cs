@@ -18,6 +18,10 @@ namespace RalroZa.SleepFunction
         private const string SleepTimerFileName = "sleepTimer.txt";
         private const string SleepTimerFiredFileName = "sleepTimerFired.txt";
 
+        // Holds the one-shot timer of ClearSleepTimer, which an unreferenced timer could lose to
+        // a garbage collection before it fires.
+        private static Timer unmarkTimer;
+
         public SleepTimer()
         {
             // DateTime.MinValue marks the timer as not paused, and IsPaused depends on this
@@ -41,8 +45,9 @@ namespace RalroZa.SleepFunction
             }
         }
 
+        // A paused timer has not expired: its remaining time waits for Resume.
         public bool HasExpired {
-            get { return SleepThreshold < DateTime.Now; }
+            get { return !IsPaused && SleepThreshold < DateTime.Now; }
         }
 
         public static SleepTimer Pause()
@@ -111,7 +116,7 @@ namespace RalroZa.SleepFunction
             
             // The fired marker is deleted one second later on a one-shot timer (a period of -1 ms
             // means no repeat). Until then, ShouldFire can still see a recent firing.
-            new Timer(new TimerCallback((state) =>
+            unmarkTimer = new Timer(new TimerCallback((state) =>
                 {
                     UnmarkAsFired();
                 }), null, TimeSpan.FromSeconds(1), TimeSpan.FromMilliseconds(-1));
