@@ -293,8 +293,13 @@ namespace RadioService
             var explanations = new JArray
             {
                 new JObject { ["focusTraitId"] = artist.Genre.Replace(" ", string.Empty), ["focusTraitName"] = artist.Genre + " music" },
-                new JObject { ["focusTraitId"] = play.Seed, ["focusTraitName"] = "similar to " + SeedName(play.Seed) },
             };
+            // a song station's seed song plays as itself, not as one similar to it
+            if (play.Seed != play.Song.Token)
+            {
+                explanations.Add(new JObject { ["focusTraitId"] = play.Seed, ["focusTraitName"] = "similar to " + SeedName(play.Seed) });
+            }
+
             if (play.Song.Explicit)
             {
                 explanations.Add(new JObject { ["focusTraitId"] = "explicit", ["focusTraitName"] = "explicit lyrics" });

@@ -136,6 +136,8 @@ namespace Ixmezo.ViewModels
                            // Only one unambiguous match creates a station directly.
                            if (count == 1)
                            {
+                               // The creation holds its own count, which its reply lowers.
+                               this.parent.RunningOperationCount++;
                                this.parent.Model.StationCreateStationUsingMusicToken(this.MusicToken, (ex, station) =>
                                {
                                    Deployment.Current.Dispatcher.BeginInvoke(() =>
@@ -182,7 +184,6 @@ namespace Ixmezo.ViewModels
                            // for the artist name.
                            if (count != 1)
                            {
-                               this.parent.RunningOperationCount--;
                                this.parent.NowNavigateTo(
                                    Views.Search.Path(this.Artist));
                            }

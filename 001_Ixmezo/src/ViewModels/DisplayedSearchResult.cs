@@ -87,7 +87,7 @@ namespace Ixmezo.ViewModels {
 			}
 		}
 
-		internal void PlayDisplayedStationAction() {
+		internal void PlayDisplayedStationAction(bool signedInAgain = false) {
 			// Counted up here and down on the UI thread when the reply arrives, so the parent's
 			// busy indicator stays on until the call has finished, including any sign-in retry
 			// that follows.
@@ -105,18 +105,16 @@ namespace Ixmezo.ViewModels {
 						parent.UiOperations.NavigateTo(NowPlaying.Path(station.StationToken, station.Name, station.ArtUrl, false));
 					} else {
 						// If the user tried to create a station but is not logged in then log the 
-						// user in and try again.
-						if (ex is ServerResponseException && (
+						// user in and try again, once.
+						if (!signedInAgain && ex is ServerResponseException && (
 							(ex as ServerResponseException).Response.Code == 1001
 							|| (ex as ServerResponseException).Response.Code == 13)) {
 							parent.RunningOperationCount++;
 							parent.SignInUser(success => {
 								Deployment.Current.Dispatcher.BeginInvoke(() => {
 									parent.RunningOperationCount--;
-									// Retries with no cap and ignores success, so if sign-in keeps
-									// failing with code 1001 or 13 this keeps looping through
-									// sign-in and create.
-									PlayDisplayedStationAction();
+									// A second refusal goes to the common error handling.
+									PlayDisplayedStationAction(true);
 								});
 							}, null);
 						} else
@@ -144,35 +142,33 @@ namespace Ixmezo.ViewModels {
 			}
 		}
 
-		void AddVarietyAction() {
+		void AddVarietyAction(bool signedInAgain = false) {
 			parent.IsAdding = true;
-			parent.Model.StationAddMusic(StationToken, MusicToken, (exception, response) => {
-				// This callback is not marshalled to the UI thread, so IsAdding is set from
-				// whatever thread the model calls back on.
+			parent.Model.StationAddMusic(StationToken, MusicToken, (exception, response) => Deployment.Current.Dispatcher.BeginInvoke(() => {
+				// On the UI thread, where IsAdding and the busy count are bound.
 				if (response != null && !response.IsNullEquivalent()) {
 					if (response.Status == "ok")
 						Deployment.Current.Dispatcher.BeginInvoke(() => parent.UiOperations.ShowMessage(AppResources.AddVariety_VarietyAdded));
 				} else {
 					// If the user tried to add music but is not logged in then log the user in 
-					// and retry the addition.
-					if (exception is ServerResponseException && (
+					// and retry the addition, once.
+					if (!signedInAgain && exception is ServerResponseException && (
 						(exception as ServerResponseException).Response.Code == 1001
 						|| (exception as ServerResponseException).Response.Code == 13)) {
 						parent.RunningOperationCount++;
 						parent.SignInUser(success => {
 							Deployment.Current.Dispatcher.BeginInvoke(() => {
 								parent.RunningOperationCount--;
-								// Re-entry sets IsAdding true again, but the line below then sets
-								// it false right after SignInUser is started, so the flag can be
-								// off while the retry is still running.
-								AddVarietyAction();
+								// IsAdding stays set until the retry's reply clears it.
+								AddVarietyAction(true);
 							});
 						}, null);
+						return;
 					} else
 						parent.PerformCommonErrorHandling(exception);
 				}
 				parent.IsAdding = false;
-			});
+			}));
 		}
 
 	}

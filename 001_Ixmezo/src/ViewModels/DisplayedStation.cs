@@ -485,7 +485,11 @@ namespace Ixmezo.ViewModels
                 }
 
                 if (trackStarted == false)
+                {
+                    // Removed first, so a repeated Load attaches it only once.
+                    BackgroundAudioPlayer.PlayStateChanged -= Instance_PlayStateChanged;
                     BackgroundAudioPlayer.PlayStateChanged += Instance_PlayStateChanged;
+                }
                 try
                 {
                     // Playing, paused and buffering all count as a started track. Only Playing

@@ -223,9 +223,7 @@ namespace Ixmezo.ViewModels
                         if (this.IsAd)
                         {
                             // For ads the tag fields differ: field 3 is the click-through address,
-                            // and field 7 is compared against a warning marker. Reading index 7
-                            // throws IndexOutOfRangeException when the tag has only 4 to 7 fields,
-                            // and only InvalidOperationException is caught below.
+                            // and field 7, when the tag has it, is compared against a warning marker.
                             var adParams = (this.Tag).Split("|".ToCharArray());
                             if (adParams.Length > 3)
                             {
@@ -235,7 +233,7 @@ namespace Ixmezo.ViewModels
                                 {
                                     try
                                     {
-                                        if (((object)adParams[7]).ToString() != "Explicit Warning")
+                                        if (adParams.Length < 8 || ((object)adParams[7]).ToString() != "Explicit Warning")
                                         {
                                             var browser = new WebBrowserTask() { Uri = clickThrough };
                                             browser.Show();
@@ -346,8 +344,8 @@ namespace Ixmezo.ViewModels
         /// </param>
         internal void AddFeedback(bool isPositive)
         {
-            // With no track token nothing is sent and no callback runs, so IsRating set by the
-            // calling command stays true.
+            // With no track token nothing is sent, and IsRating set by the calling command is
+            // cleared at once.
             if (!string.IsNullOrEmpty(this.TrackToken))
             {
                 this.Model.StationAddFeedback(
@@ -441,6 +439,10 @@ namespace Ixmezo.ViewModels
                             }
                         });
                     });
+            }
+            else
+            {
+                this.IsRating = false;
             }
         }
 

@@ -87,7 +87,7 @@ namespace Ixmezo.ViewModels
       LoadExplanations(trackToken);
     }
 
-    void LoadExplanations(string trackToken)
+    void LoadExplanations(string trackToken, bool signedInAgain = false)
     {
       // With no token no request is made and WhyThisTrack stays null.
       if (!string.IsNullOrEmpty(trackToken))
@@ -116,8 +116,8 @@ namespace Ixmezo.ViewModels
                     for(int i=0; i < resp.Count()-1; i++)
                       traits += string.Format("{0}, ", resp.ElementAt(i).Name);
 
-                    // WhyThisTrack is set only when there are at least two traits; with one it
-                    // stays unset.
+                    // With at least two traits they are joined; a single trait is shown alone
+                    // below.
                     if(traits.Length > 2)
                     {
                       traits = traits.Remove(traits.Length-2,2);
@@ -129,14 +129,16 @@ namespace Ixmezo.ViewModels
                       WhyThisTrack = string.Format(AppResources.TrackInformation_WhyThisTrackText, traits, resp.LastOrDefault().Name);
                     }
                   }
+                  else
+                    WhyThisTrack = string.Format(AppResources.TrackInformation_WhyThisTrackText, resp.First().Name);
                 }                
               });
             }
             else if (ex != null)
             {
-              // These two response codes lead to a new sign-in and a retry instead of the common
+              // These two response codes lead to a new sign-in and one retry instead of the common
               // error handling.
-              if(ex is ServerResponseException && ((ex as ServerResponseException).Response.Code == 1001 ||
+              if(!signedInAgain && ex is ServerResponseException && ((ex as ServerResponseException).Response.Code == 1001 ||
                 (ex as ServerResponseException).Response.Code == 13))
               {
                 // Held until the retry is queued, so the busy count does not drop to zero between
@@ -148,9 +150,8 @@ namespace Ixmezo.ViewModels
                     Deployment.Current.Dispatcher.BeginInvoke(() =>
                     {
                       RunningOperationCount--;
-                      // The retry runs whatever the sign-in result is, and the same codes would
-                      // start another sign-in.
-                      LoadExplanations(trackToken);
+                      // A second refusal goes to the common error handling.
+                      LoadExplanations(trackToken, true);
                     });
                   });
               }

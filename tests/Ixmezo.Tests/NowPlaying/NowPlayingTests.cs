@@ -221,6 +221,16 @@ namespace Ixmezo.Tests.Playing
             Ui.Run(() => Ixmezo.App.RootFrame.Navigate(Views.TrackInformation.Path(track.TrackToken, "Rock + Roll 100%", track.Artist)));
             Phone.WaitFor(() => Ui.Run(() => Ixmezo.App.RootFrame.Content is Views.TrackInformation page && page.ViewModel != null && page.ViewModel != info), "the second track information");
             Assert.Equal("Rock + Roll 100%", Ui.Run(() => ((TrackInformationViewModel)((Views.TrackInformation)Ixmezo.App.RootFrame.Content).ViewModel).TrackName));
+
+            // a song station's seed song has one trait, shown alone
+            this.Open(Phone.CreateStation("S1"));
+            DisplayedTrack seedSong = null;
+            Phone.WaitFor(() => (seedSong = Ui.Run(() => this.vm.TrackHistory.FirstOrDefault(t => t.TrackModel != null && t.Title == "Streetlight Song"))) != null, "the seed song shown");
+            Execute(seedSong.ViewTrackInformationCommand);
+            Phone.WaitFor(() => Ui.Run(() => Ixmezo.App.RootFrame.Content is Views.TrackInformation page && page.ViewModel != null), "the seed song's information");
+            info = Ui.Run(() => (TrackInformationViewModel)((Views.TrackInformation)Ixmezo.App.RootFrame.Content).ViewModel);
+            Phone.WaitFor(() => Ui.Run(() => info.WhyThisTrack != null), "why the seed song");
+            Assert.Equal("We played this track because it features Rock music.", Ui.Run(() => info.WhyThisTrack));
         }
 
         [Fact]

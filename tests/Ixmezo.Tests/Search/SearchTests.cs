@@ -88,8 +88,12 @@ namespace Ixmezo.Tests.Searches
             AppDriver.Ui(() => vm.SearchText = "Milo");
             StationsApp.Run(() => vm.ShowResultsCommand);
             Rows(vm, "Milo Brass (Artist)");
+            var threads = new System.Collections.Concurrent.ConcurrentQueue<string>();
+            vm.PropertyChanged += (sender, e) => { if (e.PropertyName == "IsAdding") threads.Enqueue(System.Threading.Thread.CurrentThread.Name); };
             StationsApp.Run(() => vm.MusicSearchResults[0].AddVarietyCommand);
             StationsApp.Until(() => AppDriver.Messages.Contains(": " + AppResources.AddVariety_VarietyAdded), "the confirmation");
+            StationsApp.Until(() => !vm.IsAdding, "the adding done");
+            Assert.Equal(new[] { "UI", "UI" }, threads); // the flag is bound: set and cleared on the UI thread
             lock (Server.Sync)
             {
                 Assert.Equal(new[] { "G101", "R5" }, Server.Stations[station.StationToken].Seeds);
