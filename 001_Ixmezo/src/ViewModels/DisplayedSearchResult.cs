@@ -87,7 +87,7 @@ namespace Ixmezo.ViewModels {
 			}
 		}
 
-		internal void PlayDisplayedStationAction(bool signedInAgain = false) {
+		internal void PlayDisplayedStationAction(int retries = 3) {
 			// Counted up here and down on the UI thread when the reply arrives, so the parent's
 			// busy indicator stays on until the call has finished, including any sign-in retry
 			// that follows.
@@ -105,16 +105,16 @@ namespace Ixmezo.ViewModels {
 						parent.UiOperations.NavigateTo(NowPlaying.Path(station.StationToken, station.Name, station.ArtUrl, false));
 					} else {
 						// If the user tried to create a station but is not logged in then log the 
-						// user in and try again, once.
-						if (!signedInAgain && ex is ServerResponseException && (
+						// user in and try again, while retries remain.
+						if (retries > 0 && ex is ServerResponseException && (
 							(ex as ServerResponseException).Response.Code == 1001
 							|| (ex as ServerResponseException).Response.Code == 13)) {
 							parent.RunningOperationCount++;
 							parent.SignInUser(success => {
 								Deployment.Current.Dispatcher.BeginInvoke(() => {
 									parent.RunningOperationCount--;
-									// A second refusal goes to the common error handling.
-									PlayDisplayedStationAction(true);
+									// Once retries run out, a refusal goes to the common error handling.
+									PlayDisplayedStationAction(retries - 1);
 								});
 							}, null);
 						} else
@@ -142,7 +142,7 @@ namespace Ixmezo.ViewModels {
 			}
 		}
 
-		void AddVarietyAction(bool signedInAgain = false) {
+		void AddVarietyAction(int retries = 3) {
 			parent.IsAdding = true;
 			parent.Model.StationAddMusic(StationToken, MusicToken, (exception, response) => Deployment.Current.Dispatcher.BeginInvoke(() => {
 				// On the UI thread, where IsAdding and the busy count are bound.
@@ -151,8 +151,8 @@ namespace Ixmezo.ViewModels {
 						Deployment.Current.Dispatcher.BeginInvoke(() => parent.UiOperations.ShowMessage(AppResources.AddVariety_VarietyAdded));
 				} else {
 					// If the user tried to add music but is not logged in then log the user in 
-					// and retry the addition, once.
-					if (!signedInAgain && exception is ServerResponseException && (
+					// and retry the addition, while retries remain.
+					if (retries > 0 && exception is ServerResponseException && (
 						(exception as ServerResponseException).Response.Code == 1001
 						|| (exception as ServerResponseException).Response.Code == 13)) {
 						parent.RunningOperationCount++;
@@ -160,7 +160,7 @@ namespace Ixmezo.ViewModels {
 							Deployment.Current.Dispatcher.BeginInvoke(() => {
 								parent.RunningOperationCount--;
 								// IsAdding stays set until the retry's reply clears it.
-								AddVarietyAction(true);
+								AddVarietyAction(retries - 1);
 							});
 						}, null);
 						return;

@@ -87,7 +87,7 @@ namespace Ixmezo.ViewModels
       LoadExplanations(trackToken);
     }
 
-    void LoadExplanations(string trackToken, bool signedInAgain = false)
+    void LoadExplanations(string trackToken, int retries = 3)
     {
       // With no token no request is made and WhyThisTrack stays null.
       if (!string.IsNullOrEmpty(trackToken))
@@ -136,9 +136,9 @@ namespace Ixmezo.ViewModels
             }
             else if (ex != null)
             {
-              // These two response codes lead to a new sign-in and one retry instead of the common
-              // error handling.
-              if(!signedInAgain && ex is ServerResponseException && ((ex as ServerResponseException).Response.Code == 1001 ||
+              // While retries remain, these two response codes lead to a new sign-in and a retry
+              // instead of the common error handling.
+              if(retries > 0 && ex is ServerResponseException && ((ex as ServerResponseException).Response.Code == 1001 ||
                 (ex as ServerResponseException).Response.Code == 13))
               {
                 // Held until the retry is queued, so the busy count does not drop to zero between
@@ -150,8 +150,8 @@ namespace Ixmezo.ViewModels
                     Deployment.Current.Dispatcher.BeginInvoke(() =>
                     {
                       RunningOperationCount--;
-                      // A second refusal goes to the common error handling.
-                      LoadExplanations(trackToken, true);
+                      // Once retries run out, a refusal goes to the common error handling.
+                      LoadExplanations(trackToken, retries - 1);
                     });
                   });
               }
