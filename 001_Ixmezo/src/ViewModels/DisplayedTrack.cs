@@ -248,14 +248,14 @@ namespace Ixmezo.ViewModels
                         }
                         else
                         {
-                            // The first tag field is the track token. The station name is
-                            // URL-encoded because it goes into a navigation query string.
+                            // The first tag field is the track token. Path URL-encodes the other
+                            // values for the navigation query string.
                             this.NowNavigateTo(TrackInformation.Path(this.Tag.Split("|".ToCharArray()).FirstOrDefault(),
                                                                      this.Title,
                                                                      this.Artist,
                                                                      this.Album,
                                                                      this.AlbumArt != null ? this.AlbumArt.ToString() : null,
-                                                                     HttpUtility.UrlEncode(this.StationName),
+                                                                     this.StationName,
                                                                      this.BackgroundArtwork));
                         }
                     }

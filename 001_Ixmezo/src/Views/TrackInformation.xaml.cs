@@ -91,12 +91,11 @@ namespace Ixmezo.Views
                         {
                             backgroundArtwork = this.NavigationContext.QueryString["backgroundArtwork"];
                         }
-                        // QueryString has already decoded the values; only the station name, which
-                        // the caller encodes before Path encodes it again, is decoded once more.
+                        // QueryString has already decoded the values.
                         this.ViewModel = new TrackInformationViewModel(this, SessionManager.Instance, App.Model, 
                             trackToken, trackName, artist, 
                             album, albumArt,
-                            HttpUtility.UrlDecode(stationName),backgroundArtwork);
+                            stationName,backgroundArtwork);
                     }
                 });
             }
