@@ -5,6 +5,7 @@ namespace Ixmezo.ViewModels
     using CommandBinding;
     using Ixmezo.Resources;
     using RalroZa;
+    using RalroZa.Exceptions;
     using RalroZa.Helpers;
     using RalroZa.Models;
     
@@ -156,7 +157,7 @@ namespace Ixmezo.ViewModels
             bool result = false;
             switch (response.Code)
             {
-                case 1029:
+                case ErrorCode.UserNotFound:
                     this.ErrorMessage = AppResources.Error_1029;
                     result = true;
                     break;

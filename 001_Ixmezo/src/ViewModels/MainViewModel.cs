@@ -773,7 +773,7 @@ namespace Ixmezo.ViewModels
                     var response = (exception as ServerResponseException).Response;
 
                     // partner auth has expired, re-login
-                    if(response.Code == 1001 || response.Code == 13)
+                    if(response.Code == ErrorCode.InvalidAuthToken || response.Code == ErrorCode.TimeOutOfSync)
                     {
                         RunningOperationCount += 1;
                         SignInUser(success =>
@@ -1005,7 +1005,7 @@ namespace Ixmezo.ViewModels
                             {
                                 // A response code of 0 is handled here like an expired session,
                                 // which only this fetch does. The genre loader does not.
-                                if(retries > 0 && ((exception as ServerResponseException).Response.Code == 1001 || (exception as ServerResponseException).Response.Code == 13 || (exception as ServerResponseException).Response.Code == 0))
+                                if(retries > 0 && ((exception as ServerResponseException).Response.Code == ErrorCode.InvalidAuthToken || (exception as ServerResponseException).Response.Code == ErrorCode.TimeOutOfSync || (exception as ServerResponseException).Response.Code == ErrorCode.InternalError))
                                 {
                                     // reset running operations
                                     RunningOperationCount = 0; 

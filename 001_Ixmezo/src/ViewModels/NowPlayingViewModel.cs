@@ -1485,7 +1485,7 @@ namespace Ixmezo.ViewModels
                             {
                                 // Error loading tracks - either no longer signed in, or the station cannot be read
                                 
-                                if ((ex as ServerResponseException).Response.Code == 1006 && this.StationId != null)
+                                if ((ex as ServerResponseException).Response.Code == ErrorCode.StationDoesNotExist && this.StationId != null)
                                 {
                                     Ixmezo.ViewModels.DisplayedStation.RemovePin(this.StationId);
                                     if (App.MainVm != null)
@@ -1496,7 +1496,7 @@ namespace Ixmezo.ViewModels
                                 // Codes 1001 and 13 sign the user in again and retry without
                                 // lowering retries. PerformCommonErrorHandling below also runs for
                                 // them.
-                                if ((ex as ServerResponseException).Response.Code == 1001 || (ex as ServerResponseException).Response.Code == 13)
+                                if ((ex as ServerResponseException).Response.Code == ErrorCode.InvalidAuthToken || (ex as ServerResponseException).Response.Code == ErrorCode.TimeOutOfSync)
                                 {
                                     this.SignInUser((success) =>
                                     {
@@ -1504,7 +1504,7 @@ namespace Ixmezo.ViewModels
                                     }, null);
                                 }
                                 // Code 0 also drops the session and returns to the main page.
-                                if ((ex as ServerResponseException).Response.Code == 0)
+                                if ((ex as ServerResponseException).Response.Code == ErrorCode.InternalError)
                                 {
                                     this.PerformCommonErrorHandling(ex);
                                     this.Session.DeleteStationSession();
@@ -1909,7 +1909,7 @@ namespace Ixmezo.ViewModels
                     // Any other error drops the saved session before leaving the page, so the
                     // station is not resumed on the next visit.
                     this.Session.DeleteStationSession();
-                    if (errorResponse.Code == 1)
+                    if (errorResponse.Code == ErrorCode.MaintenanceMode)
                     {
                         this.HandleGenericError(new Exception(errorResponse.Message));
                         Deployment.Current.Dispatcher.BeginInvoke(() =>
