@@ -16,7 +16,7 @@ namespace Ixmezo.ViewModels
 
         private string errorMessage;
 
-        private string emailField = default(string);
+        private string emailField;
 
         private bool canRetrieveField = true;
 

@@ -904,7 +904,7 @@ namespace Ixmezo.ViewModels
                     {
                         // Created lazily and cleared whenever Station is set, so it always wraps
                         // the current station.
-                        this.displayedStationField = new DisplayedStation(this as ModelWhichHostsDisplayedStations, this.Station, this.BackgroundAudioPlayer, true);
+                        this.displayedStationField = new DisplayedStation(this, this.Station, this.BackgroundAudioPlayer, true);
                     }
                     
                     return this.displayedStationField;
@@ -1435,7 +1435,7 @@ namespace Ixmezo.ViewModels
                                             DisplayedStation.RemovePin(this.StationId);
                                             if (App.MainVm != null)
                                             {
-                                                App.MainVm.RemoveStation(new DisplayedStation(App.MainVm as ModelWhichHostsDisplayedStations, this.Station, this.BackgroundAudioPlayer, false));
+                                                App.MainVm.RemoveStation(new DisplayedStation(App.MainVm, this.Station, this.BackgroundAudioPlayer, false));
                                             }
                                             this.UiOperations.NavigateTo(MainPage.Path());
                                         }
