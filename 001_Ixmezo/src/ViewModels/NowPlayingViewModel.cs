@@ -450,7 +450,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.pinStationCommandField ?? (this.pinStationCommandField = new DelegateCommand((object param0) =>
+                return this.pinStationCommandField ?? (this.pinStationCommandField = new DelegateCommand((object param) =>
                 {
                     this.PinStation();
                 }));
@@ -462,7 +462,7 @@ namespace Ixmezo.ViewModels
             get
             {
                 // This builds a new command on every get, unlike the cached commands.
-                this.shareStationCommandField = new DelegateCommand((object param0) =>
+                this.shareStationCommandField = new DelegateCommand((object param) =>
                 {
                     this.IsSharingStation = true;
                     this.OpenPopup(this.shareOptionsPopup);
@@ -475,7 +475,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                this.shareTrackCommandField = new DelegateCommand((object param0) =>
+                this.shareTrackCommandField = new DelegateCommand((object param) =>
                 {
                     this.IsSharingStation = false;
                     this.OpenPopup(this.shareOptionsPopup);
@@ -488,7 +488,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.shareOverlayCommandField ?? (this.shareOverlayCommandField = new DelegateCommand((object param0) =>
+                return this.shareOverlayCommandField ?? (this.shareOverlayCommandField = new DelegateCommand((object param) =>
                 {
                     this.OpenPopup(this.sharePopup);
                 }));
@@ -499,7 +499,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.skipNextCommandField ?? (this.skipNextCommandField = new DelegateCommand((object param0) =>
+                return this.skipNextCommandField ?? (this.skipNextCommandField = new DelegateCommand((object param) =>
                 {
                     try
                     {
@@ -550,7 +550,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.playCommandField ?? (this.playCommandField = new DelegateCommand((object param0) =>
+                return this.playCommandField ?? (this.playCommandField = new DelegateCommand((object param) =>
                 {
                     try
                     {
@@ -578,7 +578,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.pauseCommandField ?? (this.pauseCommandField = new DelegateCommand((object param0) =>
+                return this.pauseCommandField ?? (this.pauseCommandField = new DelegateCommand((object param) =>
                 {
                     try
                     {
@@ -599,7 +599,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.newStationCommandField ?? (this.newStationCommandField = new DelegateCommand((object param0) =>
+                return this.newStationCommandField ?? (this.newStationCommandField = new DelegateCommand((object param) =>
                 {
                     this.OpenPopup(this.startStationPopup);
                 }));
@@ -610,7 +610,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.buyCommandField ?? (this.buyCommandField = new DelegateCommand((object param0) =>
+                return this.buyCommandField ?? (this.buyCommandField = new DelegateCommand((object param) =>
                 {
                     if (this.SelectedTrack != null)
                     {
@@ -624,7 +624,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.bookmarkCommandField ?? (this.bookmarkCommandField = new DelegateCommand((object param0) =>
+                return this.bookmarkCommandField ?? (this.bookmarkCommandField = new DelegateCommand((object param) =>
                 {
                     if (this.SelectedTrack != null)
                     {
@@ -648,7 +648,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.tiredOfTrackCommandField ?? (this.tiredOfTrackCommandField = new DelegateCommand((object param0) =>
+                return this.tiredOfTrackCommandField ?? (this.tiredOfTrackCommandField = new DelegateCommand((object param) =>
                 {
                     if (this.SelectedTrack != null)
                     {
@@ -672,7 +672,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.stationSettingsCommandField ?? (this.stationSettingsCommandField = new DelegateCommand((object param0) =>
+                return this.stationSettingsCommandField ?? (this.stationSettingsCommandField = new DelegateCommand((object param) =>
                 {
                     if (this.Station != null && this.Station.IsQuickMix)
                     {
@@ -732,7 +732,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.shareEmailCommand ?? (this.shareEmailCommand = new DelegateCommand((object param0) =>
+                return this.shareEmailCommand ?? (this.shareEmailCommand = new DelegateCommand((object param) =>
                 {
                     this.UiOperations.HidePopup();
                     // The share action is deferred so it runs after the popup has closed.
@@ -745,7 +745,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.shareSMSCommand ?? (this.shareSMSCommand = new DelegateCommand((object param0) =>
+                return this.shareSMSCommand ?? (this.shareSMSCommand = new DelegateCommand((object param) =>
                 {
                     this.UiOperations.HidePopup();
                     Deployment.Current.Dispatcher.BeginInvoke(() => this.SelectedTrack.ShareSMSAction(this.IsSharingStation));
@@ -757,7 +757,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.shareTwitterCommand ?? (this.shareTwitterCommand = new DelegateCommand((object param0) =>
+                return this.shareTwitterCommand ?? (this.shareTwitterCommand = new DelegateCommand((object param) =>
                 {
                     this.UiOperations.HidePopup();
                     Deployment.Current.Dispatcher.BeginInvoke(() => this.SelectedTrack.ShareOtherAction(this.IsSharingStation));
@@ -769,7 +769,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.startStationTrackCommand ?? (this.startStationTrackCommand = new DelegateCommand((object param0) =>
+                return this.startStationTrackCommand ?? (this.startStationTrackCommand = new DelegateCommand((object param) =>
                 {
                     this.UiOperations.HidePopup();
                     Deployment.Current.Dispatcher.BeginInvoke(() =>
@@ -787,7 +787,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.startStationArtistCommand ?? (this.startStationArtistCommand = new DelegateCommand((object param0) =>
+                return this.startStationArtistCommand ?? (this.startStationArtistCommand = new DelegateCommand((object param) =>
                 {
                     this.UiOperations.HidePopup();
                     Deployment.Current.Dispatcher.BeginInvoke(() =>
