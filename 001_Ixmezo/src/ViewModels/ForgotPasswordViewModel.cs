@@ -107,7 +107,7 @@ namespace Ixmezo.ViewModels
             // fails, so every path through here restores both.
             this.CheckIPAddress(null, delegate
             {
-                Action anAction1 = null;
+                Action showPasswordSent = null;
                 // The callback may arrive off the UI thread, so anything touching the UI is sent
                 // through the dispatcher.
                 this.Model.UserEmailPassword(this.Email, delegate(Exception exception, UserEmailPasswordResponse response)
@@ -119,9 +119,9 @@ namespace Ixmezo.ViewModels
                     }
                     else
                     {
-                        if (anAction1 == null)
+                        if (showPasswordSent == null)
                         {
-                            anAction1 = delegate()
+                            showPasswordSent = delegate()
                             {
                                 this.UiOperations.ShowMessage(AppResources.ForgotPassword_PasswordSent);
                                 this.UiOperations.GoBack();
@@ -130,7 +130,7 @@ namespace Ixmezo.ViewModels
 
                         // On success the message is shown and the page navigates back, both on the
                         // UI thread.
-                        global::System.Windows.Deployment.Current.Dispatcher.BeginInvoke(anAction1);
+                        global::System.Windows.Deployment.Current.Dispatcher.BeginInvoke(showPasswordSent);
                     }
 
                     // Runs after both success and failure, so the button is always enabled again

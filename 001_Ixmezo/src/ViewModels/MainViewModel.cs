@@ -344,10 +344,10 @@ namespace Ixmezo.ViewModels
         {
             // App.IsNotInKidsCorner is updated only when the mode has changed. The result tells
             // callers whether tiles need a forced refresh.
-            bool tmp = IsNotRunningInKidsCorner();
-            if (tmp != App.IsNotInKidsCorner)
+            bool isNotInKidsCorner = IsNotRunningInKidsCorner();
+            if (isNotInKidsCorner != App.IsNotInKidsCorner)
             {
-                App.IsNotInKidsCorner = tmp;
+                App.IsNotInKidsCorner = isNotInKidsCorner;
                 return true;
             }
             return false;
@@ -502,9 +502,9 @@ namespace Ixmezo.ViewModels
                                             // token so it shows the now-playing state.
                                             if(station.StationToken == NowPlayingStationToken)
                                             {
-                                                DisplayedStation tmpDisplayedQuickMixStation = new DisplayedStation(this, station, this.BackgroundAudioPlayer, true);
-                                                newStations.Insert(0, tmpDisplayedQuickMixStation);
-                                                tmpDisplayedQuickMixStation.Load(NowPlayingStationToken);
+                                                DisplayedStation nowPlayingStation = new DisplayedStation(this, station, this.BackgroundAudioPlayer, true);
+                                                newStations.Insert(0, nowPlayingStation);
+                                                nowPlayingStation.Load(NowPlayingStationToken);
                                             }
                                             else
                                             {
@@ -809,27 +809,27 @@ namespace Ixmezo.ViewModels
                         if(exc == null)
                         {
                             List<Station> tmpStations = stations.ToList();
-                            Station t = null;
+                            Station stationToRemove = null;
                             foreach(Station station in tmpStations)
                             {
                                 if(station.StationToken == stationToken)
                                 {
-                                    t = station;
+                                    stationToRemove = station;
                                     break;
                                 }
                             }
 
-                            if(t != null)
+                            if(stationToRemove != null)
                             {
                                 // stationList is still null if no full station list was ever
                                 // fetched.
                                 if(stationList != null)
                                 {
-                                    stationList.Remove(t);
+                                    stationList.Remove(stationToRemove);
                                 }
                                 // A new DisplayedStation is passed to Remove, so a match depends
                                 // on how DisplayedStation defines equality.
-                                recentStationsField.Remove(new DisplayedStation(this, t, this.BackgroundAudioPlayer, false));
+                                recentStationsField.Remove(new DisplayedStation(this, stationToRemove, this.BackgroundAudioPlayer, false));
 
                                 if(recentStationsField.Count < MaximumNumberOfDisplayedRecentStations)
                                 {
@@ -866,12 +866,12 @@ namespace Ixmezo.ViewModels
                             if(exc == null && stations != null)
                             {
                                 stationList = stations.ToList();
-                                Station t = null;
+                                Station stationToRemove = null;
                                 foreach(Station station in stationList)
                                 {
                                     if(station.StationToken == displayedStation.StationToken)
                                     {
-                                        t = station;
+                                        stationToRemove = station;
                                         break;
                                     }
                                     else if(station.IsQuickMix && stationList.Count < 4 && station.StationToken == NowPlayingStationToken)
@@ -886,9 +886,9 @@ namespace Ixmezo.ViewModels
                                         catch(Exception) {}
                                     }
                                 }
-                                if(t != null)
+                                if(stationToRemove != null)
                                 {
-                                    stationList.Remove(t);
+                                    stationList.Remove(stationToRemove);
                                 }
                             }
                         });

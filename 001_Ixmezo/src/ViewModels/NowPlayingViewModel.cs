@@ -935,12 +935,12 @@ namespace Ixmezo.ViewModels
 
         public bool KidsCornerChanged()
         {
-            bool prevState = this.IsNotRunningInKidsCorner();
+            bool isNotInKidsCorner = this.IsNotRunningInKidsCorner();
             // The App flag is updated to the current state so the next call reports a change only
             // once.
-            if (prevState != App.IsNotInKidsCorner)
+            if (isNotInKidsCorner != App.IsNotInKidsCorner)
             {
-                App.IsNotInKidsCorner = prevState;
+                App.IsNotInKidsCorner = isNotInKidsCorner;
                 return true;
             }
 
@@ -1277,7 +1277,7 @@ namespace Ixmezo.ViewModels
                             artworkUrl = CachedImageWorker.GetCachedFilePath(this.Station.ArtUrl);
                         }
                         
-                        bool logoutUser = false;
+                        bool playFailed = false;
                         this.Session.WriteStationSessionToIsolatedStorage(StationId, !this.Station.IsQuickMix ? this.StationName : AppResources.Shuffle_StationName, artworkUrl, !this.IsNotRunningInKidsCorner());
                         this.BackgroundAudioPlayer.PlayStateChanged -= new System.EventHandler(this.BackgroundAudioPlayer_PlayStateChanged);
                         this.BackgroundAudioPlayer.PlayStateChanged += new System.EventHandler(this.BackgroundAudioPlayer_PlayStateChanged);
@@ -1289,10 +1289,10 @@ namespace Ixmezo.ViewModels
                         {
                             // If Play fails, the just-written session is removed so the next
                             // launch does not try to resume it.
-                            logoutUser = true;
+                            playFailed = true;
                         }
 
-                        if (logoutUser)
+                        if (playFailed)
                         {
                             RalroZa.Helpers.SessionHelper.DeleteStationSession();
                         }
@@ -1365,8 +1365,8 @@ namespace Ixmezo.ViewModels
                 // Any entry that matches the track, at any index, blocks a duplicate. A null track
                 // matches according to IsTrackMatch, and entries with a null TrackModel would
                 // throw here.
-                DisplayedTrack source = this.TrackHistory.Where(t => t.TrackModel.IsTrackMatch(track)).FirstOrDefault();
-                if (source != null)
+                DisplayedTrack existingTrack = this.TrackHistory.Where(t => t.TrackModel.IsTrackMatch(track)).FirstOrDefault();
+                if (existingTrack != null)
                 {
                     return;
                 }
