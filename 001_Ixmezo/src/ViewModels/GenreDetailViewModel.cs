@@ -55,15 +55,15 @@ namespace Ixmezo.ViewModels
             {
                 // A cache hit goes through the same callback as a fetch, so it adds stations and
                 // lowers the operation count in the same way.
-                this.Callback(null, App.Cache["GenreStations"] as IEnumerable<Category>);
+                this.LoadStationsCallback(null, App.Cache["GenreStations"] as IEnumerable<Category>);
             }
             else
             {
-                this.Model.StationGetGenreStations(this.Callback);
+                this.Model.StationGetGenreStations(this.LoadStationsCallback);
             }
         }
 
-        private void Callback(Exception exception, IEnumerable<Category> resp)
+        private void LoadStationsCallback(Exception exception, IEnumerable<Category> resp)
         {
             if (resp != null)
             {
