@@ -5,6 +5,7 @@ namespace Ixmezo.ViewModels
     using CommandBinding;
     using Ixmezo.Resources;
     using RalroZa;
+    using RalroZa.Exceptions;
     using RalroZa.Helpers;
     using RalroZa.Models;
     
@@ -15,7 +16,7 @@ namespace Ixmezo.ViewModels
 
         private string errorMessage;
 
-        private string emailField = default(string);
+        private string emailField;
 
         private bool canRetrieveField = true;
 
@@ -106,7 +107,7 @@ namespace Ixmezo.ViewModels
             // fails, so every path through here restores both.
             this.CheckIPAddress(null, delegate
             {
-                Action anAction1 = null;
+                Action showPasswordSent = null;
                 // The callback may arrive off the UI thread, so anything touching the UI is sent
                 // through the dispatcher.
                 this.Model.UserEmailPassword(this.Email, delegate(Exception exception, UserEmailPasswordResponse response)
@@ -118,9 +119,9 @@ namespace Ixmezo.ViewModels
                     }
                     else
                     {
-                        if (anAction1 == null)
+                        if (showPasswordSent == null)
                         {
-                            anAction1 = delegate()
+                            showPasswordSent = delegate()
                             {
                                 this.UiOperations.ShowMessage(AppResources.ForgotPassword_PasswordSent);
                                 this.UiOperations.GoBack();
@@ -129,7 +130,7 @@ namespace Ixmezo.ViewModels
 
                         // On success the message is shown and the page navigates back, both on the
                         // UI thread.
-                        global::System.Windows.Deployment.Current.Dispatcher.BeginInvoke(anAction1);
+                        global::System.Windows.Deployment.Current.Dispatcher.BeginInvoke(showPasswordSent);
                     }
 
                     // Runs after both success and failure, so the button is always enabled again
@@ -156,7 +157,7 @@ namespace Ixmezo.ViewModels
             bool result = false;
             switch (response.Code)
             {
-                case 1029:
+                case ErrorCode.UserNotFound:
                     this.ErrorMessage = AppResources.Error_1029;
                     result = true;
                     break;

@@ -450,7 +450,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.pinStationCommandField ?? (this.pinStationCommandField = new DelegateCommand((object param0) =>
+                return this.pinStationCommandField ?? (this.pinStationCommandField = new DelegateCommand((object param) =>
                 {
                     this.PinStation();
                 }));
@@ -462,7 +462,7 @@ namespace Ixmezo.ViewModels
             get
             {
                 // This builds a new command on every get, unlike the cached commands.
-                this.shareStationCommandField = new DelegateCommand((object param0) =>
+                this.shareStationCommandField = new DelegateCommand((object param) =>
                 {
                     this.IsSharingStation = true;
                     this.OpenPopup(this.shareOptionsPopup);
@@ -475,7 +475,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                this.shareTrackCommandField = new DelegateCommand((object param0) =>
+                this.shareTrackCommandField = new DelegateCommand((object param) =>
                 {
                     this.IsSharingStation = false;
                     this.OpenPopup(this.shareOptionsPopup);
@@ -488,7 +488,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.shareOverlayCommandField ?? (this.shareOverlayCommandField = new DelegateCommand((object param0) =>
+                return this.shareOverlayCommandField ?? (this.shareOverlayCommandField = new DelegateCommand((object param) =>
                 {
                     this.OpenPopup(this.sharePopup);
                 }));
@@ -499,7 +499,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.skipNextCommandField ?? (this.skipNextCommandField = new DelegateCommand((object param0) =>
+                return this.skipNextCommandField ?? (this.skipNextCommandField = new DelegateCommand((object param) =>
                 {
                     try
                     {
@@ -550,7 +550,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.playCommandField ?? (this.playCommandField = new DelegateCommand((object param0) =>
+                return this.playCommandField ?? (this.playCommandField = new DelegateCommand((object param) =>
                 {
                     try
                     {
@@ -578,7 +578,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.pauseCommandField ?? (this.pauseCommandField = new DelegateCommand((object param0) =>
+                return this.pauseCommandField ?? (this.pauseCommandField = new DelegateCommand((object param) =>
                 {
                     try
                     {
@@ -599,7 +599,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.newStationCommandField ?? (this.newStationCommandField = new DelegateCommand((object param0) =>
+                return this.newStationCommandField ?? (this.newStationCommandField = new DelegateCommand((object param) =>
                 {
                     this.OpenPopup(this.startStationPopup);
                 }));
@@ -610,7 +610,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.buyCommandField ?? (this.buyCommandField = new DelegateCommand((object param0) =>
+                return this.buyCommandField ?? (this.buyCommandField = new DelegateCommand((object param) =>
                 {
                     if (this.SelectedTrack != null)
                     {
@@ -624,7 +624,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.bookmarkCommandField ?? (this.bookmarkCommandField = new DelegateCommand((object param0) =>
+                return this.bookmarkCommandField ?? (this.bookmarkCommandField = new DelegateCommand((object param) =>
                 {
                     if (this.SelectedTrack != null)
                     {
@@ -648,7 +648,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.tiredOfTrackCommandField ?? (this.tiredOfTrackCommandField = new DelegateCommand((object param0) =>
+                return this.tiredOfTrackCommandField ?? (this.tiredOfTrackCommandField = new DelegateCommand((object param) =>
                 {
                     if (this.SelectedTrack != null)
                     {
@@ -672,7 +672,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.stationSettingsCommandField ?? (this.stationSettingsCommandField = new DelegateCommand((object param0) =>
+                return this.stationSettingsCommandField ?? (this.stationSettingsCommandField = new DelegateCommand((object param) =>
                 {
                     if (this.Station != null && this.Station.IsQuickMix)
                     {
@@ -732,7 +732,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.shareEmailCommand ?? (this.shareEmailCommand = new DelegateCommand((object param0) =>
+                return this.shareEmailCommand ?? (this.shareEmailCommand = new DelegateCommand((object param) =>
                 {
                     this.UiOperations.HidePopup();
                     // The share action is deferred so it runs after the popup has closed.
@@ -745,7 +745,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.shareSMSCommand ?? (this.shareSMSCommand = new DelegateCommand((object param0) =>
+                return this.shareSMSCommand ?? (this.shareSMSCommand = new DelegateCommand((object param) =>
                 {
                     this.UiOperations.HidePopup();
                     Deployment.Current.Dispatcher.BeginInvoke(() => this.SelectedTrack.ShareSMSAction(this.IsSharingStation));
@@ -757,7 +757,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.shareTwitterCommand ?? (this.shareTwitterCommand = new DelegateCommand((object param0) =>
+                return this.shareTwitterCommand ?? (this.shareTwitterCommand = new DelegateCommand((object param) =>
                 {
                     this.UiOperations.HidePopup();
                     Deployment.Current.Dispatcher.BeginInvoke(() => this.SelectedTrack.ShareOtherAction(this.IsSharingStation));
@@ -769,7 +769,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.startStationTrackCommand ?? (this.startStationTrackCommand = new DelegateCommand((object param0) =>
+                return this.startStationTrackCommand ?? (this.startStationTrackCommand = new DelegateCommand((object param) =>
                 {
                     this.UiOperations.HidePopup();
                     Deployment.Current.Dispatcher.BeginInvoke(() =>
@@ -787,7 +787,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                return this.startStationArtistCommand ?? (this.startStationArtistCommand = new DelegateCommand((object param0) =>
+                return this.startStationArtistCommand ?? (this.startStationArtistCommand = new DelegateCommand((object param) =>
                 {
                     this.UiOperations.HidePopup();
                     Deployment.Current.Dispatcher.BeginInvoke(() =>
@@ -904,7 +904,7 @@ namespace Ixmezo.ViewModels
                     {
                         // Created lazily and cleared whenever Station is set, so it always wraps
                         // the current station.
-                        this.displayedStationField = new DisplayedStation(this as ModelWhichHostsDisplayedStations, this.Station, this.BackgroundAudioPlayer, true);
+                        this.displayedStationField = new DisplayedStation(this, this.Station, this.BackgroundAudioPlayer, true);
                     }
                     
                     return this.displayedStationField;
@@ -935,12 +935,12 @@ namespace Ixmezo.ViewModels
 
         public bool KidsCornerChanged()
         {
-            bool prevState = this.IsNotRunningInKidsCorner();
+            bool isNotInKidsCorner = this.IsNotRunningInKidsCorner();
             // The App flag is updated to the current state so the next call reports a change only
             // once.
-            if (prevState != App.IsNotInKidsCorner)
+            if (isNotInKidsCorner != App.IsNotInKidsCorner)
             {
-                App.IsNotInKidsCorner = prevState;
+                App.IsNotInKidsCorner = isNotInKidsCorner;
                 return true;
             }
 
@@ -1277,7 +1277,7 @@ namespace Ixmezo.ViewModels
                             artworkUrl = CachedImageWorker.GetCachedFilePath(this.Station.ArtUrl);
                         }
                         
-                        bool logoutUser = false;
+                        bool playFailed = false;
                         this.Session.WriteStationSessionToIsolatedStorage(StationId, !this.Station.IsQuickMix ? this.StationName : AppResources.Shuffle_StationName, artworkUrl, !this.IsNotRunningInKidsCorner());
                         this.BackgroundAudioPlayer.PlayStateChanged -= new System.EventHandler(this.BackgroundAudioPlayer_PlayStateChanged);
                         this.BackgroundAudioPlayer.PlayStateChanged += new System.EventHandler(this.BackgroundAudioPlayer_PlayStateChanged);
@@ -1289,10 +1289,10 @@ namespace Ixmezo.ViewModels
                         {
                             // If Play fails, the just-written session is removed so the next
                             // launch does not try to resume it.
-                            logoutUser = true;
+                            playFailed = true;
                         }
 
-                        if (logoutUser)
+                        if (playFailed)
                         {
                             RalroZa.Helpers.SessionHelper.DeleteStationSession();
                         }
@@ -1365,8 +1365,8 @@ namespace Ixmezo.ViewModels
                 // Any entry that matches the track, at any index, blocks a duplicate. A null track
                 // matches according to IsTrackMatch, and entries with a null TrackModel would
                 // throw here.
-                DisplayedTrack source = this.TrackHistory.Where(t => t.TrackModel.IsTrackMatch(track)).FirstOrDefault();
-                if (source != null)
+                DisplayedTrack existingTrack = this.TrackHistory.Where(t => t.TrackModel.IsTrackMatch(track)).FirstOrDefault();
+                if (existingTrack != null)
                 {
                     return;
                 }
@@ -1435,7 +1435,7 @@ namespace Ixmezo.ViewModels
                                             DisplayedStation.RemovePin(this.StationId);
                                             if (App.MainVm != null)
                                             {
-                                                App.MainVm.RemoveStation(new DisplayedStation(App.MainVm as ModelWhichHostsDisplayedStations, this.Station, this.BackgroundAudioPlayer, false));
+                                                App.MainVm.RemoveStation(new DisplayedStation(App.MainVm, this.Station, this.BackgroundAudioPlayer, false));
                                             }
                                             this.UiOperations.NavigateTo(MainPage.Path());
                                         }
@@ -1485,7 +1485,7 @@ namespace Ixmezo.ViewModels
                             {
                                 // Error loading tracks - either no longer signed in, or the station cannot be read
                                 
-                                if ((ex as ServerResponseException).Response.Code == 1006 && this.StationId != null)
+                                if ((ex as ServerResponseException).Response.Code == ErrorCode.StationDoesNotExist && this.StationId != null)
                                 {
                                     Ixmezo.ViewModels.DisplayedStation.RemovePin(this.StationId);
                                     if (App.MainVm != null)
@@ -1496,7 +1496,7 @@ namespace Ixmezo.ViewModels
                                 // Codes 1001 and 13 sign the user in again and retry without
                                 // lowering retries. PerformCommonErrorHandling below also runs for
                                 // them.
-                                if ((ex as ServerResponseException).Response.Code == 1001 || (ex as ServerResponseException).Response.Code == 13)
+                                if ((ex as ServerResponseException).Response.Code == ErrorCode.InvalidAuthToken || (ex as ServerResponseException).Response.Code == ErrorCode.TimeOutOfSync)
                                 {
                                     this.SignInUser((success) =>
                                     {
@@ -1504,7 +1504,7 @@ namespace Ixmezo.ViewModels
                                     }, null);
                                 }
                                 // Code 0 also drops the session and returns to the main page.
-                                if ((ex as ServerResponseException).Response.Code == 0)
+                                if ((ex as ServerResponseException).Response.Code == ErrorCode.InternalError)
                                 {
                                     this.PerformCommonErrorHandling(ex);
                                     this.Session.DeleteStationSession();
@@ -1909,7 +1909,7 @@ namespace Ixmezo.ViewModels
                     // Any other error drops the saved session before leaving the page, so the
                     // station is not resumed on the next visit.
                     this.Session.DeleteStationSession();
-                    if (errorResponse.Code == 1)
+                    if (errorResponse.Code == ErrorCode.MaintenanceMode)
                     {
                         this.HandleGenericError(new Exception(errorResponse.Message));
                         Deployment.Current.Dispatcher.BeginInvoke(() =>
