@@ -91,13 +91,13 @@ namespace Ixmezo.Analytics
 
             if (this.Data != null)
             {
-                string email = await this.Data.GetListenerId();
-                if (!String.IsNullOrEmpty(email))
+                string listenerId = await this.Data.GetListenerId();
+                if (!String.IsNullOrEmpty(listenerId))
                 {
-                    string session =  await this.Communicator.StartSession(email);
-                    if (!String.IsNullOrEmpty(session))
+                    string sessionId =  await this.Communicator.StartSession(listenerId);
+                    if (!String.IsNullOrEmpty(sessionId))
                     {
-                        this.Data.CurrentSession = new Session(session);
+                        this.Data.CurrentSession = new Session(sessionId);
                         if (!paused)
                         {
                             this.Data.CurrentSession.Play(this.Timer);

@@ -102,8 +102,8 @@ namespace Ixmezo.Analytics
             else {
                 try
                 {
-                    string email = await this.Data.GetListenerId();
-                    bool sent = await this.Communicator.SendBurst(email, this.Data.CurrentSession.SessionId, now, pings);
+                    string listenerId = await this.Data.GetListenerId();
+                    bool sent = await this.Communicator.SendBurst(listenerId, this.Data.CurrentSession.SessionId, now, pings);
                     // On failure or an exception the periods are kept, and the next opportunity
                     // rebuilds pings from them.
                     if (sent)
