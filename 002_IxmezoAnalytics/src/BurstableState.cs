@@ -76,20 +76,20 @@ namespace Ixmezo.Analytics
                     // to 10:02:30 gives 10:00, 10:01 and 10:02.
                     for (time = startRange; time <= endRange; time = time.AddMinutes(1))
                     {
-                        ping ping = new ping();
-                        ping.timestamp = this.Timer.GetMillisecondsSinceEpoch(time);
-                        pings.Add(ping);
+                        ping minutePing = new ping();
+                        minutePing.timestamp = this.Timer.GetMillisecondsSinceEpoch(time);
+                        pings.Add(minutePing);
                     }
                     // Step back to the last ping emitted. endRange is added only if it differs, so
                     // 10:02:30 is added but an exact minute is not repeated.
                     DateTime timeMinusMinute = time.AddMinutes(-1);
-                    long roundedMinuteMin = this.Timer.GetMillisecondsSinceEpoch(timeMinusMinute);
+                    long lastPingMillis = this.Timer.GetMillisecondsSinceEpoch(timeMinusMinute);
                     long endMillis = this.Timer.GetMillisecondsSinceEpoch(endRange);
-                    if(roundedMinuteMin != endMillis)
+                    if(lastPingMillis != endMillis)
                     {
-                        ping ping = new ping();
-                        ping.timestamp = endMillis;
-                        pings.Add(ping);
+                        ping endPing = new ping();
+                        endPing.timestamp = endMillis;
+                        pings.Add(endPing);
                     }
                 }
             }
