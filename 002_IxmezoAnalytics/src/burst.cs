@@ -5,9 +5,9 @@ namespace Ixmezo.Analytics {
     [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://schemas.tritondigital.com/lt-mobile-1.0")]
     [System.Xml.Serialization.XmlRootAttribute(Namespace="http://schemas.tritondigital.com/lt-mobile-1.0", IsNullable=true)]
     public class burst {
-        private string listenerIdField1;
+        private string listenerIdField;
         
-        private string sessionIdField1;
+        private string sessionIdField;
         
         private long endTimeField;
         
@@ -19,10 +19,10 @@ namespace Ixmezo.Analytics {
         [System.Xml.Serialization.XmlAttributeAttribute()]
         public string listenerId {
             get {
-                return this.listenerIdField1;
+                return this.listenerIdField;
             }
             set {
-                this.listenerIdField1 = value;
+                this.listenerIdField = value;
             }
         }
         
@@ -30,10 +30,10 @@ namespace Ixmezo.Analytics {
         [System.Xml.Serialization.XmlAttributeAttribute()]
         public string sessionId {
             get {
-                return this.sessionIdField1;
+                return this.sessionIdField;
             }
             set {
-                this.sessionIdField1 = value;
+                this.sessionIdField = value;
             }
         }
         
