@@ -23,8 +23,7 @@ namespace Ixmezo.Analytics
             {
                 using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(state)))
                 {
-                    var data = serializer.ReadObject(stream) as StateData;
-                    return data;
+                    return serializer.ReadObject(stream) as StateData;
                 }
             }
             catch (SerializationException ex)

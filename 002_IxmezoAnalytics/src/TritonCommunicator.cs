@@ -235,8 +235,7 @@ namespace Ixmezo.Analytics
             burstMessage.sessionId = sessionId;
             burstMessage.ping = pings.ToArray();
 
-            Stream xmlStream = GetPayloadXml(burstMessage);
-            return xmlStream;
+            return GetPayloadXml(burstMessage);
         }
 
         private static Stream GetPayloadXml(object burstPayload)
@@ -268,8 +267,7 @@ namespace Ixmezo.Analytics
             ss.stationId = StationId;
             ss.startTime = Timer.GetMillisecondsSinceEpoch(start);
 
-            Stream xmlStream = GetPayloadXml(ss);
-            return xmlStream;
+            return GetPayloadXml(ss);
         }
     }
 }
