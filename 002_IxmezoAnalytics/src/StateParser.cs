@@ -39,8 +39,8 @@ namespace Ixmezo.Analytics
             {
                 serializer.WriteObject(stream, state);
                 // ToArray copies just the written bytes, not the stream's spare buffer capacity.
-                byte[] array = stream.ToArray();
-                return Encoding.UTF8.GetString(array, 0, array.Length);
+                byte[] bytes = stream.ToArray();
+                return Encoding.UTF8.GetString(bytes, 0, bytes.Length);
             }
         }
     }

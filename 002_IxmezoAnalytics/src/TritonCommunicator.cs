@@ -238,36 +238,36 @@ namespace Ixmezo.Analytics
             return GetPayloadXml(burstMessage);
         }
 
-        private static Stream GetPayloadXml(object burstPayload)
+        private static Stream GetPayloadXml(object payload)
         {
-            TrackerTrace.WriteLine(string.Format("XML serializing payload. Type: {0}", burstPayload.GetType().FullName));
+            TrackerTrace.WriteLine(string.Format("XML serializing payload. Type: {0}", payload.GetType().FullName));
             var serializer = new XmlSerializer(typeof(ltmobile));
 
             ltmobile root = new ltmobile();
             // Item carries either a burst or a sessionstart; both are wrapped in the same ltmobile
             // root.
-            root.Item = burstPayload;
+            root.Item = payload;
             
-            MemoryStream writer = new MemoryStream();
+            MemoryStream stream = new MemoryStream();
             XmlWriterSettings settings = new XmlWriterSettings();
             settings.Encoding = Encoding.UTF8;
             settings.OmitXmlDeclaration = false;
-            XmlWriter xmlWriter = XmlWriter.Create(writer, settings);
+            XmlWriter xmlWriter = XmlWriter.Create(stream, settings);
             serializer.Serialize(xmlWriter, root);
             // Rewinds the stream so StreamContent sends the whole document; left at the end, the
             // request body would be empty.
-            writer.Position = 0;
-            return writer;
+            stream.Position = 0;
+            return stream;
         }
 
         private Stream GetSessionStartXml(string listenerId, DateTime start)
         {
-            sessionstart ss = new sessionstart();
-            ss.listenerId = listenerId;
-            ss.stationId = StationId;
-            ss.startTime = Timer.GetMillisecondsSinceEpoch(start);
+            sessionstart sessionStartMessage = new sessionstart();
+            sessionStartMessage.listenerId = listenerId;
+            sessionStartMessage.stationId = StationId;
+            sessionStartMessage.startTime = Timer.GetMillisecondsSinceEpoch(start);
 
-            return GetPayloadXml(ss);
+            return GetPayloadXml(sessionStartMessage);
         }
     }
 }
