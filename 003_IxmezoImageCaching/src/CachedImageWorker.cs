@@ -48,15 +48,15 @@ namespace Ixmezo.ImageCaching
         
         public static string GetIsoPath(string imagePath)
         {
-            string retValue = string.Empty;
+            string isoPath = string.Empty;
 
             if (CachedImageWorker.IsCached(imagePath))
             {
                 // Returns an empty string when no stored copy exists.
-                retValue = @"isostore:/" + GetCachedFilePath(imagePath);
+                isoPath = @"isostore:/" + GetCachedFilePath(imagePath);
             }
 
-            return retValue;
+            return isoPath;
         }
 
         public static void DeleteOldCachedImages()
