@@ -23,8 +23,7 @@ namespace Ixmezo.Analytics
             {
                 using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(state)))
                 {
-                    var data = serializer.ReadObject(stream) as StateData;
-                    return data;
+                    return serializer.ReadObject(stream) as StateData;
                 }
             }
             catch (SerializationException ex)
@@ -40,8 +39,8 @@ namespace Ixmezo.Analytics
             {
                 serializer.WriteObject(stream, state);
                 // ToArray copies just the written bytes, not the stream's spare buffer capacity.
-                byte[] array = stream.ToArray();
-                return Encoding.UTF8.GetString(array, 0, array.Length);
+                byte[] bytes = stream.ToArray();
+                return Encoding.UTF8.GetString(bytes, 0, bytes.Length);
             }
         }
     }
