@@ -28,8 +28,7 @@ namespace Ixmezo.Tiles
 
                         if (!String.IsNullOrWhiteSpace(fileName) && isoStore.FileExists(fileName))
                         {
-                            var fileStream = isoStore.OpenFile(fileName, FileMode.Open, FileAccess.Read);
-                            return fileStream;
+                            return isoStore.OpenFile(fileName, FileMode.Open, FileAccess.Read);
                         }
                     }
                 }
