@@ -75,14 +75,14 @@ namespace Ixmezo.Tiles
 
         /// <summary>
         /// Tries up to retries + 1 times, and other exception types propagate. The wait grows with
-        /// each retry: retries 3, 2, 1, 0 wait 0, 20, 40, 60 ms. The 3 mirrors ImageRetryCount;
-        /// counts above 3 give negative waits, which are skipped.
+        /// each retry: retries 3, 2, 1, 0 wait 0, 20, 40, 60 ms. Counts above ImageRetryCount
+        /// give negative waits, which are skipped.
         /// </summary>
         private static Stream TryStorageOperation(IsolatedStorageFile store, Func<IsolatedStorageFile, Stream> action, int retries = ImageRetryCount)
         {
             try
             {
-                var waitms = (3 - retries) * 20;
+                var waitms = (ImageRetryCount - retries) * 20;
 
                 if (waitms > 0)
                     Thread.Sleep(waitms);
