@@ -32,15 +32,15 @@ namespace Ixmezo.Tiles
         {
             // PinFileName reads this field, so it must be set first.
             imagePath = cachedImagePath;
-            using (IsolatedStorageFile userStoreForApplication = IsolatedStorageFile.GetUserStoreForApplication())
+            using (IsolatedStorageFile isoStore = IsolatedStorageFile.GetUserStoreForApplication())
             {
                 // An existing tile file is reused as is, so a changed cover with the same file
                 // name is never redrawn.
-                if (!userStoreForApplication.FileExists(PinFileName))
+                if (!isoStore.FileExists(PinFileName))
                 {
                     // Store calls take a path without the isostore scheme.
-                    string loName = cachedImagePath.Replace("isostore:/", string.Empty);
-                    Stream stream = CachedImageHelper.TryToOpenImage(userStoreForApplication, loName);
+                    string location = cachedImagePath.Replace("isostore:/", string.Empty);
+                    Stream stream = CachedImageHelper.TryToOpenImage(isoStore, location);
                     if (stream != null)
                     {
                         using (stream)
@@ -57,7 +57,7 @@ namespace Ixmezo.Tiles
                         Measure(new Size(99, 99));
                         Arrange(new Rect(0, 0, 99, 99));
 
-                        using (Stream isoImage = CachedImageHelper.TryToCreateImage(userStoreForApplication, PinFileName))
+                        using (Stream isoImage = CachedImageHelper.TryToCreateImage(isoStore, PinFileName))
                         {
                             if (isoImage != null)
                             {
