@@ -94,29 +94,29 @@ namespace Ixmezo.Tiles
                         }
                     }
 
-                    var stream2 = CachedImageHelper.GetCachedImageStream(trackPathUri);
+                    var songArtStream = CachedImageHelper.GetCachedImageStream(trackPathUri);
 
-                    using (stream2)
+                    using (songArtStream)
                     {
                         // If decoding runs out of memory, the tile is still rendered, just without
                         // song art.
                         try
                         {
-                            if (stream2 != null)
+                            if (songArtStream != null)
                             {
                                 var songArt = new BitmapImage();
                                 songArt.DecodePixelHeight = (int)SongImage.Height;
-                                songArt.SetSource(stream2);
+                                songArt.SetSource(songArtStream);
                                 SongImage.Source = songArt;
                                 songArt = null;
-                                stream2.Close();
+                                songArtStream.Close();
                             }
                         }
                         catch (OutOfMemoryException) //out of memory exception happens here.
                         {
-                            if (stream2 != null)
+                            if (songArtStream != null)
                             {
-                                stream2.Close();
+                                songArtStream.Close();
                             }
                         }
                     }

@@ -99,30 +99,30 @@ namespace Ixmezo.Tiles
                         }
                     }
 
-                    var stream2 = CachedImageHelper.GetCachedImageStream(trackPathUri);
+                    var songArtStream = CachedImageHelper.GetCachedImageStream(trackPathUri);
 
-                    using (stream2)
+                    using (songArtStream)
                     {
                         // Running out of memory while decoding drops only the song art, and the
                         // tile is still saved.
                         try
                         {
-                            if (stream2 != null)
+                            if (songArtStream != null)
                             {
                                 var songArt = new BitmapImage();
                                 // Decoding at the 80px display height keeps the bitmap small.
                                 songArt.DecodePixelHeight = (int)SongImage.Height;
-                                songArt.SetSource(stream2);
+                                songArt.SetSource(songArtStream);
                                 SongImage.Source = songArt;
                                 songArt = null;
-                                stream2.Close();
+                                songArtStream.Close();
                             }
                         }
                         catch (OutOfMemoryException) //out of memory exception happens here.
                         {
-                            if (stream2 != null)
+                            if (songArtStream != null)
                             {
-                                stream2.Close();
+                                songArtStream.Close();
                             }
                         }
                     }
