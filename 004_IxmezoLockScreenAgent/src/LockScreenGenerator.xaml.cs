@@ -45,11 +45,11 @@ namespace Ixmezo.LockScreenAgent
                 // for windows phone 7.8 or upper versions we need saving background image to ISF storage
                 // and saved background image can be accessed from a phone
                 using (IsolatedStorageFile isf = IsolatedStorageFile.GetUserStoreForApplication())
-                using (IsolatedStorageFileStream ir = new IsolatedStorageFileStream(lockScreenFilename,
+                using (IsolatedStorageFileStream fileStream = new IsolatedStorageFileStream(lockScreenFilename,
                     FileMode.Create, FileAccess.Write, isf))
                 {
                     // Quality 60 of 100, written over any earlier file.
-                    lockScreenCover.SaveJpeg(ir, 480, 800, 0, 60);
+                    lockScreenCover.SaveJpeg(fileStream, 480, 800, 0, 60);
                 }
             }
             catch
