@@ -385,7 +385,7 @@ namespace Ixmezo.ViewModels
             }
             else if (exception is ServerResponseException)
             {
-                if ((exception as ServerResponseException).Response.Code == 1001 || (exception as ServerResponseException).Response.Code == 13) 
+                if ((exception as ServerResponseException).Response.Code == ErrorCode.InvalidAuthToken || (exception as ServerResponseException).Response.Code == ErrorCode.TimeOutOfSync) 
                 {
                     // The count stays raised until the retry is dispatched. The retried search
                     // adds its own count and ends in this callback again, which lowers it.

@@ -130,7 +130,7 @@ namespace Ixmezo.ViewModels
                                 // retried with the same stations; any other error goes to the
                                 // common handler.
                                 if (exception is ServerResponseException 
-                                    && (((ServerResponseException)exception).Response.Code == 1001 || ((ServerResponseException)exception).Response.Code == 13))
+                                    && (((ServerResponseException)exception).Response.Code == ErrorCode.InvalidAuthToken || ((ServerResponseException)exception).Response.Code == ErrorCode.TimeOutOfSync))
                                 {
                                     ++this.RunningOperationCount;
 
@@ -264,7 +264,7 @@ namespace Ixmezo.ViewModels
                                 // This branch runs when no list came back; codes 1001 and 13 sign
                                 // in again and reload the whole list.
                                 if (ex is ServerResponseException
-                              && (((ServerResponseException)ex).Response.Code == 1001 || ((ServerResponseException)ex).Response.Code == 13))
+                              && (((ServerResponseException)ex).Response.Code == ErrorCode.InvalidAuthToken || ((ServerResponseException)ex).Response.Code == ErrorCode.TimeOutOfSync))
                                 {
                                     ++this.RunningOperationCount;
 

@@ -403,8 +403,8 @@ namespace Ixmezo.ViewModels
                 // and the same fetch is retried on the UI thread, whether or not sign-in
                 // succeeded.
                 if(ex is ServerResponseException 
-                    && ((ex as ServerResponseException).Response.Code == 1001 ||
-                        (ex as ServerResponseException).Response.Code == 13))
+                    && ((ex as ServerResponseException).Response.Code == ErrorCode.InvalidAuthToken ||
+                        (ex as ServerResponseException).Response.Code == ErrorCode.TimeOutOfSync))
                 {
                     //Token has expired and needs to be refreshed, so try to sign the user in again
                     RunningOperationCount++;
@@ -414,7 +414,7 @@ namespace Ixmezo.ViewModels
                         Model.UserGetExplicitContentFilter(ExplicitCallback);
                     })), null);
                 }
-                else if ((ex is ServerResponseException && (ex as ServerResponseException).Response.Code == 1000))
+                else if ((ex is ServerResponseException && (ex as ServerResponseException).Response.Code == ErrorCode.ReadOnlyMode))
                 {
                     // Code 1000 reveals the read-only notice and sets the error state, which also
                     // disables the toggle.
@@ -455,8 +455,8 @@ namespace Ixmezo.ViewModels
             else if (ex != null)
             {
                 if (ex is ServerResponseException
-                    && ((ex as ServerResponseException).Response.Code == 1001 ||
-                        (ex as ServerResponseException).Response.Code == 13))
+                    && ((ex as ServerResponseException).Response.Code == ErrorCode.InvalidAuthToken ||
+                        (ex as ServerResponseException).Response.Code == ErrorCode.TimeOutOfSync))
                 {
                     //Token has expired and needs to be refreshed, so try to sign the user in again
                     RunningOperationCount++;

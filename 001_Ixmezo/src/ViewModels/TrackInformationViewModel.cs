@@ -138,8 +138,8 @@ namespace Ixmezo.ViewModels
             {
               // While retries remain, these two response codes lead to a new sign-in and a retry
               // instead of the common error handling.
-              if(retries > 0 && ex is ServerResponseException && ((ex as ServerResponseException).Response.Code == 1001 ||
-                (ex as ServerResponseException).Response.Code == 13))
+              if(retries > 0 && ex is ServerResponseException && ((ex as ServerResponseException).Response.Code == ErrorCode.InvalidAuthToken ||
+                (ex as ServerResponseException).Response.Code == ErrorCode.TimeOutOfSync))
               {
                 // Held until the retry is queued, so the busy count does not drop to zero between
                 // the sign-in and the retry.

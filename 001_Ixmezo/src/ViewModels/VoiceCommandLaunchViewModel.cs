@@ -154,7 +154,7 @@ namespace Ixmezo.ViewModels
                                                 // Codes 1001 and 13 are treated as an expired
                                                 // session: sign in again and retry the whole command
                                                 // once the sign-in callback runs.
-                                                if ((ex as ServerResponseException).Response.Code == 1001 || (ex as ServerResponseException).Response.Code == 13)
+                                                if ((ex as ServerResponseException).Response.Code == ErrorCode.InvalidAuthToken || (ex as ServerResponseException).Response.Code == ErrorCode.TimeOutOfSync)
                                                 {
                                                     // The count is raised before sign-in and lowered in
                                                     // its callback, so the busy state stays on across
@@ -334,7 +334,7 @@ namespace Ixmezo.ViewModels
                     {
                         if (ex is ServerResponseException)
                         {
-                            if ((ex as ServerResponseException).Response.Code == 1001 || (ex as ServerResponseException).Response.Code == 13)
+                            if ((ex as ServerResponseException).Response.Code == ErrorCode.InvalidAuthToken || (ex as ServerResponseException).Response.Code == ErrorCode.TimeOutOfSync)
                             {
                                 RunningOperationCount++;
                                 Action<bool> login = success =>
@@ -379,7 +379,7 @@ namespace Ixmezo.ViewModels
             {
                 if (exception is ServerResponseException)
                 {
-                    if ((exception as ServerResponseException).Response.Code == 1001 || (exception as ServerResponseException).Response.Code == 13)
+                    if ((exception as ServerResponseException).Response.Code == ErrorCode.InvalidAuthToken || (exception as ServerResponseException).Response.Code == ErrorCode.TimeOutOfSync)
                     {
                         RunningOperationCount++;
                         Action<bool> login = success =>
@@ -440,7 +440,7 @@ namespace Ixmezo.ViewModels
                     {
                         if (ex is ServerResponseException)
                         {
-                            if ((ex as ServerResponseException).Response.Code == 1001 || (ex as ServerResponseException).Response.Code == 13)
+                            if ((ex as ServerResponseException).Response.Code == ErrorCode.InvalidAuthToken || (ex as ServerResponseException).Response.Code == ErrorCode.TimeOutOfSync)
                             {
                                 this.RunningOperationCount++;
                                 Action<Boolean> login = success =>
