@@ -467,7 +467,7 @@ namespace Ixmezo.ViewModels
 
             switch (response.Code)
             {
-                case 1011:
+                case ErrorCode.InvalidUsername:
                     ErrorMessage = AppResources.Error_1011;
                     EmailHighlight = true;
                     PasswordHighlight = false;
@@ -475,14 +475,14 @@ namespace Ixmezo.ViewModels
                     BirthYearHighlight = false;
                     handled = true;
                     break;
-                case 1012:
+                case ErrorCode.InvalidPassword:
                     ErrorMessage = AppResources.Error_1012_Blank;
                     PasswordHighlight = true;
                     ZipCodeHighlight = false;
                     BirthYearHighlight = false;
                     handled = true;
                     break;
-                case 1013:
+                case ErrorCode.UsernameAlreadyExists:
                     ErrorMessage = AppResources.Error_1013;
                     EmailHighlight = true;
                     PasswordHighlight = false;
@@ -490,25 +490,25 @@ namespace Ixmezo.ViewModels
                     BirthYearHighlight = false;
                     handled = true;
                     break;
-                case 1024:
+                case ErrorCode.InvalidZipCode:
                     ErrorMessage = AppResources.Error_1024_Blank;
                     ZipCodeHighlight = true;
                     BirthYearHighlight = false;
                     handled = true;
                     break;
-                case 1025:
+                case ErrorCode.InvalidBirthYear:
                     ErrorMessage = AppResources.Error_1036_InvalidDateOfBirth;
                     BirthYearHighlight = true;
                     handled = true;
                     break;
                 // This code clears the message and moves to the age-restriction page instead of
                 // marking a field.
-                case 1026:
+                case ErrorCode.UserTooYoung:
                     ErrorMessage = string.Empty;
                     UiOperations.NavigateTo(AgeRestriction.Path);
                     handled = true;
                     break;
-                case 1027:
+                case ErrorCode.InvalidGender:
                     ErrorMessage = AppResources.Error_1027;
                     handled = true;
                     break;

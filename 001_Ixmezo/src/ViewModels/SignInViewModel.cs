@@ -261,19 +261,19 @@ namespace Ixmezo.ViewModels
             bool handled = false;
             switch (response.Code)
             {
-                case 1002:
+                case ErrorCode.InvalidLogin:
                     this.ErrorMessage = Ixmezo.Resources.AppResources.Error_1002;
                     handled = true;
                     break;
-                case 1003:
+                case ErrorCode.UserNotActive:
                     this.ErrorMessage = Ixmezo.Resources.AppResources.Error_1003;
                     handled = true;
                     break;
-                case 1011:
+                case ErrorCode.InvalidUsername:
                     this.ErrorMessage = Ixmezo.Resources.AppResources.Error_1011;
                     handled = true;
                     break;
-                case 1012:
+                case ErrorCode.InvalidPassword:
                     this.ErrorMessage = Ixmezo.Resources.AppResources.Error_1012_Blank;
                     handled = true;
                     break;
