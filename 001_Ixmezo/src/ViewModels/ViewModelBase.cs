@@ -168,7 +168,7 @@ namespace Ixmezo.ViewModels {
                     });
                     break;
 
-                case 1001: // Authentication Failure
+                case ErrorCode.InvalidAuthToken: // Authentication Failure
                     // A fresh sign-in is tried first. The message shows only if the callback
                     // fires, which happens only on success. On failure the sign-in page opens
                     // instead.
