@@ -120,28 +120,28 @@ namespace Ixmezo.ViewModels {
         /// </summary>
         internal void HandleGenericErrorResponses(RalroZa.Models.ServerErrorResponse response) {
             switch (response.Code) {
-                case 0: // Api version is not supported
+                case ErrorCode.InternalError:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_0);
                     });
                     break;
-                case 1: // Cannot parse request
+                case ErrorCode.MaintenanceMode:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1);
                     });
                     break;
                 // All of these codes share the generic message.
-                case 2: // Invalid auth token. Any account related API (addFeedback, updateProfile, etc) will return this error if the request has an invalid API token (users have auth token after login without which 'Invalid auth token'.will be returned for any account calls). So this situation can never occur to an api user.
-                case 3: // Listening time limit exceeded. 
-                case 4: // Cannot parse response from some internal component.
-                case 5: // Invocation timeout from some internal component.
-                case 6: // API daily request limit exceeded. Daily limits can be set per-partner.
-                case 8: // Transient error. Probably indicates some other component failed. Try again.
-                case 9: // Read only mode. 
-                case 10: // API version deprecated. 
-                case 11: // No station specified. Stations must exist and must be specified with a stationToken to populate the playlist. 
-                case 14: // Authentication failed. 
-                case 15: // Insufficient connectivity to API. 
+                case ErrorCode.UrlParamMissingMethod:
+                case ErrorCode.UrlParamMissingAuthToken:
+                case ErrorCode.UrlParamMissingPartnerId:
+                case ErrorCode.UrlParamMissingUserId:
+                case ErrorCode.SecureProtocolRequired:
+                case ErrorCode.ParameterTypeMismatch:
+                case ErrorCode.ParameterMissing:
+                case ErrorCode.ParameterValueInvalid:
+                case ErrorCode.ApiVersionNotSupported:
+                case ErrorCode.MethodNotFound:
+                case ErrorCode.NonSecureProtocolRequired:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_Generic);
                     });
@@ -156,13 +156,13 @@ namespace Ixmezo.ViewModels {
                     });
                     break;
 
-                case 13: // Can't access content from your location.
+                case ErrorCode.TimeOutOfSync:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_13);
                     });
                     break;
 
-                case 1000: // Internal Error
+                case ErrorCode.ReadOnlyMode:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1000);
                     });
@@ -177,13 +177,13 @@ namespace Ixmezo.ViewModels {
                     });
                     break;
 
-                case 1002: // Invalid Phone Number
+                case ErrorCode.InvalidLogin:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1002);
                     });
                     break;
 
-                case 1003: // Listener or Sponsor not Authenticated
+                case ErrorCode.UserNotActive:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1003);
                         // Sign-out ignores its own errors here, so a failing disassociate call
@@ -192,39 +192,39 @@ namespace Ixmezo.ViewModels {
                     });
                     break;
 
-                case 1004: // Invalid Station ID
+                case ErrorCode.UserNotAuthorized:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1004);
                         UiOperations.NavigateTo(MainPage.Path());
                     });
                     break;
 
-                case 1005: // Call Not Permitted
+                case ErrorCode.MaxStationsReached:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1005);
                     });
                     break;
 
-                case 1006: // Invalid Password
+                case ErrorCode.StationDoesNotExist:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1006);
                         UiOperations.NavigateTo(MainPage.Path());
                     });
                     break;
 
-                case 1007: // No Seeds Remaining // This error code has been retired.
+                case ErrorCode.ComplimentaryPeriodAlreadyInUse:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1007);
                     });
                     break;
 
-                case 1008: // No Seeds Maximum Number Exceeded
+                case ErrorCode.CallNotAllowed:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1008);
                     });
                     break;
 
-                case 1009: // Device not Associated with User. This code will be returned to any account action request (excluding getDeviceListener) for a device that is not associated with the user, generally speaking this means user.partnerAuthToken is missing.
+                case ErrorCode.DeviceNotFound: // Device not Associated with User. This code will be returned to any account action request (excluding getDeviceListener) for a device that is not associated with the user, generally speaking this means user.partnerAuthToken is missing.
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         // Cached view models are dropped before leaving, so the next screens build
                         // fresh state instead of reusing stale station data.
@@ -240,109 +240,109 @@ namespace Ixmezo.ViewModels {
                     });
                     break;
 
-                case 1010: // Cannot Delete Seed. The user does not have permission to delete the requested seed.
+                case ErrorCode.PartnerNotAuthorized:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1010);
                     });
                     break;
 
-                case 1011: // Caching time expired.
+                case ErrorCode.InvalidUsername:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1011);
                     });
                     break;
 
-                case 1014: // Data Too Large. Returned when too many seeds or feedbacks are provided to AddMultipleStations.
+                case ErrorCode.DeviceAlreadyAssociatedToAccount:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1014);
                     });
                     break;
 
-                case 1015: // Invalid Feedback ID.
+                case ErrorCode.DeviceMetadataTooLong:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1015);
                     });
                     break;
 
-                case 1016: // Station Does Not Exist.
+                case ErrorCode.InvalidEmailAddress:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1016);
                     });
                     break;
 
-                case 1017: // Parameter Not Provided.
+                case ErrorCode.StationNameTooLong:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1017);
                     });
                     break;
 
-                case 1018: //  Maintenance Mode.
+                case ErrorCode.ExplicitPinIncorrect:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1018);
                     });
                     break;
 
-                case 1019: // Explicit PIN Incorrect.
+                case ErrorCode.ExplicitContentFilterNotEnabled:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1019);
                     });
                     break;
 
-                case 1020: // Explicit PIN Malformed.
+                case ErrorCode.ExplicitPinMalformed:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1020);
                     });
                     break;
 
-                case 1021: // Device Disabled. The device has been disabled for API access, all subsequent requests from this device may be silently ignored.
+                case ErrorCode.ExplicitPinNotSet:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1021);
                     });
                     break;
 
-                case 1022: // Daily Control Limit Exceeded.
+                case ErrorCode.ExplicitPinAlreadySet:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1022);
                     });
                     break;
 
-                case 1023: // Invalid Sponsor.
+                case ErrorCode.DeviceModelInvalid:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1023);
                     });
                     break;
 
-                case 1029:
+                case ErrorCode.UserNotFound:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1029);
                     });
                     break;
 
-                case 1030: // User Is Not Explicit PIN Locked.
+                case ErrorCode.InvalidAdToken:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1030);
                     });
                     break;
 
-                case 1031: // Explicit PIN Not Set.
+                case ErrorCode.ErrorQuickmixRequiresMoreStations:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1031);
                     });
                     break;
 
-                case 1032: // User Has No Explicit Content Filter.
+                case ErrorCode.ErrorRemovingTooManySeeds:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1032);
                     });
                     break;
 
-                case 1033: // Explicit Content Filter Not Changeable.
+                case ErrorCode.ErrorDeviceModelAlreadyExists:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1033);
                     });
                     break;
 
-                case 1034: // Ixmezo One Content Requested.
+                case ErrorCode.ErrorDeviceDisabled:
                     Deployment.Current.Dispatcher.BeginInvoke(() => {
                         UiOperations.ShowMessage(AppResources.Error_1034);
                     });
