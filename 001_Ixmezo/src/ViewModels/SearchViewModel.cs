@@ -390,7 +390,7 @@ namespace Ixmezo.ViewModels
                     // The count stays raised until the retry is dispatched. The retried search
                     // adds its own count and ends in this callback again, which lowers it.
                     this.RunningOperationCount++;
-                    this.SignInUser(sucesss => Deployment.Current.Dispatcher.BeginInvoke(() =>
+                    this.SignInUser(success => Deployment.Current.Dispatcher.BeginInvoke(() =>
                     {
                         this.RunningOperationCount--;
                         this.RunningOperationCount++;

@@ -39,7 +39,7 @@ namespace Ixmezo.ViewModels
                 {
                     // Created on first use and reused, so bindings always see the same command
                     // instance.
-                    this.settingCommand = new DelegateCommand((param0) => this.Parent.NowNavigateTo(this.NavigateTo));
+                    this.settingCommand = new DelegateCommand((param) => this.Parent.NowNavigateTo(this.NavigateTo));
                 }
 
                 return this.settingCommand;

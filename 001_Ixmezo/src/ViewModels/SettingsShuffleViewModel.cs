@@ -136,11 +136,11 @@ namespace Ixmezo.ViewModels
 
                                     // The null check below always passes, so a new retry delegate
                                     // is built each time.
-                                    Action<bool> anAction1 = null;
+                                    Action<bool> retryAction = null;
 
-                                    if (anAction1 == null)
+                                    if (retryAction == null)
                                     {
-                                        anAction1 = delegate(bool success)
+                                        retryAction = delegate(bool success)
                                         {
                                             Deployment.Current.Dispatcher.BeginInvoke(() =>
                                             {
@@ -153,7 +153,7 @@ namespace Ixmezo.ViewModels
                                         };
                                     }
 
-                                    this.SignInUser(anAction1, null);
+                                    this.SignInUser(retryAction, null);
                                 }
                                 else
                                 {
@@ -268,11 +268,11 @@ namespace Ixmezo.ViewModels
                                 {
                                     ++this.RunningOperationCount;
 
-                                    Action<bool> anAction1 = null;
+                                    Action<bool> retryAction = null;
 
-                                    if (anAction1 == null)
+                                    if (retryAction == null)
                                     {
-                                        anAction1 = delegate(bool success)
+                                        retryAction = delegate(bool success)
                                         {
                                             Deployment.Current.Dispatcher.BeginInvoke(() =>
                                             {
@@ -284,7 +284,7 @@ namespace Ixmezo.ViewModels
 
                                     // Each reload adds categories again to the existing
                                     // collection, since it is never cleared here.
-                                    this.SignInUser(anAction1, null);
+                                    this.SignInUser(retryAction, null);
                                 }
                                 else
                                 {

@@ -78,7 +78,7 @@ namespace Ixmezo.ViewModels
                 if (this.shuffleSelectCommand == null)
                 {
                     // Does nothing; present only so the view has a command to bind.
-                    this.shuffleSelectCommand = new DelegateCommand((param0) => { });
+                    this.shuffleSelectCommand = new DelegateCommand((param) => { });
                 }
 
                 return this.shuffleSelectCommand; 
