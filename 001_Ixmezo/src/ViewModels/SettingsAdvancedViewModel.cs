@@ -18,7 +18,7 @@ namespace Ixmezo.ViewModels
             get
             {
                 // Only High maps to true; any other stored quality reads as false.
-                return SessionHelper.Settings.SelectedAudioQuality == AudioQualitySetting.High ? true : false;
+                return SessionHelper.Settings.SelectedAudioQuality == AudioQualitySetting.High;
             }
 
             set
@@ -40,9 +40,7 @@ namespace Ixmezo.ViewModels
         {
             get
             {
-                bool result = SessionHelper.Settings.BatteryConserve;
-
-                return result;
+                return SessionHelper.Settings.BatteryConserve;
             }
 
             // Idle detection is changed only when the application service exists, but the setting

@@ -198,9 +198,7 @@ namespace Ixmezo.ViewModels
                             var version = Assembly.GetExecutingAssembly().FullName.Split('=')[1];
                             var versionNumber = version.Split(',')[0];
 
-                            var bapLog = string.Empty;
-
-                            bapLog = Log.ReadAllMessages();
+                            var bapLog = Log.ReadAllMessages();
                             // With an empty log, no e-mail composer opens.
                             if (!string.IsNullOrEmpty(bapLog))
                             {
@@ -408,11 +406,11 @@ namespace Ixmezo.ViewModels
                 {
                     //Token has expired and needs to be refreshed, so try to sign the user in again
                     RunningOperationCount++;
-                    SignInUser((success) => Deployment.Current.Dispatcher.BeginInvoke((Action)(() =>
+                    SignInUser((success) => Deployment.Current.Dispatcher.BeginInvoke(() =>
                     {
                         RunningOperationCount--;
                         Model.UserGetExplicitContentFilter(ExplicitCallback);
-                    })), null);
+                    }), null);
                 }
                 else if ((ex is ServerResponseException && (ex as ServerResponseException).Response.Code == ErrorCode.ReadOnlyMode))
                 {
@@ -461,11 +459,11 @@ namespace Ixmezo.ViewModels
                     //Token has expired and needs to be refreshed, so try to sign the user in again
                     RunningOperationCount++;
                     // Retries with the value the user picked, still held in filterEnabled.
-                    SignInUser((success) => Deployment.Current.Dispatcher.BeginInvoke((Action)(() =>
+                    SignInUser((success) => Deployment.Current.Dispatcher.BeginInvoke(() =>
                     {
                         RunningOperationCount--;
                         Model.UserSetExplicitContentFilter(filterEnabled, SetExplicitCallback);
-                    })), null);
+                    }), null);
                 }
                 else
                 {
