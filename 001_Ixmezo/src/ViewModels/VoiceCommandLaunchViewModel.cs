@@ -54,7 +54,7 @@ namespace Ixmezo.ViewModels
         /// Any command name not listed here throws, so adding a command name requires a branch here
         /// and a feedback text in GetLoadingText.
         /// </summary>
-        public void ProcessCommmand()
+        public void ProcessCommand()
         {
             if (voiceCommand.CommandName == IxmezoCommandName.FindStation)
                 HandleFindStationCommand();

@@ -52,7 +52,7 @@ namespace Ixmezo.Views
                     new BackgroundAudioPlayer(), vcommand);
 
                 this.ViewModel = viewModel;
-                viewModel.ProcessCommmand();
+                viewModel.ProcessCommand();
             }
         }
 
