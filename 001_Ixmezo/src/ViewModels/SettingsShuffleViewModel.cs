@@ -130,17 +130,17 @@ namespace Ixmezo.ViewModels
                                 // retried with the same stations; any other error goes to the
                                 // common handler.
                                 if (exception is ServerResponseException 
-                                    && (((ServerResponseException)exception).Response.Code == 1001 || ((ServerResponseException)exception).Response.Code == 13))
+                                    && (((ServerResponseException)exception).Response.Code == ErrorCode.InvalidAuthToken || ((ServerResponseException)exception).Response.Code == ErrorCode.TimeOutOfSync))
                                 {
                                     ++this.RunningOperationCount;
 
                                     // The null check below always passes, so a new retry delegate
                                     // is built each time.
-                                    Action<bool> anAction1 = null;
+                                    Action<bool> retryAction = null;
 
-                                    if (anAction1 == null)
+                                    if (retryAction == null)
                                     {
-                                        anAction1 = delegate(bool success)
+                                        retryAction = delegate(bool success)
                                         {
                                             Deployment.Current.Dispatcher.BeginInvoke(() =>
                                             {
@@ -153,7 +153,7 @@ namespace Ixmezo.ViewModels
                                         };
                                     }
 
-                                    this.SignInUser(anAction1, null);
+                                    this.SignInUser(retryAction, null);
                                 }
                                 else
                                 {
@@ -264,15 +264,15 @@ namespace Ixmezo.ViewModels
                                 // This branch runs when no list came back; codes 1001 and 13 sign
                                 // in again and reload the whole list.
                                 if (ex is ServerResponseException
-                              && (((ServerResponseException)ex).Response.Code == 1001 || ((ServerResponseException)ex).Response.Code == 13))
+                              && (((ServerResponseException)ex).Response.Code == ErrorCode.InvalidAuthToken || ((ServerResponseException)ex).Response.Code == ErrorCode.TimeOutOfSync))
                                 {
                                     ++this.RunningOperationCount;
 
-                                    Action<bool> anAction1 = null;
+                                    Action<bool> retryAction = null;
 
-                                    if (anAction1 == null)
+                                    if (retryAction == null)
                                     {
-                                        anAction1 = delegate(bool success)
+                                        retryAction = delegate(bool success)
                                         {
                                             Deployment.Current.Dispatcher.BeginInvoke(() =>
                                             {
@@ -284,7 +284,7 @@ namespace Ixmezo.ViewModels
 
                                     // Each reload adds categories again to the existing
                                     // collection, since it is never cleared here.
-                                    this.SignInUser(anAction1, null);
+                                    this.SignInUser(retryAction, null);
                                 }
                                 else
                                 {

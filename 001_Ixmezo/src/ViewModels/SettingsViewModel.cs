@@ -198,9 +198,7 @@ namespace Ixmezo.ViewModels
                             var version = Assembly.GetExecutingAssembly().FullName.Split('=')[1];
                             var versionNumber = version.Split(',')[0];
 
-                            var bapLog = string.Empty;
-
-                            bapLog = Log.ReadAllMessages();
+                            var bapLog = Log.ReadAllMessages();
                             // With an empty log, no e-mail composer opens.
                             if (!string.IsNullOrEmpty(bapLog))
                             {
@@ -403,18 +401,18 @@ namespace Ixmezo.ViewModels
                 // and the same fetch is retried on the UI thread, whether or not sign-in
                 // succeeded.
                 if(ex is ServerResponseException 
-                    && ((ex as ServerResponseException).Response.Code == 1001 ||
-                        (ex as ServerResponseException).Response.Code == 13))
+                    && ((ex as ServerResponseException).Response.Code == ErrorCode.InvalidAuthToken ||
+                        (ex as ServerResponseException).Response.Code == ErrorCode.TimeOutOfSync))
                 {
                     //Token has expired and needs to be refreshed, so try to sign the user in again
                     RunningOperationCount++;
-                    SignInUser((success) => Deployment.Current.Dispatcher.BeginInvoke((Action)(() =>
+                    SignInUser((success) => Deployment.Current.Dispatcher.BeginInvoke(() =>
                     {
                         RunningOperationCount--;
                         Model.UserGetExplicitContentFilter(ExplicitCallback);
-                    })), null);
+                    }), null);
                 }
-                else if ((ex is ServerResponseException && (ex as ServerResponseException).Response.Code == 1000))
+                else if ((ex is ServerResponseException && (ex as ServerResponseException).Response.Code == ErrorCode.ReadOnlyMode))
                 {
                     // Code 1000 reveals the read-only notice and sets the error state, which also
                     // disables the toggle.
@@ -455,17 +453,17 @@ namespace Ixmezo.ViewModels
             else if (ex != null)
             {
                 if (ex is ServerResponseException
-                    && ((ex as ServerResponseException).Response.Code == 1001 ||
-                        (ex as ServerResponseException).Response.Code == 13))
+                    && ((ex as ServerResponseException).Response.Code == ErrorCode.InvalidAuthToken ||
+                        (ex as ServerResponseException).Response.Code == ErrorCode.TimeOutOfSync))
                 {
                     //Token has expired and needs to be refreshed, so try to sign the user in again
                     RunningOperationCount++;
                     // Retries with the value the user picked, still held in filterEnabled.
-                    SignInUser((success) => Deployment.Current.Dispatcher.BeginInvoke((Action)(() =>
+                    SignInUser((success) => Deployment.Current.Dispatcher.BeginInvoke(() =>
                     {
                         RunningOperationCount--;
                         Model.UserSetExplicitContentFilter(filterEnabled, SetExplicitCallback);
-                    })), null);
+                    }), null);
                 }
                 else
                 {
