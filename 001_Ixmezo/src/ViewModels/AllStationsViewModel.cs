@@ -346,7 +346,7 @@ namespace Ixmezo.ViewModels
                         {
                             // Codes 1001 and 13 lead to signing in again and then retrying the
                             // whole load, while retries remain.
-                            if (ex is ServerResponseException && retries > 0 && (((ServerResponseException)ex).Response.Code == 1001 || ((ServerResponseException)ex).Response.Code == 13))
+                            if (ex is ServerResponseException && retries > 0 && (((ServerResponseException)ex).Response.Code == ErrorCode.InvalidAuthToken || ((ServerResponseException)ex).Response.Code == ErrorCode.TimeOutOfSync))
                             {
                                 // Counted separately so the busy indicator stays on across the
                                 // sign-in, after the outer decrement below.

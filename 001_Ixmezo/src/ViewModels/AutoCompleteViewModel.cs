@@ -296,7 +296,7 @@ namespace Ixmezo.ViewModels
             {
                 // [1001]ListenerNotAuthorized - Not authorized to use this application 
                 // [13]InvalidAuthToken - Invalid Authentication Token
-                if ((exception as ServerResponseException).Response.Code == 1001 || (exception as ServerResponseException).Response.Code == 13) 
+                if ((exception as ServerResponseException).Response.Code == ErrorCode.InvalidAuthToken || (exception as ServerResponseException).Response.Code == ErrorCode.TimeOutOfSync) 
                 {
                     // Codes 1001 and 13 mean the session is not authorised. The user is signed in
                     // again and the current text is requested again. Other server errors and

@@ -159,7 +159,7 @@ namespace Ixmezo.ViewModels
 
                                        if (ex is ServerResponseException)
                                        {
-                                           if ((ex as ServerResponseException).Response.Code == 1001 || (ex as ServerResponseException).Response.Code == 13) 
+                                           if ((ex as ServerResponseException).Response.Code == ErrorCode.InvalidAuthToken || (ex as ServerResponseException).Response.Code == ErrorCode.TimeOutOfSync) 
                                            {
                                                // After signing in, PlayArtist runs again. The count
                                                // is lowered first so that the zero-count check at

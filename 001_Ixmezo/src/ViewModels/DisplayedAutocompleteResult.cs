@@ -218,8 +218,8 @@ namespace Ixmezo.ViewModels
                         // whatever the sign-in result, so a sign-in that keeps failing with these
                         // codes repeats the cycle.
                         if (ex is ServerResponseException
-                            && ((ex as ServerResponseException).Response.Code == 1001
-                                || (ex as ServerResponseException).Response.Code == 13))
+                            && ((ex as ServerResponseException).Response.Code == ErrorCode.InvalidAuthToken
+                                || (ex as ServerResponseException).Response.Code == ErrorCode.TimeOutOfSync))
                         {
                             // Authenticate the user and try again.
                             parent.RunningOperationCount++;
@@ -276,8 +276,8 @@ namespace Ixmezo.ViewModels
                         else
                         {
                             if (exception is ServerResponseException 
-                                && ((exception as ServerResponseException).Response.Code == 1001 
-                                    || (exception as ServerResponseException).Response.Code == 13))
+                                && ((exception as ServerResponseException).Response.Code == ErrorCode.InvalidAuthToken 
+                                    || (exception as ServerResponseException).Response.Code == ErrorCode.TimeOutOfSync))
                             {
                                 // Authenticate the user and try again.
                                 parent.RunningOperationCount++;

@@ -131,8 +131,8 @@ namespace Ixmezo.ViewModels
                         {
                             var response = ex as ServerResponseException;
 
-                            if (response.Response.Code == 1001
-                                || response.Response.Code == 13)
+                            if (response.Response.Code == ErrorCode.InvalidAuthToken
+                                || response.Response.Code == ErrorCode.TimeOutOfSync)
                             {
                                 // Authenticate the user and try again.
                                 parent.RunningOperationCount++;

@@ -107,8 +107,8 @@ namespace Ixmezo.ViewModels {
 						// If the user tried to create a station but is not logged in then log the 
 						// user in and try again, while retries remain.
 						if (retries > 0 && ex is ServerResponseException && (
-							(ex as ServerResponseException).Response.Code == 1001
-							|| (ex as ServerResponseException).Response.Code == 13)) {
+							(ex as ServerResponseException).Response.Code == ErrorCode.InvalidAuthToken
+							|| (ex as ServerResponseException).Response.Code == ErrorCode.TimeOutOfSync)) {
 							parent.RunningOperationCount++;
 							parent.SignInUser(success => {
 								Deployment.Current.Dispatcher.BeginInvoke(() => {
@@ -153,8 +153,8 @@ namespace Ixmezo.ViewModels {
 					// If the user tried to add music but is not logged in then log the user in 
 					// and retry the addition, while retries remain.
 					if (retries > 0 && exception is ServerResponseException && (
-						(exception as ServerResponseException).Response.Code == 1001
-						|| (exception as ServerResponseException).Response.Code == 13)) {
+						(exception as ServerResponseException).Response.Code == ErrorCode.InvalidAuthToken
+						|| (exception as ServerResponseException).Response.Code == ErrorCode.TimeOutOfSync)) {
 						parent.RunningOperationCount++;
 						parent.SignInUser(success => {
 							Deployment.Current.Dispatcher.BeginInvoke(() => {

@@ -881,7 +881,7 @@ namespace Ixmezo.ViewModels
                         {
                             // These two response codes lead to signing in again and then repeating
                             // the whole delete. Any other server error goes to the common handler.
-                            if ((exception as ServerResponseException).Response.Code == 1001 || (exception as ServerResponseException).Response.Code == 13)
+                            if ((exception as ServerResponseException).Response.Code == ErrorCode.InvalidAuthToken || (exception as ServerResponseException).Response.Code == ErrorCode.TimeOutOfSync)
                             {
                                 parent.RunningOperationCount++;
                                 parent.SignInUser(success =>

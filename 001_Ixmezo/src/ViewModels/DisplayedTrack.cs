@@ -409,7 +409,7 @@ namespace Ixmezo.ViewModels
                                 // Server codes 1001 and 13 trigger a fresh sign-in and a retry
                                 // instead of an error. The same pair of codes is tested by every
                                 // server call in this class.
-                                if (ex is ServerResponseException && (((ServerResponseException)ex).Response.Code == 1001 || ((ServerResponseException)ex).Response.Code == 13))
+                                if (ex is ServerResponseException && (((ServerResponseException)ex).Response.Code == ErrorCode.InvalidAuthToken || ((ServerResponseException)ex).Response.Code == ErrorCode.TimeOutOfSync))
                                 {
                                     // The parent's running-operation count stays raised while
                                     // signing in and goes back down before the retry, so a busy
@@ -516,7 +516,7 @@ namespace Ixmezo.ViewModels
                                 }
                                 else
                                 {
-                                    if (ex is ServerResponseException && (((ServerResponseException)ex).Response.Code == 1001 || ((ServerResponseException)ex).Response.Code == 13))
+                                    if (ex is ServerResponseException && (((ServerResponseException)ex).Response.Code == ErrorCode.InvalidAuthToken || ((ServerResponseException)ex).Response.Code == ErrorCode.TimeOutOfSync))
                                     {
                                         this.parent.RunningOperationCount++;
                                         this.SignInUser(success =>
@@ -582,7 +582,7 @@ namespace Ixmezo.ViewModels
                                     }
                                     else
                                     {
-                                        if (ex is ServerResponseException && (((ServerResponseException)ex).Response.Code == 1001 || ((ServerResponseException)ex).Response.Code == 13))
+                                        if (ex is ServerResponseException && (((ServerResponseException)ex).Response.Code == ErrorCode.InvalidAuthToken || ((ServerResponseException)ex).Response.Code == ErrorCode.TimeOutOfSync))
                                         {
                                             this.parent.RunningOperationCount++;
                                             this.SignInUser(success =>
@@ -776,7 +776,7 @@ namespace Ixmezo.ViewModels
                                 // stays balanced, unlike SleepSong and Bookmark.
                                 this.parent.ProgressMessage = string.Empty;
                                 this.parent.RunningOperationCount--;
-                                if (exc is ServerResponseException && (((ServerResponseException)exc).Response.Code == 1001 || ((ServerResponseException)exc).Response.Code == 13))
+                                if (exc is ServerResponseException && (((ServerResponseException)exc).Response.Code == ErrorCode.InvalidAuthToken || ((ServerResponseException)exc).Response.Code == ErrorCode.TimeOutOfSync))
                                 {
                                     this.parent.RunningOperationCount++;
                                     this.SignInUser(success =>
@@ -833,7 +833,7 @@ namespace Ixmezo.ViewModels
                             }
                             else
                             {
-                                if (ex is ServerResponseException && (((ServerResponseException)ex).Response.Code == 1001 || ((ServerResponseException)ex).Response.Code == 13))
+                                if (ex is ServerResponseException && (((ServerResponseException)ex).Response.Code == ErrorCode.InvalidAuthToken || ((ServerResponseException)ex).Response.Code == ErrorCode.TimeOutOfSync))
                                 {
                                     this.parent.RunningOperationCount++;
                                     this.parent.SignInUser(success =>
@@ -885,7 +885,7 @@ namespace Ixmezo.ViewModels
                             }
                             else
                             {
-                                if (ex is ServerResponseException && (((ServerResponseException)ex).Response.Code == 1001 || ((ServerResponseException)ex).Response.Code == 13))
+                                if (ex is ServerResponseException && (((ServerResponseException)ex).Response.Code == ErrorCode.InvalidAuthToken || ((ServerResponseException)ex).Response.Code == ErrorCode.TimeOutOfSync))
                                 {
                                     this.parent.RunningOperationCount++;
                                     this.parent.SignInUser(success =>
