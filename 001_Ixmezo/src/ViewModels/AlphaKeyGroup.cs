@@ -55,20 +55,20 @@ namespace Ixmezo.ViewModels
             // list even when empty.
             List<AlphaKeyGroup<T>> groups = CreateGroups(slg);
 
-            foreach (T casperTheFriendlyGhost in items)
+            foreach (T item in items)
             {
                 // When the locale grouping supports phonetics, no index is looked up and every
                 // item goes to group 0.
-                int closetMatch = 0;
+                int index = 0;
                 if (!slg.SupportsPhonetics)
                 {
-                    closetMatch = slg.GetGroupIndex(getKey(casperTheFriendlyGhost));
+                    index = slg.GetGroupIndex(getKey(item));
                 }
 
                 // Items whose index falls outside the group list are dropped without error.
-                if (closetMatch >= 0 && closetMatch < groups.Count)
+                if (index >= 0 && index < groups.Count)
                 {
-                    groups[closetMatch].Add(casperTheFriendlyGhost);
+                    groups[index].Add(item);
                 }
             }
 
