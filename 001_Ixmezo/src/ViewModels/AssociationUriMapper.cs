@@ -48,23 +48,23 @@ namespace Ixmezo.ViewModels
         private Uri HandleIxmezoProtocol(Uri uri)
         {
             string uriString = System.Net.HttpUtility.UrlDecode(uri.ToString());
-            int startsWith = 0;
+            int startIndex = 0;
 
             if (uriString.StartsWith("/Protocol?encodedLaunchUri=ixmezo://"))
             {
-                startsWith = uriString.IndexOf("ixmezo://") + 9;
+                startIndex = uriString.IndexOf("ixmezo://") + 9;
             }
             
             if (uriString.StartsWith("/Protocol?encodedLaunchUri=music://"))
             {
-                startsWith = uriString.IndexOf("music://") + 8;
+                startIndex = uriString.IndexOf("music://") + 8;
             }
            
-            int slash = uriString.IndexOf("/", startsWith);
-            int length = (slash < 0 ? uriString.Length : slash) - startsWith;
+            int slash = uriString.IndexOf("/", startIndex);
+            int length = (slash < 0 ? uriString.Length : slash) - startIndex;
             
             // The text between the scheme and the next slash (or the end) becomes the search query.
-            string filteredString = uriString.Substring(startsWith, length);
+            string filteredString = uriString.Substring(startIndex, length);
             return Search.Path(filteredString, true);
         }
     }
