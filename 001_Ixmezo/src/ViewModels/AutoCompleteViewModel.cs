@@ -239,14 +239,14 @@ namespace Ixmezo.ViewModels
 
                 // The remaining lines are tab-separated: token, name, and for songs a third field.
                 // Lines with fewer than two fields are skipped.
-                foreach (string res in response.Skip(1))
+                foreach (string line in response.Skip(1))
                 {
-                    var pm = res.Split(new char[] { '\t' });
-                    if (pm.Length >= 2)
+                    var fields = line.Split(new char[] { '\t' });
+                    if (fields.Length >= 2)
                     {
-                        string token = pm[0];
-                        string name = pm[1];
-                        string prefix = pm[0].Substring(0, 1);
+                        string token = fields[0];
+                        string name = fields[1];
+                        string prefix = fields[0].Substring(0, 1);
                         string display = string.Empty;
 
                         // The first character of the token picks the label; an unknown prefix
@@ -261,10 +261,10 @@ namespace Ixmezo.ViewModels
                                 // For songs the third field is the title and the second is shown
                                 // as "by ...". With only two fields the song keeps the second
                                 // field as its name and gets no label.
-                                if (pm.Length > 2)
+                                if (fields.Length > 2)
                                 {
-                                    name = pm[2];
-                                    display = "by " + pm[1];
+                                    name = fields[2];
+                                    display = "by " + fields[1];
                                 }
 
                                 break;
