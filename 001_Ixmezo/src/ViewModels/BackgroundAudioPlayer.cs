@@ -207,8 +207,7 @@ namespace Ixmezo.ViewModels
         /// </remarks>
         public void UpdateTrackTag(string tag)
         {
-            // Necessary conditioning:
-            AudioTrack track = this.Track as AudioTrack;
+            AudioTrack track = this.Track;
             if (track != null)
             {
                 // AudioTrack properties can only be changed between BeginEdit and EndEdit.

@@ -233,7 +233,7 @@ namespace Ixmezo.ViewModels
                                 {
                                     try
                                     {
-                                        if (adParams.Length < 8 || ((object)adParams[7]).ToString() != "Explicit Warning")
+                                        if (adParams.Length < 8 || adParams[7] != "Explicit Warning")
                                         {
                                             var browser = new WebBrowserTask() { Uri = clickThrough };
                                             browser.Show();
