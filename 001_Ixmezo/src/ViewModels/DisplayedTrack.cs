@@ -651,7 +651,7 @@ namespace Ixmezo.ViewModels
             {
                 this.UiOperations.HidePopup();
                 var emailTask = new EmailAddressChooserTask();
-                emailTask.Completed += (obj, args) =>
+                emailTask.Completed += (sender, args) =>
                 {
                     // A cancelled chooser or an empty address produces no message and no share.
                     if (args.Error == null && !string.IsNullOrEmpty(args.Email))
