@@ -129,10 +129,10 @@ namespace Ixmezo.ViewModels
                         // server error, like any other exception, goes to common error handling.
                         if (ex is ServerResponseException)
                         {
-                            var response = ex as ServerResponseException;
+                            var serverException = ex as ServerResponseException;
 
-                            if (response.Response.Code == ErrorCode.InvalidAuthToken
-                                || response.Response.Code == ErrorCode.TimeOutOfSync)
+                            if (serverException.Response.Code == ErrorCode.InvalidAuthToken
+                                || serverException.Response.Code == ErrorCode.TimeOutOfSync)
                             {
                                 // Authenticate the user and try again.
                                 parent.RunningOperationCount++;
