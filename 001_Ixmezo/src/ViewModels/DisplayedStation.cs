@@ -31,7 +31,7 @@ namespace Ixmezo.ViewModels
         private ICommand playStationField;
         private DispatcherTimer timer;
 
-        private bool isNowPlayingTile;
+        private bool isNowPlaying;
        
         private ICommand pinStationField;
         private ICommand deleteStationField;
@@ -59,12 +59,12 @@ namespace Ixmezo.ViewModels
             this.parent = parent;
         }
 
-        public DisplayedStation(ModelWhichHostsDisplayedStations parent, Station station, IBackgroundAudioPlayer backgroundAudioPlayer, bool isNowPlayingTile)
+        public DisplayedStation(ModelWhichHostsDisplayedStations parent, Station station, IBackgroundAudioPlayer backgroundAudioPlayer, bool isNowPlaying)
             : this(parent)
         {
             StationModel = station;
             this.backgroundAudioPlayer = backgroundAudioPlayer;
-            this.isNowPlayingTile = isNowPlayingTile;
+            this.isNowPlaying = isNowPlaying;
             if (station != null)
                 IsSharedStation = station.IsShared;
             // The station's art is cached for its tile; the pin command is asked again once it is.
@@ -88,7 +88,7 @@ namespace Ixmezo.ViewModels
             {
                 // True only when this is the playing station and the player has reported a started
                 // track. A station that was merely selected does not show the live tile.
-                return trackStarted && isNowPlayingTile;
+                return trackStarted && isNowPlaying;
             }
         }
 
@@ -110,11 +110,11 @@ namespace Ixmezo.ViewModels
 
         public bool IsNowPlaying
         {
-            get { return isNowPlayingTile; }
+            get { return isNowPlaying; }
             // Setting this also refreshes IsNowPlayingTile, which depends on it.
             set 
             { 
-                isNowPlayingTile = value; 
+                isNowPlaying = value; 
                 OnPropertyChanged("IsNowPlaying");
                 NotifyPropertyChanged(() => IsNowPlayingTile);
             }
