@@ -79,7 +79,7 @@ namespace Ixmezo.PlaybackAgent
         /// </summary>
         private readonly CurrentStation currentStation;
         private readonly PlaylistHolder playlistHolder;
-        private readonly RalroZa.IIxmezoModel model;
+        private readonly IIxmezoModel model;
 
         #endregion
 
@@ -230,7 +230,7 @@ namespace Ixmezo.PlaybackAgent
         {
             if (SleepTimerHelper.ShouldFire())
             {
-                var shellToast = new ShellToast { Title = @SleepTimerHelper.SleepTimerToastTitle };
+                var shellToast = new ShellToast { Title = SleepTimerHelper.SleepTimerToastTitle };
                 try
                 {
                     shellToast.Show();
@@ -301,7 +301,7 @@ namespace Ixmezo.PlaybackAgent
 
             // The last user action is saved before the listeners and the action run, so it is
             // stored even if they throw.
-            audioData.ChangeState(state1 => state1.LastUserAction = action);
+            audioData.ChangeState(audioState => audioState.LastUserAction = action);
 
             // We need to save the last user action performed before any behavior (specially Exceptions)
             await audioEventService.TriggerListeners(player, track, action, Chronology.Pre);
