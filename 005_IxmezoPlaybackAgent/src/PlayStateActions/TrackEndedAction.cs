@@ -38,17 +38,16 @@ namespace Ixmezo.PlaybackAgent.PlayStateActions
         {
             // Set before anything else so the flag is in place whichever branch below runs.
             SessionHelper.ShouldPause = true;
-            CurrentStation currentStation = CurrentStation.LoadNowPlayingStation();
+            CurrentStation nowPlayingStation = CurrentStation.LoadNowPlayingStation();
             // Compares the station this agent was built with against the one saved as now playing;
             // a mismatch means the user switched stations while this track played.
-            if (!this.currentStation.Matches(currentStation))
+            if (!this.currentStation.Matches(nowPlayingStation))
             {
                 // The queued songs belong to the old station, so they are dropped before fetching
                 // the next one.
                 this.listHolder.Playlist.Clear();
-                AudioTrack track2 = null;
-                track2 = await this.listHolder.Playlist.GetNextTrack(this.currentStation, this.model, false);
-                player.Track = track2;
+                AudioTrack nextTrack = await this.listHolder.Playlist.GetNextTrack(this.currentStation, this.model, false);
+                player.Track = nextTrack;
                 player.PlayTrack();
             }
             else
@@ -60,7 +59,7 @@ namespace Ixmezo.PlaybackAgent.PlayStateActions
                 bool clear = SessionHelper.ShouldClearPlaylist();
                 // Inside this branch the stations already match, so only the clear flag can make
                 // this true.
-                if (clear || !this.currentStation.Matches(currentStation))
+                if (clear || !this.currentStation.Matches(nowPlayingStation))
                 {
                     SessionHelper.ClearShouldClearPlaylist();
                     player.Track = null;

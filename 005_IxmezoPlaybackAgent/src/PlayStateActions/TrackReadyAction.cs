@@ -53,12 +53,12 @@ namespace Ixmezo.PlaybackAgent.PlayStateActions
                 return;
             }
 
-            CurrentStation currentStation = CurrentStation.LoadNowPlayingStation();
+            CurrentStation nowPlayingStation = CurrentStation.LoadNowPlayingStation();
             SessionHelper.ResetAudioPlayerError();
             bool clear = SessionHelper.ShouldClearPlaylist();
             // An empty station has no queue to rebuild, so it always takes the normal path even if
             // the clear flag is set.
-            if (!this.currentStation.IsEmpty && (!currentStation.Matches(this.currentStation) || clear))
+            if (!this.currentStation.IsEmpty && (!nowPlayingStation.Matches(this.currentStation) || clear))
             {
                 SessionHelper.ClearShouldClearPlaylist();
                 this.listHolder.Playlist.Clear();
