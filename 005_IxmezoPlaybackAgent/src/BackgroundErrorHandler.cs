@@ -47,7 +47,7 @@ namespace Ixmezo.PlaybackAgent
             {
 
 
-                bool wasBringScrubbed = false;
+                bool pausedOnFirstError = false;
 
 
                 try
@@ -59,14 +59,14 @@ namespace Ixmezo.PlaybackAgent
                         var position = player.Position;
                         state.PreviousStateErrored = true;
                         state.SaveAudioPlayerState();
-                        wasBringScrubbed = true;
+                        pausedOnFirstError = true;
                         player.Pause();
                     }
                 }
                 catch
                 {
                 }
-                if (wasBringScrubbed)
+                if (pausedOnFirstError)
                 {
                     // Returns false so no replacement track is started for this first failure.
                     return result;
@@ -98,8 +98,8 @@ namespace Ixmezo.PlaybackAgent
                     {
                         // Skipped when the player is already playing, to avoid interrupting a
                         // track that has already recovered.
-                        var thisTrack = await playlistHolder.Playlist.GetNextTrack(currentStation, ixmezoModel,false);
-                        player.Track = thisTrack;
+                        var nextTrack = await playlistHolder.Playlist.GetNextTrack(currentStation, ixmezoModel,false);
+                        player.Track = nextTrack;
                         player.PlayTrack();
                         result = true;
                     }

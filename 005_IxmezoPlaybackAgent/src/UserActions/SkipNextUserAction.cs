@@ -69,9 +69,9 @@ namespace Ixmezo.PlaybackAgent.UserActions
 
                 if (await SessionHelper.EnsureUserLoggedIn(model))
                 {
-                    var _ = await listHolder.Playlist.GetNextTrack(currentStation, model);
+                    var nextTrack = await listHolder.Playlist.GetNextTrack(currentStation, model);
 
-                    player.Track = _;
+                    player.Track = nextTrack;
                     player.PlayTrack();
                 }
 
