@@ -26,12 +26,12 @@ namespace Ixmezo.PlaybackAgent.PlayStateActions
     /// </summary>
     public class PlayingAction : BaseStateAction
     {
-        private readonly RalroZa.Models.CurrentStation currentStation;
+        private readonly CurrentStation currentStation;
         private readonly PlaylistHolder listHolder;
         private readonly IIxmezoModel model;
         private readonly AudioPlayerState state;
 
-        public PlayingAction(RalroZa.Models.CurrentStation currentStation, PlaylistHolder listHolder, IIxmezoModel model, AudioPlayerState state)
+        public PlayingAction(CurrentStation currentStation, PlaylistHolder listHolder, IIxmezoModel model, AudioPlayerState state)
         {
             this.state = state;
             this.model = model;
@@ -100,7 +100,7 @@ namespace Ixmezo.PlaybackAgent.PlayStateActions
                             // with a null track the lock screen is left unchanged.
                             await UpdateLockScreen(track);
 
-                            // Runs again after line 73, but AppendTrackToHistory skips a track
+                            // Runs again after the call above, but AppendTrackToHistory skips a track
                             // whose Tag matches the newest stored entry, so no duplicate is added.
                             if (track != null && !track.IsSpecialIxmezoTrack())
                             {
@@ -131,7 +131,7 @@ namespace Ixmezo.PlaybackAgent.PlayStateActions
             {
                 if (track != null && track.AlbumArt != null)
                 {
-                    using (Stream st = RalroZa.Helpers.CachedImageHelper.GetCachedImageStream(track.AlbumArt.AbsoluteUri))
+                    using (Stream cachedArtStream = RalroZa.Helpers.CachedImageHelper.GetCachedImageStream(track.AlbumArt.AbsoluteUri))
                     {
                         // This seems to fail a lot on the emulator with "insufficient disk space" exceptions,
                         // no idea if its related but it shouldn't stop playback. GetHistoryItem can
@@ -141,9 +141,9 @@ namespace Ixmezo.PlaybackAgent.PlayStateActions
                         Stream defaultArtworkStream = null;
                         // Cached art larger than MediaHistoryItem.MaxImageSize, or missing from
                         // the cache, falls back to the bundled NoArtMedium image.
-                        if ((st != null) && (st.Length <= MediaHistoryItem.MaxImageSize))
+                        if ((cachedArtStream != null) && (cachedArtStream.Length <= MediaHistoryItem.MaxImageSize))
                         {
-                            item = GetHistoryItem(track.Title, currentStation.StationId, st);
+                            item = GetHistoryItem(track.Title, currentStation.StationId, cachedArtStream);
                         }
                         else
                         {
@@ -162,9 +162,9 @@ namespace Ixmezo.PlaybackAgent.PlayStateActions
                         {
                         }
 
-                        if (st != null)
+                        if (cachedArtStream != null)
                         {
-                            st.Close();
+                            cachedArtStream.Close();
                         }
 
                         if (defaultArtworkStream != null)
@@ -245,14 +245,14 @@ namespace Ixmezo.PlaybackAgent.PlayStateActions
                 var backImageUri = pinMedium.CreateTileImage(cachedStationArtUrl);
 
                 NowPlayingLarge nowPlayingLarge = new NowPlayingLarge();
-                string currentTrackAlbumArtUrl1 = null;
+                string largeTileAlbumArtUrl = null;
                 if (currentTrack.AlbumArt != null)
                 {
-                    currentTrackAlbumArtUrl1 = currentTrack.AlbumArt.AbsoluteUri;
+                    largeTileAlbumArtUrl = currentTrack.AlbumArt.AbsoluteUri;
                 }
 
                 var backWideBackgroundUri = nowPlayingLarge.CreateTileImage(cachedStationArtUrl,
-                    currentTrackAlbumArtUrl1, currentTrack.Title,
+                    largeTileAlbumArtUrl, currentTrack.Title,
                     currentTrack.Artist, currentTrack.Album, stationName);
                 nowPlayingLarge = null;
 
@@ -265,10 +265,10 @@ namespace Ixmezo.PlaybackAgent.PlayStateActions
                 };
 
                 //Add tile data to background playback
-                var activeTiles = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.ToString().Contains(HttpUtility.UrlEncode(stationId)));
-                if (activeTiles != null)
+                var stationTile = ShellTile.ActiveTiles.FirstOrDefault(t => t.NavigationUri.ToString().Contains(HttpUtility.UrlEncode(stationId)));
+                if (stationTile != null)
                 {
-                    activeTiles.Update(tileData);
+                    stationTile.Update(tileData);
                 }
 
                 // The same tileData is then reused for the primary tile, given static back images
@@ -307,14 +307,13 @@ namespace Ixmezo.PlaybackAgent.PlayStateActions
 
         private async Task UpdateTiles(AudioTrack track)
         {
-            string tt = null;
+            string albumArtUrl = null;
             if (track != null && track.AlbumArt != null)
-                tt = track.AlbumArt.AbsoluteUri;
-            
-            var t = listHolder.Playlist.AudioTracks.FirstOrDefault();
+                albumArtUrl = track.AlbumArt.AbsoluteUri;
+
             // The art is cached first because UpdateNowPlayingArtwork reads it only from the
             // cache.
-            await RalroZa.Helpers.CachedImageHelper.CacheImageAsync(tt);
+            await RalroZa.Helpers.CachedImageHelper.CacheImageAsync(albumArtUrl);
 
             UpdateNowPlayingArtwork(track);
 
