@@ -9,9 +9,9 @@ namespace Ixmezo.PlaybackAgent
         /// </summary>
         protected Task GetCompletedTask()
         {
-            var task = new TaskCompletionSource<bool>();
-            task.SetResult(true);
-            return task.Task;
+            var completionSource = new TaskCompletionSource<bool>();
+            completionSource.SetResult(true);
+            return completionSource.Task;
         }
     }
 }
