@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Phone.Controls;
 using System.Windows;
-using Microsoft.Phone.Controls;
 
 namespace Ixmezo.Controls
     {

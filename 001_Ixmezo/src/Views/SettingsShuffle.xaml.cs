@@ -16,10 +16,7 @@ using System.Windows.Navigation;
 using System.Windows.Resources;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using Microsoft.Phone.Shell;
 using Microsoft.Phone.Tasks;
-using RalroZa.Models;
-using System.Windows.Resources;
 
 namespace Ixmezo.Views
 {
