@@ -43,8 +43,8 @@ namespace Ixmezo.Views
         {
             base.OnNavigatedTo(e);
 
-            bool temp = await SessionHelper.EnsureUserLoggedIn(App.Model);
-            if (temp == true)
+            bool isLoggedIn = await SessionHelper.EnsureUserLoggedIn(App.Model);
+            if (isLoggedIn)
             {
                 // The model is built once per page instance and kept across visits, while Load
                 // runs on every signed-in visit.

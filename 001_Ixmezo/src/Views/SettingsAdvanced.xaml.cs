@@ -39,8 +39,8 @@ namespace Ixmezo.Views
         {
             base.OnNavigatedTo(e);
 
-            bool temp = await SessionHelper.EnsureUserLoggedIn(App.Model);
-            if (temp == true)
+            bool isLoggedIn = await SessionHelper.EnsureUserLoggedIn(App.Model);
+            if (isLoggedIn)
             {
                 // Refresh runs only on return visits, when a model from an earlier visit exists.
                 // The first visit creates the model below and does not refresh it.
