@@ -26,11 +26,9 @@ namespace Ixmezo.Views
     {
       base.OnNavigatedTo(e);
 
-      bool isUserLoggedIn = false;
-
       // The page may have been restored after the session expired, so sign-in is checked before
       // any data is loaded.
-      isUserLoggedIn = await SessionHelper.EnsureUserLoggedIn(App.Model);
+      bool isUserLoggedIn = await SessionHelper.EnsureUserLoggedIn(App.Model);
 
       if(isUserLoggedIn)
       {

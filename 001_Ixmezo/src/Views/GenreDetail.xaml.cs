@@ -27,16 +27,14 @@ namespace Ixmezo.Views
 
     async protected override void OnNavigatedTo(NavigationEventArgs e)
     {
-      Action vmActionFunc = null;
-
       base.OnNavigatedTo(e);
 
       bool isUserLoggedIn = await SessionHelper.EnsureUserLoggedIn(App.Model);
 
       if(isUserLoggedIn)
       {
-        vmActionFunc = new Action(
-        () =>
+        // The view model is created in a later dispatcher pass, after the awaited sign-in check.
+        Deployment.Current.Dispatcher.BeginInvoke(() =>
         {
           if (ViewModel == null)
           {
@@ -48,8 +46,6 @@ namespace Ixmezo.Views
             ViewModel = new GenreDetailViewModel(this, SessionManager.Instance, App.Model, category);
           }
         });
-        // The view model is created in a later dispatcher pass, after the awaited sign-in check.
-        Deployment.Current.Dispatcher.BeginInvoke(vmActionFunc);
       }
       else
       {

@@ -48,7 +48,6 @@ namespace Ixmezo.Views
                 // Redirect back to Main, which will handle logging in.
                 this.NavigateTo(MainPage.Path());
             }
-            return;
         }
     }
 }
