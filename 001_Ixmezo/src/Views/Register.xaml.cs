@@ -135,19 +135,19 @@ namespace Ixmezo.Views
         {
             if (e.Key == Key.Enter)
             {
-                if (sender == (object)this.EnteredEmail)
+                if (sender == this.EnteredEmail)
                 {
                     this.EnteredPassword.Focus();
                 }
-                else if (sender == (object)this.EnteredPassword)
+                else if (sender == this.EnteredPassword)
                 {
                     this.EnteredZipCode.Focus();
                 }
-                else if (sender == (object)this.EnteredZipCode)
+                else if (sender == this.EnteredZipCode)
                 {
                     this.EnteredBirthYear.Focus();
                 }
-                else if (sender == (object)this.EnteredBirthYear)
+                else if (sender == this.EnteredBirthYear)
                 {
                     this.GenderPicker.Focus();
                 }
