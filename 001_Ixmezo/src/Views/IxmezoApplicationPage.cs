@@ -79,11 +79,11 @@ namespace Ixmezo.Views
                     {
                         var currentPage = Application.Current.RootVisual.GetValue(ContentControl.ContentProperty) as IxmezoApplicationPage;
 
-                        ViewModelBase vModel = null;
+                        ViewModelBase currentViewModel = null;
                         if ((currentPage != null) && (currentPage.DataContext != null) && (currentPage.DataContext is ViewModelBase))
                         {
-                            vModel = currentPage.DataContext as ViewModelBase;
-                            vModel.OnNavigateFrom();
+                            currentViewModel = currentPage.DataContext as ViewModelBase;
+                            currentViewModel.OnNavigateFrom();
                         }
 
                         this.NavigationService.Navigate(navigationUri);
@@ -124,7 +124,7 @@ namespace Ixmezo.Views
         }
         #endregion
 
-        #region IIxmezoNavigationService Implementation
+        #region IUiOperations Implementation
 
         /// <summary>
         /// MessageBox.Show can throw when the app is not active; None is returned in that case.
@@ -239,7 +239,7 @@ namespace Ixmezo.Views
             {
                 var timer = new DispatcherTimer();
                 timer.Interval = TimeSpan.FromMilliseconds(200);
-                timer.Tick += (obj, args) =>
+                timer.Tick += (sender, args) =>
                 {
                     timer.Stop();
                     Deployment.Current.Dispatcher.BeginInvoke(() => App.RootFrame.Visibility = Visibility.Visible);
