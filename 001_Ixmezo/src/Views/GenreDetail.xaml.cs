@@ -69,17 +69,17 @@ namespace Ixmezo.Views
       {
         foreach (var item in StationsList.GetVisualDescendants().Where(c => c is System.Windows.Controls.Image))
         {
-          var jpegItem = item as System.Windows.Controls.Image;
-          if (jpegItem != null)
+          var image = item as System.Windows.Controls.Image;
+          if (image != null)
           {
-            var cachedImage = jpegItem.Source as System.Windows.Media.Imaging.BitmapImage;
+            var cachedImage = image.Source as System.Windows.Media.Imaging.BitmapImage;
             if (cachedImage != null)
             {
               // The UriSource is cleared before the Source is detached so the bitmap drops its
               // image as well.
               cachedImage.UriSource = null;
             }
-            jpegItem.Source = null;
+            image.Source = null;
           }
         }
       }

@@ -325,7 +325,7 @@ namespace Ixmezo.Views
             ApplicationBar.MenuItems.Add(exceptionMenuItem);
         }
 
-        private void OnThrowDebugException(object o, EventArgs args)
+        private void OnThrowDebugException(object sender, EventArgs args)
         {
             throw new Exception();
         }

@@ -260,10 +260,10 @@ namespace Ixmezo.Views
                     e.NavigationMode == NavigationMode.New)
                 {
                     // RemoveBackEntry returns null once the journal is empty, which ends the loop.
-                    JournalEntry je = this.NavigationService.RemoveBackEntry();
-                    while (je != null)
+                    JournalEntry entry = this.NavigationService.RemoveBackEntry();
+                    while (entry != null)
                     {
-                        je = this.NavigationService.RemoveBackEntry();
+                        entry = this.NavigationService.RemoveBackEntry();
                     }
                 }
 

@@ -110,9 +110,9 @@ namespace Ixmezo.Views
                 // memory cleanup. 
                 var images = ResultsList.GetVisualDescendants().Where(c => c is Image);
 
-                foreach (var iObj in images)
+                foreach (var item in images)
                 {
-                    var img = iObj as Image;
+                    var img = item as Image;
                     if (img != null)
                     {
                         var bi = img.Source as BitmapImage;

@@ -63,12 +63,12 @@ namespace Ixmezo.Views
                     if (e.NavigationMode == NavigationMode.New)
                     {
                         //Clear the journal entries so the page back button doesnt return to the sign in page.
-                        JournalEntry je = NavigationService.RemoveBackEntry();
+                        JournalEntry entry = NavigationService.RemoveBackEntry();
                         // RemoveBackEntry returns null once the back stack is empty, which ends
                         // the loop.
-                        while (je != null)
+                        while (entry != null)
                         {
-                            je = NavigationService.RemoveBackEntry();
+                            entry = NavigationService.RemoveBackEntry();
                         }
                     }
                 });

@@ -162,7 +162,7 @@ namespace Ixmezo.Views
                 // Without seconds the delay is 6 / retries using integer division, so 3 gives 2 s,
                 // 2 gives 3 s, 4 gives 1 s and 7 gives 0 s; retries must not be 0.
                 timer.Interval = TimeSpan.FromSeconds(seconds.HasValue ? seconds.Value : (6 / retries));
-                timer.Tick += (o, e) =>
+                timer.Tick += (sender, args) =>
                 {
                     // Stopped first so the tick fires only once per retry.
                     timer.Stop();

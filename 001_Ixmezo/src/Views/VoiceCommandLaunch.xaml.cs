@@ -46,10 +46,10 @@ namespace Ixmezo.Views
             }
             else
             {
-                IxmezoVoiceCommand vcommand = App.IxmezoVoiceCommandService.ProcessCommandQueryString(this.NavigationContext.QueryString);
+                IxmezoVoiceCommand voiceCommand = App.IxmezoVoiceCommandService.ProcessCommandQueryString(this.NavigationContext.QueryString);
 
                 var viewModel = new VoiceCommandLaunchViewModel(this, SessionManager.Instance, App.Model,
-                    new BackgroundAudioPlayer(), vcommand);
+                    new BackgroundAudioPlayer(), voiceCommand);
 
                 this.ViewModel = viewModel;
                 viewModel.ProcessCommmand();
