@@ -232,7 +232,7 @@ namespace Ixmezo.Controls
             // the viewport for that last frame.
             if (control.viewPort != null && offset != 0)
                 {
-                control.viewPort.SetViewportOrigin(new Point((Double) args.NewValue, 0));
+                control.viewPort.SetViewportOrigin(new Point(offset, 0));
                 }
             }
 
@@ -242,7 +242,7 @@ namespace Ixmezo.Controls
             var offset = (Double) args.NewValue;
             if (control.viewPort != null && offset != 0)
                 {
-                control.viewPort.SetViewportOrigin(new Point(0, (Double) args.NewValue));
+                control.viewPort.SetViewportOrigin(new Point(0, offset));
                 }
             }
 
@@ -386,9 +386,7 @@ namespace Ixmezo.Controls
                 return currentItemIndex;
                 }
             var offset = (Int32) Math.Round(numberOfShifts, 0);
-            var result = currentItemIndex + offset;
-
-            return result;
+            return currentItemIndex + offset;
             }
 
         private Int32 GetVerticalCenterItemIndex()
@@ -404,9 +402,7 @@ namespace Ixmezo.Controls
                 return currentItemIndex;
                 }
             var offset = (Int32) Math.Round(numberOfShifts, 0);
-            var result = currentItemIndex + offset;
-
-            return result;
+            return currentItemIndex + offset;
             }
 
         private IntervalPickerItem GetCenterItem()
@@ -427,10 +423,8 @@ namespace Ixmezo.Controls
             if (index < 0 || index >= this.numberControls.Count)
                 {
                 var hit = VisualTreeHelper.FindElementsInHostCoordinates(this.TransformToVisual(Application.Current.RootVisual).Transform(this.viewportSelectionPoint), this.viewPort);
-                var element =
-                    hit.Where(el => el != this.SelectedControl && el is IntervalPickerItem).FirstOrDefault() as
-                        IntervalPickerItem;
-                return element;
+                return hit.Where(el => el != this.SelectedControl && el is IntervalPickerItem).FirstOrDefault() as
+                    IntervalPickerItem;
                 }
 
             return this.numberControls[index];
@@ -527,9 +521,7 @@ namespace Ixmezo.Controls
             sampleControl.UpdateLayout();
             sampleControl.Measure(new Size(Double.PositiveInfinity, Double.PositiveInfinity));
 
-            var itemSample = sampleControl.DesiredSize;
-
-            this.itemSize = itemSample;
+            this.itemSize = sampleControl.DesiredSize;
 
             this.numbersCanvas.Children.Remove(sampleControl);
 

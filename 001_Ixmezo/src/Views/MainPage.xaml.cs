@@ -223,9 +223,7 @@ namespace Ixmezo.Views
         private string GetCurrentVersionFromManifest()
         {
             XDocument xdoc = XDocument.Load("WMAppManifest.xml");
-            string currentVersion = xdoc.Root.Element("App").Attribute("Version").Value;
-
-            return currentVersion;
+            return xdoc.Root.Element("App").Attribute("Version").Value;
         }
 
         private bool IsAppOutOfDate(string currentVersion)
