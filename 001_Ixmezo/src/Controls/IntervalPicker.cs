@@ -295,7 +295,7 @@ namespace Ixmezo.Controls
                 var point = translate.Transform(new Point(0, 0));
 
                 Double delta = 0;
-                Double point_delta = 0;
+                Double pointDelta = 0;
                 Double oldAxis = 0;
                 Double newAxis = 0;
                 switch (this.Orientation)
@@ -304,21 +304,21 @@ namespace Ixmezo.Controls
                         // Example: viewport 480 wide, item 60 wide gives delta 210; an item whose
                         // left edge is at 230 is 20 off centre, so the viewport moves by 20.
                         delta = this.viewPort.ActualWidth/2 - this.SelectedControl.ActualWidth/2;
-                        point_delta = point.X - delta;
+                        pointDelta = point.X - delta;
                         oldAxis = this.viewPort.Viewport.X;
-                        newAxis = this.viewPort.Viewport.X + point_delta;
+                        newAxis = this.viewPort.Viewport.X + pointDelta;
                         break;
                     case Orientation.Vertical:
                         delta = this.viewPort.ActualHeight/2 - this.SelectedControl.ActualHeight/2;
-                        point_delta = point.Y - delta;
+                        pointDelta = point.Y - delta;
                         oldAxis = this.viewPort.Viewport.Y;
-                        newAxis = this.viewPort.Viewport.Y + point_delta;
+                        newAxis = this.viewPort.Viewport.Y + pointDelta;
                         break;
                     }
 
                 // A zero offset means the item is already centred, so no animation is started and
                 // scrolling ends at once.
-                if (point_delta != 0)
+                if (pointDelta != 0)
                     {
                     this.slideAnimation = new Storyboard();
                     var da = new DoubleAnimation();
@@ -394,8 +394,8 @@ namespace Ixmezo.Controls
             var viewportCenter = this.viewPort.Viewport.Y;
             var currentItemIndex = this.numberControls.Count/2;
             var currentItem = this.numberControls[currentItemIndex];
-            var currentItemLeft = Canvas.GetTop(currentItem);
-            var difference = viewportCenter - currentItemLeft;
+            var currentItemTop = Canvas.GetTop(currentItem);
+            var difference = viewportCenter - currentItemTop;
             var numberOfShifts = difference/(this.itemSize.Height + ItemMargin);
             if (Math.Abs(numberOfShifts) < 1)
                 {
@@ -432,35 +432,35 @@ namespace Ixmezo.Controls
 
         private void OnViewPortChanged(object sender, ViewportChangedEventArgs e)
             {
-            Double deltaX = 0;
+            Double delta = 0;
             switch (this.Orientation)
                 {
                 case Orientation.Horizontal:
                     // Positive delta means the viewport moved toward negative coordinates, so the
                     // last control is moved to the front to keep items ahead of the scroll.
-                    deltaX = this.lastAxis - this.viewPort.Viewport.X;
+                    delta = this.lastAxis - this.viewPort.Viewport.X;
                     break;
                 case Orientation.Vertical:
-                    deltaX = this.lastAxis - this.viewPort.Viewport.Y;
+                    delta = this.lastAxis - this.viewPort.Viewport.Y;
                     break;
                 }
-            this.shuffleDeviation += deltaX;
+            this.shuffleDeviation += delta;
 
             // The recycling step follows the item size along the scroll axis.
-            var itemWidth = this.Orientation == Orientation.Vertical ? this.itemSize.Height + ItemMargin : this.itemSize.Width + ItemMargin;
+            var itemStep = this.Orientation == Orientation.Vertical ? this.itemSize.Height + ItemMargin : this.itemSize.Width + ItemMargin;
 
             // Items are recycled until less than one step of deviation is left, so a fast jump
             // recycles as many items as it moved past.
-            while (Math.Abs(this.shuffleDeviation) > itemWidth)
+            while (Math.Abs(this.shuffleDeviation) > itemStep)
                 {
                 if (this.shuffleDeviation > 0)
                     {
-                    this.shuffleDeviation -= itemWidth;
+                    this.shuffleDeviation -= itemStep;
                     this.MoveLastControlToFirst();
                     }
                 else
                     {
-                    this.shuffleDeviation += itemWidth;
+                    this.shuffleDeviation += itemStep;
                     this.MoveFirstControlToLast();
                     }
                 }
@@ -573,25 +573,25 @@ namespace Ixmezo.Controls
                 {
                 var backItem = this.GetContentControl(this.numbers[prevIndex]);
                 var frontItem = this.GetContentControl(this.numbers[nextIndex]);
-                Double frontOffset = 0;
                 Double backOffset = 0;
+                Double frontOffset = 0;
                 switch (this.Orientation)
                     {
                     case Orientation.Horizontal:
-                        frontOffset = -this.itemSize.Width/2 - i*(this.itemSize.Width + ItemMargin);
-                        backOffset = -this.itemSize.Width/2 + i*(this.itemSize.Width + ItemMargin);
-                        Canvas.SetLeft(backItem, frontOffset);
+                        backOffset = -this.itemSize.Width/2 - i*(this.itemSize.Width + ItemMargin);
+                        frontOffset = -this.itemSize.Width/2 + i*(this.itemSize.Width + ItemMargin);
+                        Canvas.SetLeft(backItem, backOffset);
                         Canvas.SetTop(backItem, -this.itemSize.Height/2);
-                        Canvas.SetLeft(frontItem, backOffset);
+                        Canvas.SetLeft(frontItem, frontOffset);
                         Canvas.SetTop(frontItem, -this.itemSize.Height/2);
                         break;
                     case Orientation.Vertical:
-                        frontOffset = -this.itemSize.Height/2 - i*(this.itemSize.Height + ItemMargin);
-                        backOffset = -this.itemSize.Height/2 + i*(this.itemSize.Height + ItemMargin);
+                        backOffset = -this.itemSize.Height/2 - i*(this.itemSize.Height + ItemMargin);
+                        frontOffset = -this.itemSize.Height/2 + i*(this.itemSize.Height + ItemMargin);
                         Canvas.SetLeft(backItem, -this.itemSize.Width/2);
-                        Canvas.SetTop(backItem, frontOffset);
+                        Canvas.SetTop(backItem, backOffset);
                         Canvas.SetLeft(frontItem, -this.itemSize.Width/2);
-                        Canvas.SetTop(frontItem, backOffset);
+                        Canvas.SetTop(frontItem, frontOffset);
                         break;
                     }
 
@@ -652,11 +652,11 @@ namespace Ixmezo.Controls
 
             if (bindScrolling)
                 {
-                var iasBinding = new System.Windows.Data.Binding("IsScrolling");
-                iasBinding.Source = this;
+                var isScrollingBinding = new System.Windows.Data.Binding("IsScrolling");
+                isScrollingBinding.Source = this;
                 // Items follow IsScrolling through IsShownProperty, so they can show differently
                 // while the picker moves.
-                uiControl.SetBinding(IntervalPickerItem.IsShownProperty, iasBinding);
+                uiControl.SetBinding(IntervalPickerItem.IsShownProperty, isScrollingBinding);
                 }
 
             // Bitmap caching lets items be repositioned while scrolling without being drawn again.
