@@ -27,16 +27,14 @@ namespace Ixmezo.Views
 
     async protected override void OnNavigatedTo(NavigationEventArgs e)
     {
-      Action vmActionFunc = null;
-
       base.OnNavigatedTo(e);
 
       bool isUserLoggedIn = await SessionHelper.EnsureUserLoggedIn(App.Model);
 
       if(isUserLoggedIn)
       {
-        vmActionFunc = new Action(
-        () =>
+        // The view model is created in a later dispatcher pass, after the awaited sign-in check.
+        Deployment.Current.Dispatcher.BeginInvoke(() =>
         {
           if (ViewModel == null)
           {
@@ -48,8 +46,6 @@ namespace Ixmezo.Views
             ViewModel = new GenreDetailViewModel(this, SessionManager.Instance, App.Model, category);
           }
         });
-        // The view model is created in a later dispatcher pass, after the awaited sign-in check.
-        Deployment.Current.Dispatcher.BeginInvoke(vmActionFunc);
       }
       else
       {
@@ -73,17 +69,17 @@ namespace Ixmezo.Views
       {
         foreach (var item in StationsList.GetVisualDescendants().Where(c => c is System.Windows.Controls.Image))
         {
-          var jpegItem = item as System.Windows.Controls.Image;
-          if (jpegItem != null)
+          var image = item as System.Windows.Controls.Image;
+          if (image != null)
           {
-            var cachedImage = jpegItem.Source as System.Windows.Media.Imaging.BitmapImage;
+            var cachedImage = image.Source as System.Windows.Media.Imaging.BitmapImage;
             if (cachedImage != null)
             {
               // The UriSource is cleared before the Source is detached so the bitmap drops its
               // image as well.
               cachedImage.UriSource = null;
             }
-            jpegItem.Source = null;
+            image.Source = null;
           }
         }
       }

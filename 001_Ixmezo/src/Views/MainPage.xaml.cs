@@ -223,9 +223,7 @@ namespace Ixmezo.Views
         private string GetCurrentVersionFromManifest()
         {
             XDocument xdoc = XDocument.Load("WMAppManifest.xml");
-            string currentVersion = xdoc.Root.Element("App").Attribute("Version").Value;
-
-            return currentVersion;
+            return xdoc.Root.Element("App").Attribute("Version").Value;
         }
 
         private bool IsAppOutOfDate(string currentVersion)
@@ -325,7 +323,7 @@ namespace Ixmezo.Views
             ApplicationBar.MenuItems.Add(exceptionMenuItem);
         }
 
-        private void OnThrowDebugException(object o, EventArgs args)
+        private void OnThrowDebugException(object sender, EventArgs args)
         {
             throw new Exception();
         }

@@ -16,10 +16,7 @@ using System.Windows.Navigation;
 using System.Windows.Resources;
 using System.Windows.Shapes;
 using System.Windows.Threading;
-using Microsoft.Phone.Shell;
 using Microsoft.Phone.Tasks;
-using RalroZa.Models;
-using System.Windows.Resources;
 
 namespace Ixmezo.Views
 {
@@ -46,8 +43,8 @@ namespace Ixmezo.Views
         {
             base.OnNavigatedTo(e);
 
-            bool temp = await SessionHelper.EnsureUserLoggedIn(App.Model);
-            if (temp == true)
+            bool isLoggedIn = await SessionHelper.EnsureUserLoggedIn(App.Model);
+            if (isLoggedIn)
             {
                 // The model is built once per page instance and kept across visits, while Load
                 // runs on every signed-in visit.
