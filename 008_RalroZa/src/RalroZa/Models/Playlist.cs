@@ -218,7 +218,7 @@ namespace RalroZa.Models
                 // Codes 1001 and 13 are handled by signing in again instead of counting as a
                 // failure, but only while retries remain; on the last attempt they are recorded
                 // like any other error.
-                bool silenceException = serverEx?.Response?.Code == 1001 || serverEx?.Response?.Code == 13;
+                bool silenceException = serverEx?.Response?.Code == ErrorCode.InvalidAuthToken || serverEx?.Response?.Code == ErrorCode.TimeOutOfSync;
 
                 if (silenceException && retriesRemaining > 0)
                 {
@@ -257,7 +257,7 @@ namespace RalroZa.Models
                 {
                     ServerResponseException serverEx = ex as ServerResponseException;
 
-                    if (serverEx?.Response != null && serverEx.Response.Code == 1003)
+                    if (serverEx?.Response != null && serverEx.Response.Code == ErrorCode.UserNotActive)
                     {
                         SessionHelper.RecordAudioPlayerError(serverEx.Response.Code, serverEx.Response.Message);
                     }
@@ -347,7 +347,7 @@ namespace RalroZa.Models
                 catch (Exception ex)
                 {
                     ServerResponseException serverEx = ex as ServerResponseException;
-                    bool silenceException = serverEx?.Response?.Code == 1001 || serverEx?.Response?.Code == 13;
+                    bool silenceException = serverEx?.Response?.Code == ErrorCode.InvalidAuthToken || serverEx?.Response?.Code == ErrorCode.TimeOutOfSync;
                     if (silenceException)
                     {
                         requiresSignIn = true;

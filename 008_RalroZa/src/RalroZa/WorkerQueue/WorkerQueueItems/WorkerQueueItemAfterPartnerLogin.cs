@@ -65,7 +65,7 @@ namespace RalroZa.WorkerQueue.WorkerQueueItems
 				{
 					// Code 1023 sends the flow through admin login and device creation, after
 					// which Run starts partner login again.
-					if (((ServerResponseException)exception).Response.Code == 1023)
+					if (((ServerResponseException)exception).Response.Code == ErrorCode.DeviceModelInvalid)
 					{
 						this.PartnerAdminLogin();
 					}
