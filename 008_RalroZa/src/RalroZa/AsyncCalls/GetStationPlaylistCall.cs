@@ -42,7 +42,7 @@ namespace RalroZa.AsyncCalls
             if (Debugger.IsAttached) { }
             var jsonBytes = Encoding.UTF8.GetBytes(json);
 
-            var encryptedBytes = JsonCall<AdGetAdMetadataResponse>.EncryptContent(jsonBytes);
+            var encryptedBytes = EncryptContent(jsonBytes);
             
             HttpContent content = new StreamContent(new MemoryStream(encryptedBytes));
             return content;

@@ -119,7 +119,7 @@ namespace RalroZa.AsyncCalls
                     throw;
                 }
 
-                return (TResult)(object)null; //We'll never get here.
+                return null; //We'll never get here.
             }
 
             Func<TResult> convertJsonToResult;

@@ -177,8 +177,7 @@ namespace RalroZa.Helpers
                       // responses that implement base response are success/fail
                       && (!(jsonResponse is BaseResponse) || ((jsonResponse as BaseResponse).IsSuccess())))
                   {
-                    var failOrSuccess = jsonResponse as T2;
-                    callback(null, failOrSuccess);
+                    callback(null, jsonResponse);
                     return;
                   }
 

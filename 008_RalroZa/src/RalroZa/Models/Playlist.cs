@@ -163,25 +163,25 @@ namespace RalroZa.Models
                         if (track.IsTrack())
                         {
                             Track fullTrack = track.AsTrack();
-                            string trackAudioUrl = fullTrack.AsTrack().AudioUrl;
+                            string trackAudioUrl = fullTrack.AudioUrl;
 
                             fullTrack.StationId = station.StationId;
 
-                            if (fullTrack.AsTrack().AudioUrlMap != null)
+                            if (fullTrack.AudioUrlMap != null)
                             {
                                 var networkSettings = CheckNetworkAndGetAudioQualitySetting();
 
                                 if (networkSettings == AudioQualitySetting.Low)
                                 {
-                                    trackAudioUrl = fullTrack.AsTrack().AudioUrlMap.Low.AudioUrl;
+                                    trackAudioUrl = fullTrack.AudioUrlMap.Low.AudioUrl;
                                 }
                                 else if (networkSettings == AudioQualitySetting.Medium)
                                 {
-                                    trackAudioUrl = fullTrack.AsTrack().AudioUrlMap.Medium.AudioUrl;
+                                    trackAudioUrl = fullTrack.AudioUrlMap.Medium.AudioUrl;
                                 }
                                 else if (string.IsNullOrEmpty(trackAudioUrl) || networkSettings == AudioQualitySetting.High)
                                 {
-                                    trackAudioUrl = fullTrack.AsTrack().AudioUrlMap.High.AudioUrl;
+                                    trackAudioUrl = fullTrack.AudioUrlMap.High.AudioUrl;
                                 }
                             }
 

@@ -25,7 +25,7 @@ namespace RalroZa.WorkerQueue.WorkerQueueItems {
             request.AdToken = this.advertToken;
 
             Action<Exception, AdGetAdMetadataResponse> requestCallback = (exception, response) => {
-                if (response != null && response.Result != null && response.Result != null) {
+                if (response != null && response.Result != null) {
                     // The token is copied onto the result before conversion, so the AdMetadata
                     // carries the token that was asked for.
                     response.Result.AdToken = request.AdToken;

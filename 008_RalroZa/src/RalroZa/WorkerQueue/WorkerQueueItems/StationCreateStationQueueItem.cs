@@ -62,14 +62,14 @@ namespace RalroZa.WorkerQueue.WorkerQueueItems {
           // A missing track token is sent as an empty string, while the other missing values stay
           // null.
           request.TrackToken = this.trackToken == null ? String.Empty : this.trackToken;
-          request.MusicToken = this.musicToken == null ? null : this.musicToken;
-          request.MusicType = this.musicType == null ? null : this.musicType;
-          request.StationToken = this.stationToken == null ? null : this.stationToken;
+          request.MusicToken = this.musicToken;
+          request.MusicType = this.musicType;
+          request.StationToken = this.stationToken;
 
           Action<Exception, StationCreateStationResponse> requestCallback = (exception, response) => {
             // A missing result gives the callback a null Station alongside whatever exception came
             // back.
-            if (response != null && response.Result != null && response.Result != null) {
+            if (response != null && response.Result != null) {
               this.Callback(exception, response.Result.AsStation());
             } else {
               this.Callback(exception, null);

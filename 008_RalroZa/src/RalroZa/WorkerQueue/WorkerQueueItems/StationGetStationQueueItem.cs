@@ -32,7 +32,6 @@ namespace RalroZa.WorkerQueue.WorkerQueueItems
 				// The callback gets null when there is no response or result, and the exception is
 				// passed along either way.
 				if (response != null &&
-					response.Result != null &&
 					response.Result != null)
 				{
 					this.Callback.Invoke(exception, response.Result.AsStation());
