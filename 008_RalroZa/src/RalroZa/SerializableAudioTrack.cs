@@ -80,9 +80,7 @@ namespace RalroZa
                 }
             }
 
-            var returnValue = new Playlist(ReceivedDate, tracks);
-
-            return returnValue;
+            return new Playlist(ReceivedDate, tracks);
         }
     }
 

@@ -39,8 +39,7 @@ namespace RalroZa.AsyncCalls
             var encryptedBytes = EncryptContent(jsonBytes);
 
 
-            HttpContent content = new StreamContent(new MemoryStream(encryptedBytes));
-            return content;
+            return new StreamContent(new MemoryStream(encryptedBytes));
         }
 
         protected override async Task<AdGetAdMetadataResponse> ProcessResponse(HttpResponseMessage responseMessage)
@@ -56,8 +55,7 @@ namespace RalroZa.AsyncCalls
             var baseUri = base.GetUri();
             string newUri = string.Format("?method=ad.getAdMetadata&partner_id={0}&auth_token={1}&user_id={2}",
                 SessionHelper.PartnerId, HttpUtility.UrlEncode(SessionHelper.UserAuthToken), SessionHelper.UserId);
-            var resultUri = new Uri(baseUri, newUri);
-            return resultUri;
+            return new Uri(baseUri, newUri);
         }
     }
 }

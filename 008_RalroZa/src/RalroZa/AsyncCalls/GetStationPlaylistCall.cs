@@ -44,8 +44,7 @@ namespace RalroZa.AsyncCalls
 
             var encryptedBytes = EncryptContent(jsonBytes);
             
-            HttpContent content = new StreamContent(new MemoryStream(encryptedBytes));
-            return content;
+            return new StreamContent(new MemoryStream(encryptedBytes));
         }
 
 
@@ -54,8 +53,7 @@ namespace RalroZa.AsyncCalls
             var baseUri = base.GetUri();
             string newUri = string.Format("?method=station.getPlaylist&partner_id={0}&auth_token={1}&user_id={2}",
                 SessionHelper.PartnerId, HttpUtility.UrlEncode(SessionHelper.UserAuthToken), SessionHelper.UserId);
-            var resultUri = new Uri(baseUri, newUri);
-            return resultUri;
+            return new Uri(baseUri, newUri);
         }
     }
 }

@@ -45,8 +45,7 @@ namespace RalroZa.AsyncCalls
             //Setup the encrypter with the key and set it to encrypt mode
             var keyParameter = ParameterUtilities.CreateKeyParameter("blowfish", encryptionKeyAsString);
             var blowfishDes = CipherUtilities.GetCipher("blowfish/ECB/NoPadding");
-            var encryptionParameters = keyParameter;
-            blowfishDes.Init(true, encryptionParameters);
+            blowfishDes.Init(true, keyParameter);
 
             //Setup a destination stream and a crypto stream to write into it, and rock'n'roll
             var secretStream = new MemoryStream();
@@ -84,8 +83,7 @@ namespace RalroZa.AsyncCalls
 
             //Collect the stream and hexify the output
             var result = secretStream.ToArray();
-            var hexOutput = Org.BouncyCastle.Utilities.Encoders.Hex.Encode(result);
-            return hexOutput;
+            return Org.BouncyCastle.Utilities.Encoders.Hex.Encode(result);
         }
 
         protected virtual void SetRequestHeaders(HttpRequestHeaders headers)
@@ -102,8 +100,7 @@ namespace RalroZa.AsyncCalls
 
         protected virtual HttpContent GetRequestContent(HttpClient client)
         {
-            NotImplementedException notImplementedException = new NotImplementedException("No logic has been implemented to get the request content");
-            throw notImplementedException;
+            throw new NotImplementedException("No logic has been implemented to get the request content");
         }
 
         protected virtual async Task<TResult> ProcessResponse(HttpResponseMessage responseMessage)
@@ -137,12 +134,10 @@ namespace RalroZa.AsyncCalls
             var errorResponse = await Task.Run(convertJsonToServerError); //Same thing, make sure this happens off the main thread, since it can be slow
             if (errorResponse != null)
             {
-                ServerResponseException ex = new ServerResponseException(errorResponse);
-                throw ex;
+                throw new ServerResponseException(errorResponse);
             }
 
-            UnknownServerResponseException exception = new UnknownServerResponseException(json);
-            throw exception;
+            throw new UnknownServerResponseException(json);
         }
 
         private async Task<HttpResponseMessage> RunCall(HttpClient client)
@@ -162,9 +157,7 @@ namespace RalroZa.AsyncCalls
                     var putContent = this.GetRequestContent(client);
                     return await client.PutAsync(requestUri, putContent);
                 default:
-                    InvalidOperationException invalidOperationException =
-                        new InvalidOperationException("Call does not support HTTP verb " + this.method);
-                    throw invalidOperationException;
+                    throw new InvalidOperationException("Call does not support HTTP verb " + this.method);
             }
         }
     }

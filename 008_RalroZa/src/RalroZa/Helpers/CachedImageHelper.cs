@@ -34,8 +34,7 @@ namespace RalroZa.Helpers
                         {
                             // The stream stays valid after the store object is disposed at the end
                             // of the using block.
-                            var stream = store.OpenFile(localFilePath, FileMode.Open, FileAccess.Read);
-                            return stream;
+                            return store.OpenFile(localFilePath, FileMode.Open, FileAccess.Read);
                         }
                     }
                 }

@@ -209,8 +209,7 @@ namespace RalroZa.Helpers
                                         builder.Append(string.Format("\r\n"));
                                     }
 
-                                    var fullLine = builder.ToString();
-                                    writer.Write(fullLine);
+                                    writer.Write(builder.ToString());
                                     writer.Close();
                                     stream.Close();
                                 }

@@ -69,8 +69,7 @@ namespace RalroZa.Helpers
       var bkey = Encoding.UTF8.GetBytes(key);
       var param = ParameterUtilities.CreateKeyParameter("blowfish", bkey);
       var cipher = CipherUtilities.GetCipher("blowfish/ECB/NoPadding");
-      ICipherParameters cparams = param;
-      cipher.Init(true, cparams);
+      cipher.Init(true, param);
 
       // Create a new MemoryStream object to contain the encrypted bytes
       var memoryStream = new MemoryStream();
@@ -114,9 +113,7 @@ namespace RalroZa.Helpers
 
       // Put the encrypted bytes from memoryStream into a byte[] array
       var body = memoryStream.ToArray();
-      var encryptedBody = Hex.Encode(body);
-      requestBody = encryptedBody;
-      return requestBody;
+      return Hex.Encode(body);
     }
 
     private static void MakeRequest<T2>(string method, Action<Exception, T2> callback, string url, 

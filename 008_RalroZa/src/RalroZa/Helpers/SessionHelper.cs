@@ -395,8 +395,7 @@ namespace RalroZa.Helpers
 
     public static ServerErrorResponse ReadAudioPlayerError()
     {
-      var errorResponse = IsolatedStorageService.Instance.Read<ServerErrorResponse>("AudioPlayerErrors");
-      return errorResponse;
+      return IsolatedStorageService.Instance.Read<ServerErrorResponse>("AudioPlayerErrors");
     }
 
     public static void RecordAudioPlayerError(int errorCode, string message)

@@ -93,9 +93,6 @@ namespace RalroZa.WorkerQueue.WorkerQueueItems
 		/// <returns></returns>
 		private static string DecodeSyncTime(string syncTimeResult)
 		{
-			string result;
-
-
 			// Use the Bouncy Castle Blowfish implementation
 			string algoType = "blowfish";
 			// ECB with no padding needs the decoded input to be a whole number of 8-byte Blowfish
@@ -108,8 +105,7 @@ namespace RalroZa.WorkerQueue.WorkerQueueItems
 
 			// Load the key in the Cipher and set the mode to Decrypt.
 			KeyParameter keyParameter = ParameterUtilities.CreateKeyParameter(algoType, keyDataBytes);
-			ICipherParameters cipherParameter = keyParameter;
-			c.Init(false, cipherParameter);
+			c.Init(false, keyParameter);
 
 			// Each pair of hex characters becomes one byte, so "0a1b" decodes to two bytes.
 			byte[] decodedHexValueAsBytes = Hex.Decode(syncTimeResult);
@@ -139,11 +135,9 @@ namespace RalroZa.WorkerQueue.WorkerQueueItems
 			// Only the first count bytes are used; the rest of the buffer stays zero.
 			for (int i = 0; i < count; i++)
 			{
-				string convert = string.Format("{0}", (char)syncTimePaddedBytes[i]);
-				resultStringBuilder.Append(convert);
+				resultStringBuilder.Append(string.Format("{0}", (char)syncTimePaddedBytes[i]));
 			}
-			result = resultStringBuilder.ToString();
-			return result;
+			return resultStringBuilder.ToString();
 		}
 
 		/// <summary>
