@@ -31,12 +31,12 @@ namespace RalroZa
             try
             {
                 var call = new AdGetAdMetadataCall(advertToken);
-                AdGetAdMetadataResponse r = await call.Run();
+                AdGetAdMetadataResponse response = await call.Run();
                 // A null response or a response without a Result both end in null instead of
                 // throwing.
-                if (r != null && r.Result != null)
+                if (response != null && response.Result != null)
                 {
-                    result = r.Result.AsAdMetadata();
+                    result = response.Result.AsAdMetadata();
                 }
             }
             catch (Exception)
@@ -247,9 +247,9 @@ namespace RalroZa
             // The collection is copied into a fresh array, so later changes to stationIds do not
             // reach the queued request. A null stationIds throws here, before anything is
             // enqueued.
-            var temp = new string[stationIds.Count];
-            stationIds.CopyTo(temp, 0);
-            request.QuickMixStationIds = temp;
+            var quickMixStationIds = new string[stationIds.Count];
+            stationIds.CopyTo(quickMixStationIds, 0);
+            request.QuickMixStationIds = quickMixStationIds;
             var worker = new UserSetQuickMixQueueItem(callback, request);
             worker.Enqueue();
         }

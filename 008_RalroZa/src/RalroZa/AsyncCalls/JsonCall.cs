@@ -40,16 +40,16 @@ namespace RalroZa.AsyncCalls
         {
             //Set the encryption key
             string encryptionKey = SwitchingConfig.BlowFishRequestKey;
-            var encryptionKeyAsString = Encoding.UTF8.GetBytes(encryptionKey);
+            var encryptionKeyBytes = Encoding.UTF8.GetBytes(encryptionKey);
 
             //Setup the encrypter with the key and set it to encrypt mode
-            var keyParameter = ParameterUtilities.CreateKeyParameter("blowfish", encryptionKeyAsString);
-            var blowfishDes = CipherUtilities.GetCipher("blowfish/ECB/NoPadding");
-            blowfishDes.Init(true, keyParameter);
+            var keyParameter = ParameterUtilities.CreateKeyParameter("blowfish", encryptionKeyBytes);
+            var blowfishCipher = CipherUtilities.GetCipher("blowfish/ECB/NoPadding");
+            blowfishCipher.Init(true, keyParameter);
 
             //Setup a destination stream and a crypto stream to write into it, and rock'n'roll
             var secretStream = new MemoryStream();
-            var desProvider = new CipherStream(secretStream, null, blowfishDes);
+            var cipherStream = new CipherStream(secretStream, null, blowfishCipher);
             
             //To get the encryption to work (borrowed from android code), we need the "request body" to have a length that is
             //a multiple of 16, filled up with 2s.
@@ -72,10 +72,10 @@ namespace RalroZa.AsyncCalls
             {
                 for (int i = 0; i != requestBody.Length/2; i++)
                 {
-                    desProvider.WriteByte(requestBody[i]);
+                    cipherStream.WriteByte(requestBody[i]);
                 }
-                desProvider.Write(requestBody, requestBody.Length / 2, requestBody.Length - (requestBody.Length / 2));
-                desProvider.Close();
+                cipherStream.Write(requestBody, requestBody.Length / 2, requestBody.Length - (requestBody.Length / 2));
+                cipherStream.Close();
             }
             catch (Exception)
             { } //For some reason,  the encryption stream throws an exception internally.  We catch it, since it seems to work, 

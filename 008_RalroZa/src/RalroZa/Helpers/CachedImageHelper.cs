@@ -80,10 +80,10 @@ namespace RalroZa.Helpers
                             // false is returned.
                             client.Timeout = TimeSpan.FromMilliseconds(10000.0);
 
-                            using var result = await client.GetAsync(uri);
-                            if (result.IsSuccessStatusCode)
+                            using var response = await client.GetAsync(uri);
+                            if (response.IsSuccessStatusCode)
                             {
-                                using (var responseStream = await result.Content.ReadAsStreamAsync())
+                                using (var responseStream = await response.Content.ReadAsStreamAsync())
                                 {
                                     // FileMode.Create overwrites; if copying fails midway the
                                     // partial file is deleted below, so it never counts as cached.
@@ -153,9 +153,9 @@ namespace RalroZa.Helpers
                                         var response = imageRequest.EndGetResponse(result);
                                         using (var responseStream = response.GetResponseStream())
                                         {
-                                            using (IsolatedStorageFile s = IsolatedStorageFile.GetUserStoreForApplication())
+                                            using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication())
                                             {
-                                                using (var fileStream = s.OpenFile(localFilePath, FileMode.Create, FileAccess.ReadWrite))
+                                                using (var fileStream = storage.OpenFile(localFilePath, FileMode.Create, FileAccess.ReadWrite))
                                                 {
                                                     copying = true;
                                                     responseStream.CopyTo(fileStream);
@@ -177,9 +177,9 @@ namespace RalroZa.Helpers
                                         // count as cached later.
                                         if (copying)
                                         {
-                                            using (IsolatedStorageFile s = IsolatedStorageFile.GetUserStoreForApplication())
+                                            using (IsolatedStorageFile storage = IsolatedStorageFile.GetUserStoreForApplication())
                                             {
-                                                s.DeleteFile(localFilePath);
+                                                storage.DeleteFile(localFilePath);
                                             }
                                         }
 

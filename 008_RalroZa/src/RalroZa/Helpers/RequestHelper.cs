@@ -47,7 +47,7 @@ namespace RalroZa.Helpers
     {
       var serializerSettings = new JsonSerializerSettings
       {
-        Error = (s, args) =>
+        Error = (sender, args) =>
         {
           // can turn this off in production
           if (Debugger.IsAttached)
@@ -66,10 +66,10 @@ namespace RalroZa.Helpers
     {
       // encrypt the JSON string using blowfish
       var key = SwitchingConfig.BlowFishRequestKey;
-      var bkey = Encoding.UTF8.GetBytes(key);
-      var param = ParameterUtilities.CreateKeyParameter("blowfish", bkey);
+      var keyBytes = Encoding.UTF8.GetBytes(key);
+      var keyParameter = ParameterUtilities.CreateKeyParameter("blowfish", keyBytes);
       var cipher = CipherUtilities.GetCipher("blowfish/ECB/NoPadding");
-      cipher.Init(true, param);
+      cipher.Init(true, keyParameter);
 
       // Create a new MemoryStream object to contain the encrypted bytes
       var memoryStream = new MemoryStream();
@@ -124,11 +124,11 @@ namespace RalroZa.Helpers
       webRequest.Method = "POST";
       webRequest.ContentLength = requestBody.Length;
 
-      webRequest.BeginGetRequestStream(result =>
+      webRequest.BeginGetRequestStream(requestResult =>
       {
         try
         {
-          using (var requestStream = webRequest.EndGetRequestStream(result))
+          using (var requestStream = webRequest.EndGetRequestStream(requestResult))
           {
             requestStream.Write(requestBody, 0, requestBody.Length);
             requestStream.Close();
@@ -141,12 +141,12 @@ namespace RalroZa.Helpers
           return;
         }
 
-        webRequest.BeginGetResponse(result2 =>
+        webRequest.BeginGetResponse(responseResult =>
         {
           try
           {
             // receive response; it stays open until the read below has taken the body
-            var response = webRequest.EndGetResponse(result2);
+            var response = webRequest.EndGetResponse(responseResult);
             {
               var webStream = response.GetResponseStream();
               // a body of unknown length (ContentLength -1, as when chunked) is read to its end below

@@ -158,10 +158,10 @@ namespace RalroZa.Helpers
       // make sure that the next authentication attempt will end up be a re-authentication, this way
       // we can retrieve stations on a bum auth. this is mainly useful for building test harnesses
       // as we don't expect this to happen in normal operation
-      var userId = ReadStationSessionFromIsolatedStorage();
+      var stationId = ReadStationSessionFromIsolatedStorage();
       UserAuthToken = "ABC-FakeToken";
       AuthTokenExpiry = DateTime.MinValue;
-      WriteStationSessionToIsolatedStorage(userId, CurrentStationName, CurrentStationArtUrl, RunningInKidsCorner.HasValue ? RunningInKidsCorner.Value : false);
+      WriteStationSessionToIsolatedStorage(stationId, CurrentStationName, CurrentStationArtUrl, RunningInKidsCorner.HasValue ? RunningInKidsCorner.Value : false);
     }
 
     public static async Task<bool> EnsureUserLoggedIn(IIxmezoModel model)
@@ -330,16 +330,16 @@ namespace RalroZa.Helpers
           PartnerId = items[1];
           PartnerAuthToken = items[2];
           UserId = items[3];
-          var intTime = -1;
-          if (int.TryParse(items[5], out intTime))
+          var syncTime = -1;
+          if (int.TryParse(items[5], out syncTime))
           {
-            SyncTime = intTime;
+            SyncTime = syncTime;
           }
           
-          var longTicks = -1L;
-          if(long.TryParse(items[6], out longTicks))
+          var syncTimeTicks = -1L;
+          if(long.TryParse(items[6], out syncTimeTicks))
           {
-            SyncTimeStamp = new DateTime(longTicks);
+            SyncTimeStamp = new DateTime(syncTimeTicks);
           }
 
           CurrentStationName = items[7];
@@ -521,9 +521,9 @@ namespace RalroZa.Helpers
         int index = -1;
         for (int i = 0; i < audioTracks.Count; i++)
         {
-          var track1 = audioTracks[i].Tag.Split("|".ToCharArray()).FirstOrDefault();
-          var track2 = track.Tag.Split("|".ToCharArray()).FirstOrDefault();
-          if (track1 == track2)
+          var storedTrackId = audioTracks[i].Tag.Split("|".ToCharArray()).FirstOrDefault();
+          var trackId = track.Tag.Split("|".ToCharArray()).FirstOrDefault();
+          if (storedTrackId == trackId)
           {
             index = i;
             // force loop stop

@@ -49,8 +49,8 @@ namespace RalroZa.Helpers
                 if (tokens.Length >= 11)
                 {
                     int duration = 0;
-                    bool result = int.TryParse(tokens[10], out duration);
-                    if (result)
+                    bool parsed = int.TryParse(tokens[10], out duration);
+                    if (parsed)
                     {
                         return TimeSpan.FromSeconds(duration);
                     }

@@ -152,12 +152,12 @@ namespace RalroZa.SleepFunction
             return CreateNewTimer(DateTime.Now.AddMinutes(minutes));
         }
 
-        public static SleepTimer CreateNewTimer(DateTime threshhold)
+        public static SleepTimer CreateNewTimer(DateTime threshold)
         {
             // A new timer replaces any existing one, including a paused one.
             ClearSleepTimer();
             var sleepTimer = new SleepTimer();
-            sleepTimer.SleepThreshold = threshhold;
+            sleepTimer.SleepThreshold = threshold;
             sleepTimer.OriginalDateTime = DateTime.Now;
             sleepTimer.Save();
             return sleepTimer;

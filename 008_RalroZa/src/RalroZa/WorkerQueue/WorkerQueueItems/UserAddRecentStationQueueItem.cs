@@ -27,9 +27,9 @@ namespace RalroZa.WorkerQueue.WorkerQueueItems {
 
             try {
                 // Storage key per user, for example "42_RecentStations" for user id 42.
-                var literal = string.Format("{0}_RecentStations", Request.UserId);
+                var fileName = string.Format("{0}_RecentStations", Request.UserId);
 
-                var recentStations = IsolatedStorageService.Instance.Read<List<Station>>(literal);
+                var recentStations = IsolatedStorageService.Instance.Read<List<Station>>(fileName);
                 var updatedStations = new List<Station>();
                 // The new station goes first and any older entry with the same token is left out,
                 // so it moves to the front without duplicates, e.g. [B, A, C] with A added becomes
@@ -44,7 +44,7 @@ namespace RalroZa.WorkerQueue.WorkerQueueItems {
                         }
                     }
                 }
-                IsolatedStorageService.Instance.Write(updatedStations, literal);
+                IsolatedStorageService.Instance.Write(updatedStations, fileName);
                 // Callback(null) sits inside the try, so an exception thrown by the callback comes
                 // back as a second callback call with that exception.
                 Callback(null);

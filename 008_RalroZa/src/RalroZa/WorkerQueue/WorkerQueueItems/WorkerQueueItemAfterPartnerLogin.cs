@@ -97,22 +97,22 @@ namespace RalroZa.WorkerQueue.WorkerQueueItems
 			string algoType = "blowfish";
 			// ECB with no padding needs the decoded input to be a whole number of 8-byte Blowfish
 			// blocks.
-			IBufferedCipher c = CipherUtilities.GetCipher(algoType + "/ECB/NoPadding");
+			IBufferedCipher cipher = CipherUtilities.GetCipher(algoType + "/ECB/NoPadding");
 
 			//Convert the key to a byte array
-			string stringKeyString = SwitchingConfig.SyncTimeKey;
-			byte[] keyDataBytes = System.Text.Encoding.UTF8.GetBytes(stringKeyString);
+			string keyString = SwitchingConfig.SyncTimeKey;
+			byte[] keyDataBytes = System.Text.Encoding.UTF8.GetBytes(keyString);
 
 			// Load the key in the Cipher and set the mode to Decrypt.
 			KeyParameter keyParameter = ParameterUtilities.CreateKeyParameter(algoType, keyDataBytes);
-			c.Init(false, keyParameter);
+			cipher.Init(false, keyParameter);
 
 			// Each pair of hex characters becomes one byte, so "0a1b" decodes to two bytes.
 			byte[] decodedHexValueAsBytes = Hex.Decode(syncTimeResult);
 			MemoryStream decodedByteStream = new MemoryStream(decodedHexValueAsBytes, false);
 
 			// Decode the cipher with the memory stream
-			CipherStream cipherStream = new CipherStream(decodedByteStream, c, null);
+			CipherStream cipherStream = new CipherStream(decodedByteStream, cipher, null);
 			BinaryReader binaryReader = new BinaryReader(cipherStream);
 
 			//Read the desired bytes 
