@@ -40,17 +40,16 @@ namespace RalroZa.AsyncCalls
         {
             //Set the encryption key
             string encryptionKey = SwitchingConfig.BlowFishRequestKey;
-            var encryptionKeyAsString = Encoding.UTF8.GetBytes(encryptionKey);
+            var encryptionKeyBytes = Encoding.UTF8.GetBytes(encryptionKey);
 
             //Setup the encrypter with the key and set it to encrypt mode
-            var keyParameter = ParameterUtilities.CreateKeyParameter("blowfish", encryptionKeyAsString);
-            var blowfishDes = CipherUtilities.GetCipher("blowfish/ECB/NoPadding");
-            var encryptionParameters = keyParameter;
-            blowfishDes.Init(true, encryptionParameters);
+            var keyParameter = ParameterUtilities.CreateKeyParameter("blowfish", encryptionKeyBytes);
+            var blowfishCipher = CipherUtilities.GetCipher("blowfish/ECB/NoPadding");
+            blowfishCipher.Init(true, keyParameter);
 
             //Setup a destination stream and a crypto stream to write into it, and rock'n'roll
             var secretStream = new MemoryStream();
-            var desProvider = new CipherStream(secretStream, null, blowfishDes);
+            var cipherStream = new CipherStream(secretStream, null, blowfishCipher);
             
             //To get the encryption to work (borrowed from android code), we need the "request body" to have a length that is
             //a multiple of 16, filled up with 2s.
@@ -73,10 +72,10 @@ namespace RalroZa.AsyncCalls
             {
                 for (int i = 0; i != requestBody.Length/2; i++)
                 {
-                    desProvider.WriteByte(requestBody[i]);
+                    cipherStream.WriteByte(requestBody[i]);
                 }
-                desProvider.Write(requestBody, requestBody.Length / 2, requestBody.Length - (requestBody.Length / 2));
-                desProvider.Close();
+                cipherStream.Write(requestBody, requestBody.Length / 2, requestBody.Length - (requestBody.Length / 2));
+                cipherStream.Close();
             }
             catch (Exception)
             { } //For some reason,  the encryption stream throws an exception internally.  We catch it, since it seems to work, 
@@ -84,8 +83,7 @@ namespace RalroZa.AsyncCalls
 
             //Collect the stream and hexify the output
             var result = secretStream.ToArray();
-            var hexOutput = Org.BouncyCastle.Utilities.Encoders.Hex.Encode(result);
-            return hexOutput;
+            return Org.BouncyCastle.Utilities.Encoders.Hex.Encode(result);
         }
 
         protected virtual void SetRequestHeaders(HttpRequestHeaders headers)
@@ -102,8 +100,7 @@ namespace RalroZa.AsyncCalls
 
         protected virtual HttpContent GetRequestContent(HttpClient client)
         {
-            NotImplementedException notImplementedException = new NotImplementedException("No logic has been implemented to get the request content");
-            throw notImplementedException;
+            throw new NotImplementedException("No logic has been implemented to get the request content");
         }
 
         protected virtual async Task<TResult> ProcessResponse(HttpResponseMessage responseMessage)
@@ -119,7 +116,7 @@ namespace RalroZa.AsyncCalls
                     throw;
                 }
 
-                return (TResult)(object)null; //We'll never get here.
+                return null; //We'll never get here.
             }
 
             Func<TResult> convertJsonToResult;
@@ -137,12 +134,10 @@ namespace RalroZa.AsyncCalls
             var errorResponse = await Task.Run(convertJsonToServerError); //Same thing, make sure this happens off the main thread, since it can be slow
             if (errorResponse != null)
             {
-                ServerResponseException ex = new ServerResponseException(errorResponse);
-                throw ex;
+                throw new ServerResponseException(errorResponse);
             }
 
-            UnknownServerResponseException exception = new UnknownServerResponseException(json);
-            throw exception;
+            throw new UnknownServerResponseException(json);
         }
 
         private async Task<HttpResponseMessage> RunCall(HttpClient client)
@@ -162,9 +157,7 @@ namespace RalroZa.AsyncCalls
                     var putContent = this.GetRequestContent(client);
                     return await client.PutAsync(requestUri, putContent);
                 default:
-                    InvalidOperationException invalidOperationException =
-                        new InvalidOperationException("Call does not support HTTP verb " + this.method);
-                    throw invalidOperationException;
+                    throw new InvalidOperationException("Call does not support HTTP verb " + this.method);
             }
         }
     }

@@ -163,25 +163,25 @@ namespace RalroZa.Models
                         if (track.IsTrack())
                         {
                             Track fullTrack = track.AsTrack();
-                            string trackAudioUrl = fullTrack.AsTrack().AudioUrl;
+                            string trackAudioUrl = fullTrack.AudioUrl;
 
                             fullTrack.StationId = station.StationId;
 
-                            if (fullTrack.AsTrack().AudioUrlMap != null)
+                            if (fullTrack.AudioUrlMap != null)
                             {
                                 var networkSettings = CheckNetworkAndGetAudioQualitySetting();
 
                                 if (networkSettings == AudioQualitySetting.Low)
                                 {
-                                    trackAudioUrl = fullTrack.AsTrack().AudioUrlMap.Low.AudioUrl;
+                                    trackAudioUrl = fullTrack.AudioUrlMap.Low.AudioUrl;
                                 }
                                 else if (networkSettings == AudioQualitySetting.Medium)
                                 {
-                                    trackAudioUrl = fullTrack.AsTrack().AudioUrlMap.Medium.AudioUrl;
+                                    trackAudioUrl = fullTrack.AudioUrlMap.Medium.AudioUrl;
                                 }
                                 else if (string.IsNullOrEmpty(trackAudioUrl) || networkSettings == AudioQualitySetting.High)
                                 {
-                                    trackAudioUrl = fullTrack.AsTrack().AudioUrlMap.High.AudioUrl;
+                                    trackAudioUrl = fullTrack.AudioUrlMap.High.AudioUrl;
                                 }
                             }
 
@@ -218,7 +218,7 @@ namespace RalroZa.Models
                 // Codes 1001 and 13 are handled by signing in again instead of counting as a
                 // failure, but only while retries remain; on the last attempt they are recorded
                 // like any other error.
-                bool silenceException = serverEx?.Response?.Code == 1001 || serverEx?.Response?.Code == 13;
+                bool silenceException = serverEx?.Response?.Code == ErrorCode.InvalidAuthToken || serverEx?.Response?.Code == ErrorCode.TimeOutOfSync;
 
                 if (silenceException && retriesRemaining > 0)
                 {
@@ -257,7 +257,7 @@ namespace RalroZa.Models
                 {
                     ServerResponseException serverEx = ex as ServerResponseException;
 
-                    if (serverEx?.Response != null && serverEx.Response.Code == 1003)
+                    if (serverEx?.Response != null && serverEx.Response.Code == ErrorCode.UserNotActive)
                     {
                         SessionHelper.RecordAudioPlayerError(serverEx.Response.Code, serverEx.Response.Message);
                     }
@@ -347,7 +347,7 @@ namespace RalroZa.Models
                 catch (Exception ex)
                 {
                     ServerResponseException serverEx = ex as ServerResponseException;
-                    bool silenceException = serverEx?.Response?.Code == 1001 || serverEx?.Response?.Code == 13;
+                    bool silenceException = serverEx?.Response?.Code == ErrorCode.InvalidAuthToken || serverEx?.Response?.Code == ErrorCode.TimeOutOfSync;
                     if (silenceException)
                     {
                         requiresSignIn = true;

@@ -65,7 +65,7 @@ namespace RalroZa.WorkerQueue.WorkerQueueItems
 				{
 					// Code 1023 sends the flow through admin login and device creation, after
 					// which Run starts partner login again.
-					if (((ServerResponseException)exception).Response.Code == 1023)
+					if (((ServerResponseException)exception).Response.Code == ErrorCode.DeviceModelInvalid)
 					{
 						this.PartnerAdminLogin();
 					}
@@ -93,30 +93,26 @@ namespace RalroZa.WorkerQueue.WorkerQueueItems
 		/// <returns></returns>
 		private static string DecodeSyncTime(string syncTimeResult)
 		{
-			string result;
-
-
 			// Use the Bouncy Castle Blowfish implementation
 			string algoType = "blowfish";
 			// ECB with no padding needs the decoded input to be a whole number of 8-byte Blowfish
 			// blocks.
-			IBufferedCipher c = CipherUtilities.GetCipher(algoType + "/ECB/NoPadding");
+			IBufferedCipher cipher = CipherUtilities.GetCipher(algoType + "/ECB/NoPadding");
 
 			//Convert the key to a byte array
-			string stringKeyString = SwitchingConfig.SyncTimeKey;
-			byte[] keyDataBytes = System.Text.Encoding.UTF8.GetBytes(stringKeyString);
+			string keyString = SwitchingConfig.SyncTimeKey;
+			byte[] keyDataBytes = System.Text.Encoding.UTF8.GetBytes(keyString);
 
 			// Load the key in the Cipher and set the mode to Decrypt.
 			KeyParameter keyParameter = ParameterUtilities.CreateKeyParameter(algoType, keyDataBytes);
-			ICipherParameters cipherParameter = keyParameter;
-			c.Init(false, cipherParameter);
+			cipher.Init(false, keyParameter);
 
 			// Each pair of hex characters becomes one byte, so "0a1b" decodes to two bytes.
 			byte[] decodedHexValueAsBytes = Hex.Decode(syncTimeResult);
 			MemoryStream decodedByteStream = new MemoryStream(decodedHexValueAsBytes, false);
 
 			// Decode the cipher with the memory stream
-			CipherStream cipherStream = new CipherStream(decodedByteStream, c, null);
+			CipherStream cipherStream = new CipherStream(decodedByteStream, cipher, null);
 			BinaryReader binaryReader = new BinaryReader(cipherStream);
 
 			//Read the desired bytes 
@@ -139,11 +135,9 @@ namespace RalroZa.WorkerQueue.WorkerQueueItems
 			// Only the first count bytes are used; the rest of the buffer stays zero.
 			for (int i = 0; i < count; i++)
 			{
-				string convert = string.Format("{0}", (char)syncTimePaddedBytes[i]);
-				resultStringBuilder.Append(convert);
+				resultStringBuilder.Append(string.Format("{0}", (char)syncTimePaddedBytes[i]));
 			}
-			result = resultStringBuilder.ToString();
-			return result;
+			return resultStringBuilder.ToString();
 		}
 
 		/// <summary>
