@@ -294,8 +294,6 @@ namespace Ixmezo.ViewModels
             }
             else if (exception is ServerResponseException)
             {
-                // [1001]ListenerNotAuthorized - Not authorized to use this application 
-                // [13]InvalidAuthToken - Invalid Authentication Token
                 if ((exception as ServerResponseException).Response.Code == ErrorCode.InvalidAuthToken || (exception as ServerResponseException).Response.Code == ErrorCode.TimeOutOfSync) 
                 {
                     // Codes 1001 and 13 mean the session is not authorised. The user is signed in
